@@ -1,0 +1,23 @@
+using BepInEx;
+using BepInEx.Logging;
+using HarmonyLib;
+
+namespace LycansNewRoles
+{
+    /// <summary>
+    /// The class BepInEx loads. Awake keeps the logger for the static callers and applies every
+    /// Harmony patch class of this assembly.
+    /// </summary>
+    [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
+    public class Plugin : BaseUnityPlugin
+    {
+        public new static ManualLogSource Logger;
+
+        private void Awake()
+        {
+            Logger = base.Logger;
+            new Harmony(PluginInfo.PLUGIN_GUID).PatchAll();
+            Logger.LogInfo($"Plugin {PluginInfo.PLUGIN_GUID} is loaded!");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for TextMeshPro (TMPro): the UI text component.
+using UnityEngine;
+
+namespace TMPro
+{
+    public class TextMeshProUGUI : MonoBehaviour
+    {
+    }
+}
