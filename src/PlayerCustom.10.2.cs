@@ -1,6 +1,5 @@
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Fusion;
-using LycansNewRoles.Helpers.Collections;
 using UnityEngine.Scripting;
 
 namespace LycansNewRoles

@@ -1,15 +1,10 @@
 using System;
 using System.Linq;
 using Fusion;
-using Fusion.Addons.SimpleKCC;
-using Fusion.Photon.Realtime;
 using HarmonyLib;
 using Newtonsoft.Json;
-using Silk;
-using Unity;
 using UnityEngine;
 using BepInEx.Logging;
-using DynamicSmokeSystem;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;

@@ -3,11 +3,9 @@ using System.Linq;
 using Fusion;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
-using LycansNewRoles.NewPlayerAbilities;
 using LycansNewRoles.PowerObjects;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Rendering.Universal;
 
 
 namespace LycansNewRoles

@@ -4,15 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
-using Helpers.Items;
 using LycansNewRoles;
-using LycansNewRoles.Items.Equipables;
-using LycansNewRoles.Managers;
-using LycansNewRoles.VisualEffects;
-using Photon.Voice.Fusion;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace LycansNewRoles
 {

@@ -5,7 +5,6 @@ using BepInEx.Logging;
 using Fusion;
 using HarmonyLib;
 using LycansNewRoles.NewEffects;
-using ModdingTemplate.UI;
 using UnityEngine;
 using UnityEngine.Scripting;
 using EffectActionType = Effect.ActionType;

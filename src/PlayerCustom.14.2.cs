@@ -1,12 +1,8 @@
 using BepInEx.Logging;
 using Fusion;
-using Fusion.Sockets;
 using HarmonyLib;
-using Helpers.Collections;
 using LycansNewRoles.NewEffects;
-using LycansNewRoles.NewPrimaryRoles;
 using LycansNewRoles.PowerObjects;
-using LycansNewRoles.Sabotages;
 using LycansNewRoles.Stats;
 using System;
 using System.Linq;

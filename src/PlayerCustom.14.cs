@@ -1,28 +1,16 @@
 using BepInEx.Logging;
 using Fusion;
 using HarmonyLib;
-using Helpers;
-using Helpers.Collections;
-using HSVPicker;
 using LycansNewRoles.NewEffects;
-using LycansNewRoles.NewEffects.Potions;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;
-using LycansNewRoles.NewItems.Utilities;
-using LycansNewRoles.NewItems.Ammos;
-using LycansNewRoles.NewPrimaryRoles;
-using LycansNewRoles.NewSecondaryRoles;
-using LycansNewRoles.NewSecondaryRoles.Hunters;
 using LycansNewRoles.PowerObjects;
-using NetworkObjects;
 using Newtonsoft.Json;
-using PhotonVoice.Fusion;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using UnityEngine;
-using UnityEngine.TextCore;
 
 namespace LycansNewRoles
 {

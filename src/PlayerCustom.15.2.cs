@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
-using static LycansNewRoles.UnityComponents.StaminaHandler;
 
 namespace LycansNewRoles
 {

@@ -9,8 +9,6 @@ using Newtonsoft.Json;
 using HarmonyLib;
 using static LycansNewRoles.PlayerCustom;
 using LycansNewRoles.NewEffects;
-using UnityEngine.UI;
-using DynamicSmokeSystem;
 using System.Linq.Expressions;
 
 namespace LycansNewRoles

@@ -6,7 +6,6 @@ using HarmonyLib;
 using LycansNewRoles.NewEffects;
 using TMPro;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.Scripting;
 
 namespace LycansNewRoles

@@ -10,7 +10,6 @@
  */
 using Fusion;
 using HarmonyLib;
-using LycansNewRoles.Helpers.Collections;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;
@@ -19,7 +18,6 @@ using LycansNewRoles.Stats;
 using System;
 using System.Linq;
 using TMPro;
-using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 
 namespace LycansNewRoles

@@ -1,10 +1,8 @@
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;
-using LycansNewRoles.NewPrimaryRoles;
 using LycansNewRoles.PowerObjects;
 using System;
 using System.Collections.Generic;

@@ -12,19 +12,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PhotonVoice.Unity;
 using Fusion;
 using UnityEngine;
-using LycansNewRoles.InGameSetting;
-using LycansNewRoles.NewItems.Consumables;
 using LycansNewRoles.NewItems.Accessories;
 using HarmonyLib;
-using static LycansNewRoles.Munition;
 using LycansNewRoles.PowerObjects;
-using static LycansNewRoles.FirearmItem;
 using LycansNewRoles;
-using LycansNewRoles.PowerObjects.Cauldrons;
-using UnityEngine.Rendering;
 using static LycansNewRoles.BalancingValues;
 
 namespace LycansNewRoles

@@ -1,5 +1,4 @@
 using Fusion;
-using Fusion.Sockets;
 using HarmonyLib;
 using System;
 using System.Linq;

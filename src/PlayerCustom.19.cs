@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using BepInEx.Logging;
 using Fusion;
-using Helpers.Collections;
 using HarmonyLib;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems.Accessories;

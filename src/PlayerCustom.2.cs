@@ -6,22 +6,10 @@
  * handler, which Fusion calls when the replicated value changes.
  */
 using Fusion;
-using Fusion.Sockets;
 using System;
 using UnityEngine;
-using PhotonVoice.Unity;
-using ExitGames.Client.Photon.StructWrapping;
-using Hexabody;
-using Unity.Linq;
 using HarmonyLib;
-using RoleId = RoleConstants.RoleId;
 using Newtonsoft.Json.Linq;
-using Unity.Mathematics;
-using SteamAudio;
-using UnityEngine.Animations.Rigging;
-using Unity.Linq.Singles;
-using UnityEngine.InputSystem;
-using static Unity.Linq.SearchMethods;
 
 namespace LycansNewRoles
 {

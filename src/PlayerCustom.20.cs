@@ -1,7 +1,6 @@
 using BepInEx.Logging;
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;

@@ -1,13 +1,7 @@
-using AllIn1.Shaders;
-using DynamicSmokeSystem;
 using Fusion;
 using HarmonyLib;
-using Helpers;
-using Helpers.Collections;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems.Accessories;
-using LycansNewRoles.NewManagers;
-using LycansNewRoles.NewRoles;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,10 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using static LycansNewRoles.GameManagerCustom;
-using static TarodevController.PlayerController;
 using Random = UnityEngine.Random;
 
 namespace LycansNewRoles

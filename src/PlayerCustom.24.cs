@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
-using UnityEngine.Playables;
-using UnityEngine.UI;
 
 namespace LycansNewRoles
 {

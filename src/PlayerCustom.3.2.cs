@@ -1,5 +1,4 @@
 using Fusion;
-using LycansNewRoles.Roles;
 using System.Security.Cryptography;
 
 namespace LycansNewRoles

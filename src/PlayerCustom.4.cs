@@ -10,7 +10,6 @@
  */
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

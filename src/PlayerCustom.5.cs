@@ -10,20 +10,15 @@
 using Fusion;
 using UnityEngine;
 using System.Linq;
-using static Utils;
 using TMPro;
 using System.Collections.Generic;
 using BepInEx;
 using System;
 using Object = UnityEngine.Object;
 using LycansNewRoles.NewItems;
-using Helpers.Collections;
 using HarmonyLib;
 using LycansNewRoles.NewItems.Accessories;
-using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.Scripting;
-using MapData;
-using Helpers;
 
 namespace LycansNewRoles
 {

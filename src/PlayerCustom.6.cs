@@ -11,8 +11,6 @@
 using BepInEx.Logging;
 using Fusion;
 using HarmonyLib;
-using Helpers;
-using Helpers.Collections;
 using LycansNewRoles.PowerObjects;
 using System;
 using System.Collections.Generic;

@@ -1,18 +1,12 @@
 using HarmonyLib;
-using Helpers.Collections;
 using Fusion;
-using I18Next;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;
-using LycansNewRoles.NewLocalization;
-using MapEffects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Scripting;
-using UnityEngine.UI;
 
 namespace LycansNewRoles
 {

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using UnityEngine;
 
 namespace LycansNewRoles

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Scripting;

@@ -3,7 +3,6 @@ using Fusion;
 using System;
 using System.Linq;
 using HarmonyLib;
-using LycansNewRoles.Helpers.Collections;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
 using LycansNewRoles.NewItems.Accessories;

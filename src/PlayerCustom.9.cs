@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fusion;
 using HarmonyLib;
-using Helpers.Collections;
 using UnityEngine;
 
 namespace LycansNewRoles

@@ -14,7 +14,6 @@ using LycansNewRoles.Stats;
 using Fusion;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace LycansNewRoles
 {

@@ -6,8 +6,6 @@ using LycansNewRoles.NewItems;
 using LycansNewRoles.Stats;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.Universal;
 using UnityEngine.Scripting;
 using static PlayerController;
 using Random = UnityEngine.Random;
