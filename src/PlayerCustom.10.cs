@@ -320,7 +320,7 @@ namespace LycansNewRoles
                             loot.Available = false;
                             Vector3 spawnPosition = loot.transform.position;
                             Potion originalPotionPrefab = Traverse.Create(GameManager.Instance).Field<Potion>("potionPrefab").Value;
-                            Effect alchemistPotionEffect = EffectManager.GetEffects().Where(o => Plugin.CustomConfig.PotionsAvailability[o.GetTranslateKey()] && o.GetEffectType() == Effect.EffectType.POSITIVE).ToList().Grab(1).First();
+                            Effect alchemistPotionEffect = EffectManager.GetEffects().Where(o => Plugin.CustomConfig.PotionsAvailability[o.GetTranslateKey()] && o.GetEffectType() == Effect.EffectType.Positive).ToList().Grab(1).First();
                             runner.Spawn(originalPotionPrefab, spawnPosition, Quaternion.identity, null, (_, no) =>
                             {
                                 Color[] colors = Traverse.Create(typeof(Potion)).Field<Color[]>("PotionColors").Value;

@@ -27,7 +27,7 @@ namespace LycansNewRoles
                 PlayerController targetPlayerController = targetPlayer.PlayerController;
                 if (targetPlayer.PrimaryRolePower == PlayerPrimaryRolePower.Ghost)
                 {
-                    if(playerController.Role == PlayerController.PlayerRole.Werewolf && playerController.IsWolf && targetPlayer.SummonedSpirit != null
+                    if(playerController.Role == PlayerController.PlayerRole.Wolf && playerController.IsWolf && targetPlayer.SummonedSpirit != null
                         && targetPlayer.NewPrimaryRoleUniqueBool == false && Vector3.Distance(playerController.transform.position, targetPlayer.SummonedSpirit.transform.position) <= 2f)
                     {
                         targetPlayer.GivePrimaryRolePower(PlayerPrimaryRolePower.None);

@@ -213,8 +213,8 @@ namespace LycansNewRoles
                 // Counts the wolves among all registered players. For example, with two wolves the
                 // count is 2, so a wolf sees the ally view; a lone wolf, with a count of 1, sees
                 // the plain role view.
-                int indexAlly = PlayerCustomRegistry.CountWhere(o => o.PlayerController.Role == PlayerController.PlayerRole.WOLF);
-                if ((playerController.Role == PlayerController.PlayerRole.WOLF) && (indexAlly > 1))
+                int indexAlly = PlayerCustomRegistry.CountWhere(o => o.PlayerController.Role == PlayerController.PlayerRole.Wolf);
+                if ((playerController.Role == PlayerController.PlayerRole.Wolf) && (indexAlly > 1))
                 {
                     alreadyAlly = true;
                 }
@@ -267,7 +267,7 @@ namespace LycansNewRoles
                 case PlayerSecondaryRole.BothSherif:
                     // A Sherif who is not a wolf starts with a 240-second cooldown. A wolf Sherif
                     // has no timer set here and gets one first-time use instead.
-                    if (this.PlayerController.Role != PlayerController.PlayerRole.WOLF)
+                    if (this.PlayerController.Role != PlayerController.PlayerRole.Wolf)
                     {
                         SecondaryRolePowerCooldownTimer = TickTimer.CreateFromSeconds(this.Runner, 240f);
                     }

@@ -147,7 +147,7 @@ namespace LycansNewRoles
                             {
                                 return;
                             }
-                            if (customPlayerController.Role == PlayerController.PlayerRole.Lycan)
+                            if (customPlayerController.Role == PlayerController.PlayerRole.Wolf)
                             {
                                 PlayerRegistry.ForEach(p => {
                                     if (p == null || p.IsWolf)
@@ -171,7 +171,7 @@ namespace LycansNewRoles
                             customPlayer.TriggerSecondaryRolePowerCooldown(runner);
                             break;
                         case PlayerSecondaryRole.BothSherif:
-                            if (customPlayerController.Role == PlayerController.PlayerRole.Lycan)
+                            if (customPlayerController.Role == PlayerController.PlayerRole.Wolf)
                             {
                                 ApplyEffectToPlayer(customPlayerController, "LycansNewRoles.EffectResistance", runner, 1f);
                                 customPlayer.SecondaryRoleFirstRemainingUses--;
@@ -370,7 +370,7 @@ namespace LycansNewRoles
                             {
                                 return;
                             }
-                            if (customPlayerController.Role != PlayerController.PlayerRole.Lycan)
+                            if (customPlayerController.Role != PlayerController.PlayerRole.Wolf)
                             {
                                 List<PlayerCustom> wolfPlayers = PlayerCustomRegistry.AllPlayers.Where(o => o.PlayerController.IsWolf)
                                     .ToList();

@@ -4,7 +4,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization.Components;
-using UnityEngine.Localization.Tables;
 using UnityEngine.UI;
 
 namespace LycansNewRoles;

@@ -148,6 +148,8 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
         internal object CloneComponent() => MemberwiseClone();
@@ -401,6 +403,37 @@ namespace UnityEngine.Scripting
 {
     [AttributeUsage(AttributeTargets.All)]
     public class PreserveAttribute : Attribute
+    {
+    }
+}
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SerializeField : Attribute
+    {
+    }
+
+    public class Collision
+    {
+    }
+
+    public class Rigidbody : Component
+    {
+    }
+
+    public class Light : Behaviour
+    {
+    }
+
+    public class ParticleSystem : Component
+    {
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Image : Behaviour
     {
     }
 }

@@ -7,3 +7,7 @@ namespace UnityEngine.Localization.Components
     {
     }
 }
+
+namespace UnityEngine.Localization.Tables
+{
+}

@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects
         public override string CustomEffectName => $"{nameof(LycansNewRoles)}.EffectClairvoyance";
         public override string TranslateKey => "ZENLERA_EFFECT_CLAIRVOYANCE";
         public override Color Color => Color.cyan;
-        public override EffectType CustomEffectType => EffectType.Special;
+        public override EffectType CustomEffectType => EffectType.Both;
         public override bool CanBeDispelled => true;
 
         protected override void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)

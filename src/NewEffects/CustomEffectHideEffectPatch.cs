@@ -22,7 +22,7 @@ namespace LycansNewRoles.NewEffects
                             return true;
                         case CustomEffect.DisplayPerRoleType.WolvesOnly:
                             // Checks the role of the camera's point-of-view player.
-                            return PlayerController.Local.LocalCameraHandler.PovPlayer.Role == PlayerController.PlayerRole.Werewolf;
+                            return PlayerController.Local.LocalCameraHandler.PovPlayer.Role == PlayerController.PlayerRole.Wolf;
                         case CustomEffect.DisplayPerRoleType.Nobody:
                             return false;
                     }

@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects
         public override string CustomEffectName => $"{nameof(LycansNewRoles)}.EffectDeafness";
         public override string TranslateKey => "ZENLERA_EFFECT_DEAFNESS";
         public override Color Color => Color.magenta;
-        public override EffectType CustomEffectType => EffectType.Bad;
+        public override EffectType CustomEffectType => EffectType.Negative;
         public override bool CanBeDispelled => true;
         public override bool ReducedByResilience => true;
 

@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects
         public override string CustomEffectName => $"{nameof(LycansNewRoles)}.EffectDetected";
         public override string TranslateKey => "ZENLERA_EFFECT_DETECTED";
         public override Color Color => Color.red;
-        public override EffectType CustomEffectType => EffectType.Bad;
+        public override EffectType CustomEffectType => EffectType.Negative;
         public override bool CanBeDispelled => true;
 
         protected override void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)

@@ -13,7 +13,7 @@ namespace LycansNewRoles.NewEffects
         public override string CustomEffectName => $"{nameof(LycansNewRoles)}.EffectDiseased";
         public override string TranslateKey => "ZENLERA_EFFECT_DISEASED";
         public override Color Color => EffectColor;
-        public override EffectType CustomEffectType => EffectType.Bad;
+        public override EffectType CustomEffectType => EffectType.Negative;
         public override bool CanBeDispelled => true;
 
         protected override void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)

@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects
         public override string CustomEffectName => $"{nameof(LycansNewRoles)}.EffectDisoriented";
         public override string TranslateKey => "ZENLERA_EFFECT_DISORIENTED";
         public override Color Color => Color.yellow;
-        public override EffectType CustomEffectType => EffectType.Bad;
+        public override EffectType CustomEffectType => EffectType.Negative;
         public override bool CanBeDispelled => true;
         public override bool ReducedByResilience => true;
 

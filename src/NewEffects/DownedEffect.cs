@@ -11,7 +11,7 @@ namespace LycansNewRoles.NewEffects
         public override string CustomEffectName => $"{nameof(LycansNewRoles)}.EffectDowned";
         public override string TranslateKey => "ZENLERA_EFFECT_DOWNED";
         public override Color Color => Color.red;
-        public override EffectType CustomEffectType => EffectType.Bad;
+        public override EffectType CustomEffectType => EffectType.Negative;
         public override bool CanBeDispelled => true;
         public override bool ReducedByResilience => true;
 

@@ -13,7 +13,7 @@ namespace LycansNewRoles.NewEffects {
 
         public override Color Color => Color.cyan;
 
-        public override EffectType CustomEffectType => EffectType.NEGATIVE;
+        public override EffectType CustomEffectType => EffectType.Negative;
         
         public override bool CanBeDispelled => false;
 

@@ -9,7 +9,7 @@ namespace LycansNewRoles.NewEffects {
 
         public override Color Color => new Color(1f, 0f, 1f);
 
-        public override EffectType CustomEffectType => EffectType.POSITIVE;
+        public override EffectType CustomEffectType => EffectType.Positive;
         
         public override bool CanBeDispelled => false;
 

@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects {
         public override string CustomEffectName => "LycansNewRoles.EffectKidnapperSilence";
         public override string TranslateKey => "ZENLERA_EFFECT_KIDNAPPER_SILENCE";
         public override Color Color => Color.red;
-        public override EffectType CustomEffectType => EffectType.NEGATIVE;
+        public override EffectType CustomEffectType => EffectType.Negative;
 
         public override bool CanBeDispelled => false;
 

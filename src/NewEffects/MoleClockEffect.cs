@@ -13,7 +13,7 @@ namespace LycansNewRoles.NewEffects {
 
         public override Color Color => Color.red;
 
-        public override EffectType CustomEffectType => EffectType.OMNI;
+        public override EffectType CustomEffectType => EffectType.Both;
 
         public override bool DurationAffectedByModifiers => false;
 

@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects {
 
         public override Color Color => Color.yellow;
 
-        public override EffectType CustomEffectType => EffectType.OMNI;
+        public override EffectType CustomEffectType => EffectType.Both;
 
         public override bool CanBeDispelled => true;
 

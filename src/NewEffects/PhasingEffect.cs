@@ -12,7 +12,7 @@ namespace LycansNewRoles.NewEffects {
 
         public override Color Color => Color.gray;
 
-        public override EffectType CustomEffectType => EffectType.NEGATIVE;
+        public override EffectType CustomEffectType => EffectType.Negative;
         
         public override bool CanBeDispelled => false;
 

@@ -9,7 +9,7 @@ public class PossessedEffect : CustomEffect
     public override string CustomEffectName => "LycansNewRoles.EffectPossessed";
     public override string TranslateKey => "ZENLERA_EFFECT_POSSESSED";
     public override Color Color => Color.magenta;
-    public override EffectType CustomEffectType => EffectType.Absolute;
+    public override EffectType CustomEffectType => EffectType.Both;
     /// <summary>
     /// Set false here, unlike ResistanceEffect, which sets it true.
     /// </summary>

@@ -10,7 +10,7 @@ public class PurifierBurnEffect : CustomEffect
     public override string CustomEffectName => "LycansNewRoles.EffectPurifierBurn";
     public override string TranslateKey => "ZENLERA_EFFECT_PURIFIER_BURN";
     public override Color Color => Color.green;
-    public override EffectType CustomEffectType => EffectType.Absolute;
+    public override EffectType CustomEffectType => EffectType.Both;
     public override bool CanBeDispelled => true;
 
     protected override void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)

@@ -9,7 +9,7 @@ public class RevertingEffect : CustomEffect
     public override string CustomEffectName => "LycansNewRoles.EffectReverting";
     public override string TranslateKey => "ZENLERA_EFFECT_REVERTING";
     public override Color Color => Color.red;
-    public override EffectType CustomEffectType => EffectType.Absolute;
+    public override EffectType CustomEffectType => EffectType.Both;
     public override bool DurationAffectedByModifiers => false;
     
     public override bool CanBeDispelled => false;

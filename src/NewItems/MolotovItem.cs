@@ -6,9 +6,6 @@ using System.Linq;
 using UnityEngine;
 using Fusion;
 using HarmonyLib;
-using Fusion.Sockets;
-using LycansNewRoles.UI;
-using LycansNewRoles.Net;
 using static LycansNewRoles.Stats.PlayerStats;
 
 namespace LycansNewRoles.NewItems

@@ -1,6 +1,5 @@
 using Fusion;
 using HarmonyLib;
-using LycansNewRoles.NewRoles;
 using System.Diagnostics;
 using UnityEngine;
 

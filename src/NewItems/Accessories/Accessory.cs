@@ -1,4 +1,3 @@
-using MatchServices.Cosmetics;
 using UnityEngine;
 
 namespace LycansNewRoles.NewItems.Accessories;
