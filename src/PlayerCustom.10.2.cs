@@ -164,7 +164,7 @@ namespace LycansNewRoles
                                 {
                                     playerCustom.SecondaryRoleTargetRef = targetPlayer.Ref;
                                     playerCustom.SecondaryRoleActionTimer = TickTimer.CreateFromSeconds(runner, (float)BalancingValues.GetCastTimeForSecondaryRole(PlayerSecondaryRole.BothMedium).Value);
-                                    playerCustom.PlayerController.MovementAction = 1;
+                                    playerCustom.PlayerController.MovementAction = Effect.ActionType.Stop;
                                     playerCustom.PlayerController.UpdateAnimation(Animator.StringToHash("Crouching"), true);
                                     playerCustom.PlayerController.CanMoveAnimation = false;
                                 }

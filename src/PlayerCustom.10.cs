@@ -188,7 +188,7 @@ namespace LycansNewRoles
                     PlayerController.Local.LocalCameraHandler.SwitchPov(PlayerRegistry.GetPlayer(Kidnapper.Ref));
                 }
             }
-            if (changed.Behaviour.Runner.IsServer && !(bool)changed.Behaviour.Kidnapped && GameManager.LocalGameState == GameState.EGameState.RUNNING)
+            if (changed.Behaviour.Runner.IsServer && !(bool)changed.Behaviour.Kidnapped && GameManager.LocalGameState == GameState.EGameState.InGame)
             {
                 changed.Behaviour.TeleportToRandomTeleporter();
             }
@@ -235,7 +235,7 @@ namespace LycansNewRoles
             try
             {
                 PlayerCustom behaviour = changed.Behaviour;
-                if (!(bool)behaviour.ResurrectedByNecromancer && !(bool)behaviour.PlayerController.IsDead && GameManager.LocalGameState != GameState.EGameState.PODIUM && GameManager.LocalGameState != GameState.EGameState.STARTING)
+                if (!(bool)behaviour.ResurrectedByNecromancer && !(bool)behaviour.PlayerController.IsDead && GameManager.LocalGameState != GameState.EGameState.End && GameManager.LocalGameState != GameState.EGameState.Starting)
                 {
                     behaviour.PlayerController.IsDead = true;
                 }
@@ -363,7 +363,7 @@ namespace LycansNewRoles
         {
             try
             {
-                if (GameManager.LocalGameState == GameState.EGameState.STARTING)
+                if (GameManager.LocalGameState == GameState.EGameState.Starting)
                 {
                     PlayerCustom toPlayer = PlayerCustomRegistry.GetPlayer(playerIndex);
                     if (runner.IsServer)

@@ -78,7 +78,7 @@ public partial class PlayerCustom : NetworkBehaviour
                 if (!playerCustom.PlayerController.IsDead)
                 {
                     playerCustom.UpdateCanMoveAnimation();
-                    if (GameManager.LocalGameState == GameState.EGameState.Session &&
+                    if (GameManager.LocalGameState == GameState.EGameState.InGame &&
                         GameManager.Instance.CanVote &&
                         playerCustom.PlayerController.IdVoted == -2)
                     {

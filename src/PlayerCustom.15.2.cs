@@ -375,7 +375,7 @@ namespace LycansNewRoles
         {
             try
             {
-                if (GameManager.LocalGameState == GameState.EGameState.gamePreStart || GameManager.LocalGameState == GameState.EGameState.gameEnd)
+                if (GameManager.LocalGameState == GameState.EGameState.Starting || GameManager.LocalGameState == GameState.EGameState.End)
                     return;
 
                 var custom = changed.Behaviour;

@@ -420,7 +420,7 @@ namespace LycansNewRoles
 				// the movement animation and zoom are turned off, and the transform sound and
 				// smoke play.
 				playerController.IsWolf = true;
-				playerController.MovementAction = PlayerController.MovementActionType.Stop;
+				playerController.MovementAction = Effect.ActionType.Stop;
 				playerController.CanMoveAnimation = false;
 				playerController.IsZooming = false;
 				AudioManager.PlayAndFollow("WOLF_TRANSFORM", playerController.transform, AudioManager.MixerTarget.Foley, 30f, 1f);
@@ -484,7 +484,7 @@ namespace LycansNewRoles
 						{
 							// Activating the astral power freezes the body in place; the spirit
 							// below is then spawned on the server.
-							playerController.MovementAction = PlayerController.MovementActionType.Stop;
+							playerController.MovementAction = Effect.ActionType.Stop;
 							playerController.CanMoveAnimation = false;
 							playerController.UpdateIsMoving(false);
 
@@ -509,7 +509,7 @@ namespace LycansNewRoles
 						}
 						else
 						{
-							playerController.MovementAction = PlayerController.MovementActionType.Stop;
+							playerController.MovementAction = Effect.ActionType.Stop;
 							player.UpdateCanMoveAnimation();
 
 							// On deactivation the server despawns the spirit if one exists.
@@ -535,7 +535,7 @@ namespace LycansNewRoles
 						}
 						if (player.SecondaryRolePowerActive)
 						{
-							playerController.MovementAction = PlayerController.MovementActionType.Stop;
+							playerController.MovementAction = Effect.ActionType.Stop;
 							player.UpdateCanMoveAnimation();
 							// Activating the actor power plays the Dead animation while the player
 							// is alive.
@@ -543,7 +543,7 @@ namespace LycansNewRoles
 						}
 						else
 						{
-							playerController.MovementAction = PlayerController.MovementActionType.Stop;
+							playerController.MovementAction = Effect.ActionType.Stop;
 							// Ending the act restores movement and clears the Dead animation only
 							// if the player is not really dead, so a player who died meanwhile
 							// keeps the dead pose.

@@ -329,7 +329,7 @@ public partial class PlayerCustom : NetworkBehaviour
     {
         try
         {
-            if (runner.IsServer && GameManager.LocalGameState == GameState.EGameState.GS_PLAYING)
+            if (runner.IsServer && GameManager.LocalGameState == GameState.EGameState.InGame)
             {
                 var playerCustom = PlayerCustomRegistry.GetPlayer(playerIndex);
                 if (!playerCustom.CanPerformActions)
@@ -383,7 +383,7 @@ public partial class PlayerCustom : NetworkBehaviour
             var player = PlayerCustomRegistry.GetPlayer(playerIndex);
             var playerController = player.PlayerController;
 
-            if (runner.IsServer && GameManager.LocalGameState == GameState.EGameState.GS_PLAYING)
+            if (runner.IsServer && GameManager.LocalGameState == GameState.EGameState.InGame)
             {
                 if (player.PrimaryRoleActionTimer.IsRunning)
                 {

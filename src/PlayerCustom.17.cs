@@ -545,7 +545,7 @@ namespace LycansNewRoles
                     switch (PrimaryRolePower)
                     {
                         case PlayerPrimaryRolePower.Ghost:
-                            show = GameManager.LocalGameState != GameState.EGameState.OUTGAME && GameManager.LocalGameState != GameState.EGameState.PAUSE;
+                            show = GameManager.LocalGameState != GameState.EGameState.Pregame && GameManager.LocalGameState != GameState.EGameState.Paused;
                             break;
                         case PlayerPrimaryRolePower.Specter:
                             show = playerController.IsDead;

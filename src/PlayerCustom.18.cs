@@ -307,7 +307,7 @@ namespace LycansNewRoles
                 || (PlayerController.IsWolf && PlayerController.PlayerEffectManager.Glowing)
                 || (PlayerController.IsWolf && pov.PrimaryRolePower == PlayerPrimaryRolePower.Scout && ScoutRadar.AssociatedRadars.Any(o => o.CreatorRef == pov.Ref && o.WolvesInRange.Any(j => j == Ref)))
                 || (pov.PlayerController.Item is SpyglassItem && pov.PlayerController.IsZooming && Vector3.Distance(pov.PlayerController.transform.position, PlayerController.transform.position) >= 40f)
-                || (pov.PrimaryRolePower == PlayerPrimaryRolePower.Host && Parasite && GameManager.LocalGameState != GameState.EGameState.Voting && Vector3.Distance(pov.PlayerController.transform.position, PlayerController.transform.position) <= 30f);
+                || (pov.PrimaryRolePower == PlayerPrimaryRolePower.Host && Parasite && GameManager.LocalGameState != GameState.EGameState.Meeting && Vector3.Distance(pov.PlayerController.transform.position, PlayerController.transform.position) <= 30f);
             // A Spotter POV player in wolf role sees through anyone within 12 units, whatever that
             // player's role.
             if (pov.PrimaryRolePower == PlayerPrimaryRolePower.Spotter && pov.Spotter && pov.PlayerController.IsWolf && pov.PlayerController.Role == PlayerController.PlayerRole.Wolf
@@ -357,7 +357,7 @@ namespace LycansNewRoles
             SkinnedMeshRenderer villagerMeshRenderer = Traverse.Create(PlayerController).Field<SkinnedMeshRenderer>("villagerMeshRenderer").Value;
             SkinnedMeshRenderer wolfMeshRenderer = Traverse.Create(PlayerController).Field<SkinnedMeshRenderer>("wolfMeshRenderer").Value;
             // See-through is never shown during voting, even when every other condition holds.
-            if (seethrough && GameManager.LocalGameState != GameState.EGameState.Voting)
+            if (seethrough && GameManager.LocalGameState != GameState.EGameState.Meeting)
             {
                 // Set see through
                 PlayerController.GetComponent<PlayerHeartSeethroughComponent>().SetVisible(pov.Ref != Ref && !PlayerController.IsDead, PlayerController.IsWolf);
@@ -465,7 +465,7 @@ namespace LycansNewRoles
         /// </summary>
         public void ClearAllParticleEffects()
         {
-            if (GameManager.LocalGameState == GameState.EGameState.WaitingForPlayers || GameManager.LocalGameState == GameState.EGameState.Starting) return;
+            if (GameManager.LocalGameState == GameState.EGameState.Pregame || GameManager.LocalGameState == GameState.EGameState.Starting) return;
             var particleStinking = StinkingParticleSystem.GetComponent<ParticleSystem>();
             particleStinking.ClearAndStop();
 

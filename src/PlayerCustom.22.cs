@@ -58,7 +58,7 @@ namespace LycansNewRoles
 
                         // Aftermath is scheduled with a 5F delay instead of being set now, so the
                         // end screen built below is shown first.
-                        GameManager.State.Server_DelaySetState(GameState.EGameState.Aftermath, 5F);
+                        GameManager.State.Server_DelaySetState(GameState.EGameState.End, 5F);
 
                         // Mercenary hunting specifics
                         if (winnerPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.Mercenary)

@@ -19,7 +19,7 @@ namespace LycansNewRoles
             Necromancer, Deceiver, Saboteur, Warlock, Possessor, Bomber, Ritualist, Predator, Sneak,
             Host, Acrobat, Tracker, Fartmaster, Exorcist, Investigator, Survivalist, Priest, Scout, Magician,
             Shadow, Hermit, Runemaster, Inventor, Avatar, Mole, Hunter, Alchemist, Spotter, Purifier, Angel,
-            Ghost, Specter
+            Ghost, Specter, Impostor
         }
         /// <summary>
         /// None is the last member here, so default(IconAbovePlayerType) is SurvivalistDyingIcon,
@@ -44,7 +44,7 @@ namespace LycansNewRoles
             BothEngineer, BothPolitician, BothMetabolic, BothIllusionist, 
             BothSherif, BothGambler, BothMedium, BothAstral, BothScavenger, 
             BothBlueMage, BothActor, BothScribe, BothCarabineer, BothForger, 
-            BothImitator, BothMerchant, BothTinkerer, BothTelepath
+            BothImitator, BothMerchant, BothTinkerer, BothTelepath, Cannibal, Lycanthropist
         }
 
         /// <summary>

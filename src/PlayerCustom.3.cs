@@ -301,7 +301,7 @@ namespace LycansNewRoles
 
                 this.UpdateCanMoveAnimation();
 
-                if (!PlayerController.IsDead && this.TrapToDisarm != null && GameManager.LocalGameState == GameState.EGameState.Gameplay && this.TrapToDisarm.TrapCanBeDisarmed())
+                if (!PlayerController.IsDead && this.TrapToDisarm != null && GameManager.LocalGameState == GameState.EGameState.InGame && this.TrapToDisarm.TrapCanBeDisarmed())
                 {
                     Traverse<PlayerRef> TrappedPlayer = Traverse.Create(this.TrapToDisarm).Field<PlayerRef>("_TrappedPlayer");
                     Traverse.Create(this.TrapToDisarm).Field<Animator>("animator").Value.SetBool("Closing", true);
@@ -336,7 +336,7 @@ namespace LycansNewRoles
                     return;
                 }
 
-                if (GameManager.LocalGameState < GameState.EGameState.Gameplay || GameManager.LocalGameState == GameState.EGameState.District)
+                if (GameManager.LocalGameState < GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.End)
                 {
                     return;
                 }
@@ -413,7 +413,7 @@ namespace LycansNewRoles
                     return;
                 }
 
-                if (GameManager.LocalGameState < GameState.EGameState.Gameplay || GameManager.LocalGameState == GameState.EGameState.District)
+                if (GameManager.LocalGameState < GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.End)
                 {
                     return;
                 }
@@ -458,6 +458,7 @@ namespace LycansNewRoles
         public override void Spawned()
         {
             base.Spawned();
+            PlayerCustomRegistry.Add(this);
             try
             {
                 if (this.HasInputAuthority)
@@ -494,6 +495,7 @@ namespace LycansNewRoles
         public override void Despawned(NetworkRunner runner, bool hasState)
         {
             base.Despawned(runner, hasState);
+            PlayerCustomRegistry.Remove(this);
 
             try
             {

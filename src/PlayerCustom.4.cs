@@ -40,7 +40,7 @@ namespace LycansNewRoles
                 {
                     // Uses the local view of the game state, unlike the server block below, which
                     // reads GameManager.State.Current.
-                    if (GameManager.LocalGameState == GameState.EGameState.Playing)
+                    if (GameManager.LocalGameState == GameState.EGameState.InGame)
                     {
                         // The Lover description is rebuilt only when the partner's health
                         // percentage has moved away from the value last shown, and never while the
@@ -135,7 +135,7 @@ namespace LycansNewRoles
                             // The forced transformation needs the game to be Playing, the player
                             // to be alive, and no beast, cultist or voodoo event to be active. If
                             // any of these fails, the curse is dropped rather than delayed.
-                            if (GameManager.State.Current == GameState.EGameState.Playing && !playerController.IsDead && !BeastManager.Instance.BeastActive && !CultistManager.Instance.CultistActive && !VoodooManager.Instance.VoodooActive)
+                            if (GameManager.State.Current == GameState.EGameState.InGame && !playerController.IsDead && !BeastManager.Instance.BeastActive && !CultistManager.Instance.CultistActive && !VoodooManager.Instance.VoodooActive)
                             {
                                 // If the movement animation cannot start right now, the timer is
                                 // re-armed for one second. CurseDormant stays set, so the
@@ -166,7 +166,7 @@ namespace LycansNewRoles
                             // detransformation under the same game conditions. The timer and flag
                             // are cleared in every case, so an unmet condition cancels the revert
                             // instead of retrying it.
-                            if (Runner.IsServer && GameManager.State.Current == GameState.EGameState.Playing && !BeastManager.Instance.BeastActive && !CultistManager.Instance.CultistActive && !VoodooManager.Instance.VoodooActive)
+                            if (Runner.IsServer && GameManager.State.Current == GameState.EGameState.InGame && !BeastManager.Instance.BeastActive && !CultistManager.Instance.CultistActive && !VoodooManager.Instance.VoodooActive)
                             {
                                 playerController.IsWolf = false;
                                 GameManagerCustom.Instance.AddDetransformation();
@@ -492,7 +492,7 @@ namespace LycansNewRoles
                         BombDormant = false;
                         BombTimer = TickTimer.None;
                         var playerController = PlayerController;
-                        if (GameManager.State.Current == GameState.EGameState.Playing && !playerController.IsDead)
+                        if (GameManager.State.Current == GameState.EGameState.InGame && !playerController.IsDead)
                         {
                             ApplyEffectToPlayer(playerController, "LycansNewRoles.EffectBomb", playerController.Runner, 1f);
                         }

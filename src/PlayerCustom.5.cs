@@ -454,7 +454,7 @@ namespace LycansNewRoles
                     {
                         case PlayerNewPrimaryRole.Scientist:
                         case PlayerNewPrimaryRole.Beast:
-                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.Game || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
+                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
                             {
                                 AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
                             }
@@ -472,7 +472,7 @@ namespace LycansNewRoles
                         case PlayerPrimaryRolePower.Priest:
                         case PlayerPrimaryRolePower.Scout:
                         case PlayerPrimaryRolePower.Runemaster:
-                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.Game || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
+                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
                             {
                                 AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
                             }

@@ -343,7 +343,7 @@ public partial class PlayerCustom : NetworkBehaviour
                 player.UpdateDescriptionStatusIfNeeded();
                 if (player.SecondaryRoleFirstRemainingUses > 0)
                 {
-                    if (GameManager.LocalGameState == GameState.EGameState.Night || GameManager.LocalGameState == GameState.EGameState.Voting)
+                    if (GameManager.LocalGameState == GameState.EGameState.Night || GameManager.LocalGameState == GameState.EGameState.Meeting)
                     {
                         AudioManager.Play(
                             "PowerAvailable",
@@ -405,7 +405,7 @@ public partial class PlayerCustom : NetworkBehaviour
 
                 // When the pup flag clears during a live game (any state but Lobby, Init or Post),
                 // the viewer gets the NALES_UI_WOLF_PUP_CAN_TRANSFORM red center message.
-                if (!player.IsWolfPup && GameManager.LocalGameState != GameState.EGameState.Lobby && GameManager.LocalGameState != GameState.EGameState.Init && GameManager.LocalGameState != GameState.EGameState.Post)
+                if (!player.IsWolfPup && GameManager.LocalGameState != GameState.EGameState.Pregame && GameManager.LocalGameState != GameState.EGameState.Pregame && GameManager.LocalGameState != GameState.EGameState.End)
                 {
                     UIManager.ShowRedCenterMessage("NALES_UI_WOLF_PUP_CAN_TRANSFORM", 0.7f, 4f, null);
                 }

@@ -36,7 +36,7 @@ namespace LycansNewRoles
                     UpdateCanMoveAnimation();
 
                     // Only the teleporter branch also checks the Dying flag.
-                    if (GameManager.LocalGameState == GameState.EGameState.Playing && !localPlayer.IsDead && Dying == false)
+                    if (GameManager.LocalGameState == GameState.EGameState.InGame && !localPlayer.IsDead && Dying == false)
                     {
                         if (Runner.IsServer)
                         {
@@ -70,7 +70,7 @@ namespace LycansNewRoles
                     localPlayer.UpdateAnimation(Animator.StringToHash("Crouching"), false);
                     UpdateCanMoveAnimation();
 
-                    if (GameManager.LocalGameState == GameState.EGameState.Playing && !localPlayer.IsDead)
+                    if (GameManager.LocalGameState == GameState.EGameState.InGame && !localPlayer.IsDead)
                     {
                         // Only the peer that plays or observes this player sees the result. The
                         // use is still consumed on the server below.
@@ -131,7 +131,7 @@ namespace LycansNewRoles
                     localPlayer.MovementAction = 0;
                     UpdateCanMoveAnimation();
 
-                    if (GameManager.LocalGameState == GameState.EGameState.Playing && !localPlayer.IsDead)
+                    if (GameManager.LocalGameState == GameState.EGameState.InGame && !localPlayer.IsDead)
                     {
                         // A corpse can be scavenged only once. The flag is set on every peer that
                         // reaches this point, not only on the server.

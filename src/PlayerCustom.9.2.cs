@@ -307,7 +307,7 @@ namespace LycansNewRoles
                             }
                             break;
                         case PlayerSecondaryRole.BothTinkerer:
-                            if (GameManager.LocalGameState != GameState.EGameState.Play || customPlayer.SecondaryRoleUniqueInt == 0)
+                            if (GameManager.LocalGameState != GameState.EGameState.InGame || customPlayer.SecondaryRoleUniqueInt == 0)
                             {
                                 return;
                             }

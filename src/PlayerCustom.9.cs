@@ -97,7 +97,7 @@ namespace LycansNewRoles
                             {
                                 if (customPlayer.PrimaryRolePowerCooldownTimer.IsRunning)
                                     return;
-                                if (GameManager.LocalGameState == GameState.EGameState.Game && !player.IsDead && !player.IsWolf && !targetPlayer.IsWolf)
+                                if (GameManager.LocalGameState == GameState.EGameState.InGame && !player.IsDead && !player.IsWolf && !targetPlayer.IsWolf)
                                 {
                                     PlayerCustom targetCustomPlayer = PlayerCustomRegistry.GetPlayer(targetPlayer.Ref);
                                     targetCustomPlayer.BeastMark = true;
@@ -160,7 +160,7 @@ namespace LycansNewRoles
 
                                 break;
                             case PlayerNewPrimaryRole.Kidnapper:
-                                if (customPlayer.PrimaryRolePowerRemainingUses > 0 && customPlayer.PrimaryRoleTargetRef == PlayerRef.None && !targetPlayerCustom.Kidnapped && !player.IsWolf && !targetPlayer.IsDead && !targetPlayer.IsWolf && !targetPlayerCustom.Dying && GameManager.LocalGameState == GameState.EGameState.Game)
+                                if (customPlayer.PrimaryRolePowerRemainingUses > 0 && customPlayer.PrimaryRoleTargetRef == PlayerRef.None && !targetPlayerCustom.Kidnapped && !player.IsWolf && !targetPlayer.IsDead && !targetPlayer.IsWolf && !targetPlayerCustom.Dying && GameManager.LocalGameState == GameState.EGameState.InGame)
                                 {
                                     customPlayer.PrimaryRoleTargetRef = targetPlayer.Ref;
                                     customPlayer.PrimaryRoleActionTimer = TickTimer.CreateFromSeconds(runner, 3f);
@@ -353,7 +353,7 @@ namespace LycansNewRoles
 
                                 break;
                             case PlayerPrimaryRolePower.Angel:
-                                if (customPlayer.PrimaryRolePowerRemainingUses > 0 && GameManager.LocalGameState == GameState.EGameState.Game)
+                                if (customPlayer.PrimaryRolePowerRemainingUses > 0 && GameManager.LocalGameState == GameState.EGameState.InGame)
                                 {
                                     EffectManager effectManager = Traverse.Create(typeof(EffectManager)).Field("_instance").GetValue<EffectManager>();
                                     if (targetPlayer.Role != PlayerController.PlayerRole.Villager && targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.None && !targetPlayerCustom.AlreadyAngeledToday && !targetPlayerCustom.Dying && (targetPlayer.Hunger <= GameManager.Instance.MaxHunger * 0.25f || 

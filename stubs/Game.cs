@@ -1,5 +1,6 @@
 // Stand-in for the game's own classes (global namespace): called members only, with no game behind them.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Fusion;
@@ -38,8 +39,15 @@ public class GameState : NetworkBehaviour
 {
     public enum EGameState
     {
+        None,
         Pregame,
-        InGame
+        Starting,
+        InGame,
+        Night,
+        Meeting,
+        MeetingEnd,
+        End,
+        Paused
     }
 
     private StateMachine<EGameState> StateMachine = new StateMachine<EGameState>();
@@ -48,7 +56,12 @@ public class GameState : NetworkBehaviour
     {
     }
 
+    public EGameState Current => StateMachine.Current;
+
     public void ChangeState(EGameState next) => StateMachine.ChangeState(next);
+
+    /// <summary>Changes the state at once: the stand-in does not wait out the delay.</summary>
+    public void Server_DelaySetState(EGameState next, float delay) => ChangeState(next);
 }
 
 public class PlayerController : NetworkBehaviour
@@ -59,7 +72,11 @@ public class PlayerController : NetworkBehaviour
 
     [Networked] public Item Item { get; set; }
 
-    public override void Spawned() => PlayerRegistry.Add(this);
+    public override void Spawned()
+    {
+        LocalCameraHandler.PovPlayer = this;
+        PlayerRegistry.Add(this);
+    }
 
     public override void Despawned(NetworkRunner runner, bool hasState) => PlayerRegistry.Remove(this);
 
@@ -73,17 +90,137 @@ public class PlayerController : NetworkBehaviour
         Beast
     }
 
-    public enum MovementActionType
-    {
-        None,
-        Stop
-    }
+    public static PlayerController Local => PlayerRegistry.Players.FirstOrDefault(p => p.HasInputAuthority);
+
+    [Networked] public PlayerRole Role { get; set; } = PlayerRole.Villager;
+    [Networked] public NetworkBool IsWolf { get; set; }
+    [Networked] public NetworkBool IsDead { get; set; }
+    [Networked] public NetworkBool IsDeadChannel { get; set; }
+    [Networked] public NetworkBool IsGunLoaded { get; set; }
+    [Networked] public NetworkBool IsAiming { get; set; }
+    [Networked] public NetworkBool IsZooming { get; set; }
+    [Networked] public NetworkBool IsClimbing { get; set; }
+    [Networked] public NetworkBool IsTalking { get; set; }
+    [Networked] public NetworkBool IsTrapped { get; set; }
+    [Networked] public NetworkBool TransformedNight { get; set; }
+    [Networked] public NetworkBool CanMove { get; set; } = true;
+    [Networked] public NetworkBool CanMoveAnimation { get; set; } = true;
+    [Networked] public float Hunger { get; set; } = 100f;
+    [Networked] public int IdVoted { get; set; } = -1;
+    [Networked] public PlayerRef Killer { get; set; }
+    [Networked] public Effect.ActionType MovementAction { get; set; }
+    [Networked] public NetworkPlayerData PlayerData { get; set; }
+    public int Index => Ref.PlayerId;
+    public LocalCameraHandler LocalCameraHandler { get; } = new LocalCameraHandler();
+    public CharacterMovementHandler CharacterMovementHandler { get; } = new CharacterMovementHandler();
+    public GameObject hats = new GameObject("hats");
+    public GameObject hatsContainer = new GameObject("hatsContainer");
+    private Transform villagerHandLeft = new GameObject("handLeft").transform;
+    private Transform villagerHandRight = new GameObject("handRight").transform;
+    private Transform villagerItem = new GameObject("item").transform;
+
+    public Transform FindVillagerHandLeft() => villagerHandLeft;
+    public Transform FindVillagerHandRight() => villagerHandRight;
+    public Transform FindVillagerItem() => villagerItem;
+
+    public bool IsStarving() => Hunger <= 0f;
+
+    public void Feed(int amount) => Hunger = Mathf.Min(GameManager.Instance.MaxHunger, Hunger + amount);
 
     public bool CheckDoorRayCast() => true;
+
+    [Rpc(RpcSources.All, RpcTargets.All)]
+    public void Rpc_Kill(PlayerRef killer)
+    {
+        Killer = killer;
+        IsDead = true;
+    }
+
+    public void EnableInteractCollider(bool enabled)
+    {
+    }
+
+    public void EnablePlayerHitBox(bool enabled)
+    {
+    }
+
+    public void ShowThirdPersonModels(bool visible)
+    {
+    }
+
+    public void UpdateAnimation(int hash, bool value)
+    {
+    }
+
+    public void UpdateCameraAnchorOffset()
+    {
+    }
+
+    public void UpdateIsMoving(bool moving)
+    {
+    }
+
+    public void UpdateModel(bool wolf)
+    {
+    }
+
+    public IEnumerator WaitAndResetAttackAnimation()
+    {
+        yield break;
+    }
 }
 
 public class GameManager : NetworkBehaviour
 {
+    public static GameManager Instance { get; private set; }
+    public static GameState State { get; private set; }
+    public static GameState.EGameState LocalGameState => State != null ? State.Current : GameState.EGameState.None;
+    public static LightingManager LightingManager { get; } = new LightingManager();
+    public GameUI gameUI;
+    public PreviewCamera previewCamera = new PreviewCamera();
+    public int MapID;
+    public float MaxHunger = 100f;
+    public float DayDuration = 120f;
+    public float NightDuration = 60f;
+    public float TransformationTime = 5f;
+    public float LootSpawnRate = 1f;
+    public int Score;
+    public bool ShowAlly = true;
+    public bool CanVote = true;
+    public bool IsFinished;
+
+    public override void Spawned()
+    {
+        Instance = this;
+        State = GetComponent<GameState>();
+        gameUI = gameUI ?? new GameObject("GameUI").AddComponent<GameUI>();
+    }
+
+    public void CheckForEndGame()
+    {
+    }
+
+    public void GiveAlchemistPotions()
+    {
+    }
+
+    public void LeaveGame()
+    {
+    }
+
+    [Rpc]
+    public static void Rpc_BroadcastFollowSound(NetworkRunner runner, string sound, Vector3 position, float range, float volume)
+    {
+    }
+
+    [Rpc]
+    public static void Rpc_DeletePlayer(NetworkRunner runner, PlayerRef player) => PlayerRegistry.GetPlayer(player)?.Runner.Despawn(PlayerRegistry.GetPlayer(player).Object);
+
+    [Rpc]
+    public static void Rpc_DisplayDeadPlayers(NetworkRunner runner)
+    {
+    }
+
     public void QuitGame()
     {
     }
@@ -92,7 +229,44 @@ public class GameManager : NetworkBehaviour
 
 public class GameUI : MonoBehaviour
 {
+    public static Color VillagerColor = new Color(0.4f, 0.8f, 1f);
+    public static Color WolfColor = new Color(0.9f, 0.2f, 0.2f);
+    public static Color HunterColor = new Color(1f, 0.6f, 0.1f);
+    public static Color AlchemistColor = new Color(0.6f, 0.3f, 0.9f);
+
     public void UpdateRole(PlayerController.PlayerRole playerRole)
+    {
+    }
+
+    public void UpdateSpectatedUsername(string username, PlayerController.PlayerRole role)
+    {
+    }
+
+    public void ShowWolvesRecap(bool show)
+    {
+    }
+
+    public void UpdateWolvesRecap(string recap)
+    {
+    }
+
+    public void StartFade(bool fadeIn)
+    {
+    }
+
+    public void UpdateAlly(string ally)
+    {
+    }
+
+    public void UpdateCursor(bool visible)
+    {
+    }
+
+    public void UpdateDeadPlayer(PlayerRef player)
+    {
+    }
+
+    public void UpdateTransitionText(string key, Color color, params object[] arguments)
     {
     }
 
@@ -114,7 +288,8 @@ public class Effect : NetworkBehaviour
 
     public enum ActionType
     {
-        None
+        None,
+        Stop
     }
 
     [SerializeField] private float duration = 10f;
@@ -179,6 +354,52 @@ public class Teleporter : NetworkBehaviour
 
 public struct NetworkTeleportData
 {
+    public Vector3 Position;
+    public Quaternion Rotation;
+    public bool ResetLook;
+
+    public NetworkTeleportData(Vector3 position, Quaternion rotation, bool resetLook)
+    {
+        Position = position;
+        Rotation = rotation;
+        ResetLook = resetLook;
+    }
+
+    public static NetworkTeleportData None => default;
+
+    public bool IsNone => Equals(None);
+}
+
+public class LocalCameraHandler
+{
+    public PlayerController PovPlayer;
+    public Camera LocalCamera = new GameObject("Camera").AddComponent<Camera>();
+}
+
+public class CharacterMovementHandler
+{
+    public NetworkTeleportData TeleportData;
+}
+
+public struct NetworkPlayerData
+{
+    public string Username;
+    public string ID;
+}
+
+public class LightingManager
+{
+    public bool IsNight;
+    public bool IsTransition;
+
+    public void UpdateWolfEffect(float amount)
+    {
+    }
+}
+
+public class PreviewCamera
+{
+    public bool IsPreviewCameraActive;
 }
 
 public class Trap : NetworkBehaviour
@@ -256,6 +477,16 @@ public static class PlayerRegistry
     public static int Count => players.Count;
 
     public static PlayerController GetPlayer(PlayerRef player) => players.FirstOrDefault(p => p.Ref == player);
+
+    public static bool HasPlayer(PlayerRef player) => players.Any(p => p.Ref == player);
+
+    public static void ForEach(Action<PlayerController> action) => players.ToList().ForEach(action);
+
+    public static bool Any(Func<PlayerController, bool> predicate) => players.Any(predicate);
+
+    public static int CountWhere(Func<PlayerController, bool> predicate) => players.Count(predicate);
+
+    public static IEnumerable<PlayerController> Where(Func<PlayerController, bool> predicate) => players.Where(predicate).ToList();
 
     internal static void Add(PlayerController player) => players.Add(player);
 

@@ -5,5 +5,10 @@ namespace TMPro
 {
     public class TextMeshProUGUI : MonoBehaviour
     {
+        public string text { get; set; } = "";
+
+        public Color color { get; set; } = Color.white;
+
+        public bool richText { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the UnityEngine runtime: objects, components and math types, with no engine, renderer or physics behind them.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -78,6 +79,8 @@ namespace UnityEngine
         public Transform transform { get; private set; }
 
         public bool activeSelf { get; internal set; } = true;
+
+        public int layer { get; set; }
 
         public bool activeInHierarchy => activeSelf;
 
@@ -179,6 +182,19 @@ namespace UnityEngine
         }
 
         public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
+
+        public int childCount => children.Count;
+
+        public Transform GetChild(int index) => children[index];
+
+        public void Rotate(float x, float y, float z) => rotation = rotation * Quaternion.Euler(x, y, z);
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion turn = Quaternion.Euler(axis.x * angle, axis.y * angle, axis.z * angle);
+            position = point + turn * (position - point);
+            rotation = turn * rotation;
+        }
     }
 
     public class Behaviour : Component
@@ -187,6 +203,49 @@ namespace UnityEngine
     }
 
     public class MonoBehaviour : Behaviour
+    {
+        /// <summary>Runs the routine to its end at once: the stand-in has no frame loop to spread it over.</summary>
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            while (routine != null && routine.MoveNext())
+            {
+            }
+            return new Coroutine();
+        }
+
+        public Coroutine StartCoroutine(string methodName) =>
+            StartCoroutine((IEnumerator)GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null));
+
+        public void StopCoroutine(string methodName)
+        {
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+        }
+    }
+
+    public class Coroutine
+    {
+    }
+
+    public class WaitForSeconds
+    {
+        public WaitForSeconds(float seconds)
+        {
+        }
+    }
+
+    public class Camera : Behaviour
+    {
+    }
+
+    public static class AudioListener
+    {
+        public static float volume { get; set; } = 1f;
+    }
+
+    public class Collider : Component
     {
     }
 
@@ -207,6 +266,14 @@ namespace UnityEngine
     }
 
     public class AudioClip : Object
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+    }
+
+    public class MeshRenderer : Renderer
     {
     }
 
@@ -287,6 +354,12 @@ namespace UnityEngine
             double cx = Math.Cos(ex * r), sx = Math.Sin(ex * r), cy = Math.Cos(ey * r), sy = Math.Sin(ey * r), cz = Math.Cos(ez * r), sz = Math.Sin(ez * r);
             return new Quaternion((float)(sx * cy * cz + cx * sy * sz), (float)(cx * sy * cz - sx * cy * sz), (float)(cx * cy * sz - sx * sy * cz), (float)(cx * cy * cz + sx * sy * sz));
         }
+
+        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+            a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
+            a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
+            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 
         public static Vector3 operator *(Quaternion q, Vector3 v)
         {
@@ -396,6 +469,14 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public static int StringToHash(string name) => name.GetHashCode();
+
+        public float speed { get; set; } = 1f;
+
+        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+
+        public void SetBool(int id, bool value)
+        {
+        }
     }
 }
 
@@ -420,6 +501,7 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        public Vector3 velocity { get; set; }
     }
 
     public class Light : Behaviour
@@ -428,6 +510,23 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
+        public struct MainModule
+        {
+            public float duration;
+            public Color startColor;
+        }
+
+        public MainModule main = new MainModule { duration = 1f, startColor = Color.white };
+
+        public bool isPlaying { get; private set; }
+
+        public void Play() => isPlaying = true;
+
+        public void Stop() => isPlaying = false;
+
+        public void Clear()
+        {
+        }
     }
 }
 
@@ -435,5 +534,8 @@ namespace UnityEngine.UI
 {
     public class Image : Behaviour
     {
+        public Color color { get; set; } = Color.white;
+
+        public Sprite sprite { get; set; }
     }
 }

@@ -50,7 +50,7 @@ public class MolotovActive : NetworkBehaviour
         }
         
         // Outside the Playing state the bottle is removed without spawning any fire.
-        if (GameManager.LocalGameState != GameState.EGameState.Playing)
+        if (GameManager.LocalGameState != GameState.EGameState.InGame)
         {
             if (HasStateAuthority)
             {

@@ -43,7 +43,7 @@ public class PurifierFire : NetworkBehaviour
 
     public override void FixedUpdateNetwork()
     {
-        if (GameManager.LocalGameState == GameState.EGameState.PostGame
+        if (GameManager.LocalGameState == GameState.EGameState.End
             || GameManager.LocalGameState == GameState.EGameState.Paused
             || GameManager.LocalGameState == GameState.EGameState.None)
         {
@@ -72,8 +72,8 @@ public class PurifierFire : NetworkBehaviour
             return;
         }
 
-        if (GameManager.LocalGameState != GameState.EGameState.TasksRunning
-            && GameManager.LocalGameState != GameState.EGameState.DayVoting)
+        if (GameManager.LocalGameState != GameState.EGameState.InGame
+            && GameManager.LocalGameState != GameState.EGameState.Meeting)
         {
 
             Runner.Despawn(GetComponent<NetworkObject>());
