@@ -68,7 +68,7 @@ namespace LycansNewRoles
                                     // The base role becomes Human1 before the Zombie role is
                                     // given. The target's power and secondary role are both
                                     // cleared.
-                                    playerAttacked.PlayerController.Role = PlayerController.PlayerRole.Human1;
+                                    playerAttacked.PlayerController.Role = PlayerController.PlayerRole.Villager;
                                     playerAttacked.GiveNewPrimaryRole(PlayerNewPrimaryRole.Zombie);
                                     playerAttacked.GivePrimaryRolePower(PlayerPrimaryRolePower.None);
                                     playerAttacked.GiveSecondaryRole(PlayerSecondaryRole.None);
@@ -101,7 +101,7 @@ namespace LycansNewRoles
 
                                 if (playerAttacked.Ref == PlayerController.Local.Ref)
                                 {
-                                    AudioManager.Play("VoodooRez", AudioManager.MixerTarget.GAME, 0.7f);
+                                    AudioManager.Play("VoodooRez", AudioManager.MixerTarget.Sfx, 0.7f);
                                     UIManager.ShowRedCenterMessage("ZENLERA_UI_ZOMBIE_NOTIFICATION");
                                 }
                             }
@@ -304,7 +304,7 @@ namespace LycansNewRoles
                                         target2Custom.GiveNewPrimaryRole(PlayerNewPrimaryRole.None);
                                         target2Custom.GivePrimaryRolePower(PlayerPrimaryRolePower.None);
 
-                                        target2.Role = PlayerController.PlayerRole.Wolf2;
+                                        target2.Role = PlayerController.PlayerRole.Wolf;
                                         target2.IsWolf = true;
 
                                         if (Runner.IsServer)
@@ -319,7 +319,7 @@ namespace LycansNewRoles
                                     // player.
                                     if (target2.HasInputAuthority)
                                     {
-                                        AudioManager.Play("WOLF", AudioManager.MixerTarget.GAME);
+                                        AudioManager.Play("WOLF", AudioManager.MixerTarget.Sfx);
                                     }
                                 }
 
@@ -711,7 +711,7 @@ namespace LycansNewRoles
                 // FinishSabotage completes a sabotage.
                 if (!target.QuickSabotaging && target.HasInputAuthority && !target.PlayerController.IsDead && !(target.NewPrimaryRole == PlayerNewPrimaryRole.VillageIdiot))
                 {
-                    AudioManager.Play("KILL_2", AudioManager.MixerTarget.GAME, 0.25f);
+                    AudioManager.Play("KILL_2", AudioManager.MixerTarget.Sfx, 0.25f);
                 }
 
                 if (target.QuickSabotaging)
@@ -741,7 +741,7 @@ namespace LycansNewRoles
                 var target = changed.Behaviour;
                 if (!target.SubtleSabotaging && target.HasInputAuthority && !target.PlayerController.IsDead && !(target.NewPrimaryRole == PlayerNewPrimaryRole.VillageIdiot))
                 {
-                    AudioManager.Play("KILL_2", AudioManager.MixerTarget.GAME, 0.25f);
+                    AudioManager.Play("KILL_2", AudioManager.MixerTarget.Sfx, 0.25f);
                 }
             }
             catch (Exception ex)

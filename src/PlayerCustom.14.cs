@@ -44,7 +44,7 @@ namespace LycansNewRoles
                             && targetPlayer.Dying == false && targetPlayer.NewPrimaryRole != PlayerNewPrimaryRole.Zombie)
                         {
                             GameManager.Rpc_BroadcastFollowSound(runner, "AngelHeal", targetPlayerController.transform.position, BalancingValues.WolfKillSoundRangeByMap(GameManager.Instance.MapID), 1f);
-                            Rpc_Effect_On_Player(runner, targetPlayerIndex, (int)Effect_On_Target.Heal);
+                            Rpc_Effect_On_Player(runner, targetPlayerIndex, (int)EffectOnPlayer.FlashScreenBlue);
                             targetPlayer.IncreaseHealth(GameManager.Instance.MaxHunger * 0.2f);
 
                             string effectString = BalancingValues.GhostBuffPossibleEffectsAndDuration.Keys.ToList().Grab(1).First();
@@ -105,8 +105,8 @@ namespace LycansNewRoles
                                 ApplyEffectToPlayer(targetPlayerController, "LycansNewRoles.EffectSpiritResistance", runner, 1f, 50f);
                             }
 
-                            Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)Effect_On_Target.Weaken);
-                            Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)Effect_On_Target.Effect_Applied);
+                            Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenRed);
+                            Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.SoundSuccess);
                             GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetPlayerController.transform.position, 10f, 0.5f);
 
                             float cooldown = GameManager.LocalGameState == GameState.EGameState.Night ? 40f : 25f;
@@ -249,7 +249,7 @@ namespace LycansNewRoles
 
                 if (exorcistPlayer.IsCurrentlyPlayedOrObserved)
                 {
-                    AudioManager.PlayPosition("Exorcism", playerController.transform.position, AudioManager.MixerTarget.SFX, 500f, 1f);
+                    AudioManager.PlayPosition("Exorcism", playerController.transform.position, AudioManager.MixerTarget.Sfx, 500f, 1f);
                 }
             }
             catch (Exception e)

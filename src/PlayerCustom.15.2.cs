@@ -26,7 +26,7 @@ namespace LycansNewRoles
                 {
                     if (custom.Reverting)
                     {
-                        AudioManager.Play("BELL", AudioManager.MixerTarget.SFX);
+                        AudioManager.Play("BELL", AudioManager.MixerTarget.Sfx);
                     }
                 }
 
@@ -388,7 +388,7 @@ namespace LycansNewRoles
                         custom.UpdatePlayersWithSpecificColor(new List<PlayerRef>() { custom.PrimaryRoleTargetRef });
                         if (custom.PrimaryRoleTargetRef != PlayerRef.None)
                         {
-                            AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
+                            AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                         }
                     }
                     else if (custom.NewPrimaryRole == PlayerNewPrimaryRole.Mercenary)
@@ -396,8 +396,8 @@ namespace LycansNewRoles
                         custom.UpdatePlayersWithSpecificColor(new List<PlayerRef>() { custom.PrimaryRoleTargetRef });
                         if (custom.PrimaryRoleTargetRef != PlayerRef.None)
                         {
-                            AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
-                            AudioManager.Play("RELOAD", AudioManager.MixerTarget.SFX, 0.35f);
+                            AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
+                            AudioManager.Play("RELOAD", AudioManager.MixerTarget.Sfx, 0.35f);
                         }
 
                         foreach (var targetPlayer in PlayerCustomRegistry.AllPlayers)
@@ -423,7 +423,7 @@ namespace LycansNewRoles
                             case PlayerPrimaryRolePower.Investigator:
                                 if (custom.PrimaryRoleTargetRef != PlayerRef.None)
                                 {
-                                    AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
+                                    AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                                 }
                                 break;
                             case PlayerPrimaryRolePower.Deceiver:
@@ -443,7 +443,7 @@ namespace LycansNewRoles
                 {
                     
                     UIManager.ShowRedCenterMessage("ZENLERA_UI_PREDATOR_TARGET_WARNING", 0.5f, 4f);
-                    AudioManager.Play("WOLF", AudioManager.MixerTarget.SFX);
+                    AudioManager.Play("WOLF", AudioManager.MixerTarget.Sfx);
                 }
             }
             catch (Exception ex)

@@ -623,7 +623,7 @@ namespace LycansNewRoles
         public IEnumerator WaitAndPlaySuccessShot(float waitTime)
         {
             yield return new WaitForSeconds(waitTime);
-            AudioManager.Play("SUCCESS_SHOT", AudioManager.MixerTarget.SFX, 1f, 1f);
+            AudioManager.Play("SUCCESS_SHOT", AudioManager.MixerTarget.Sfx, 1f, 1f);
         }
         /// <summary>
         /// Colour priority is the Beast colour while the beast is active and this player is the

@@ -220,7 +220,7 @@ public partial class PlayerCustom : NetworkBehaviour
     }
     
     public static void PlaySuccessSound() => 
-        AudioManager.Play("KILL_1", AudioManager.MixerTarget.SFX, 0.1f);
+        AudioManager.Play("KILL_1", AudioManager.MixerTarget.Sfx, 0.1f);
 
     /// <summary>
     /// Looks up the effect's prefab by name. An immune player skips only effects that can be

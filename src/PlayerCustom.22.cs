@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using TMPro;
 using UnityEngine;
+using static PlayerController;
 using static LycansNewRoles.GameManagerCustom;
 using Random = UnityEngine.Random;
 
@@ -391,7 +392,7 @@ namespace LycansNewRoles
                             recapLinesNumber++;
                         }
 
-                        AudioManager.Play(transitionTextKey, AudioManager.MixerTarget.sfx, 0.5F);
+                        AudioManager.Play(transitionTextKey, AudioManager.MixerTarget.Sfx, 0.5F);
 
                         // Traverse reads these private UI fields by name, so the strings must
                         // match the game UI's field names exactly. If a lookup fails, the

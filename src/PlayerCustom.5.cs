@@ -113,7 +113,7 @@ namespace LycansNewRoles
                         // Fusion runs the beforeSpawned callback before the object finishes
                         // spawning, so the potion's effect is set through Init before it is
                         // claimed.
-                        var spawnedItem = Runner.Spawn(prefab, Vector3.zero, Quaternion.identity, beforeSpawned: (runner, no) =>
+                        var spawnedItem = Runner.Spawn(prefab, Vector3.zero, Quaternion.identity, onBeforeSpawned: (runner, no) =>
                         {
                             no.GetComponent<Potion>().Init(localEffectIndex, EffectManager.GetEffectIndex(randomEffect));
                         });
@@ -456,7 +456,7 @@ namespace LycansNewRoles
                         case PlayerNewPrimaryRole.Beast:
                             if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
                             {
-                                AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
+                                AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                             }
                             break;
                     }
@@ -474,7 +474,7 @@ namespace LycansNewRoles
                         case PlayerPrimaryRolePower.Runemaster:
                             if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
                             {
-                                AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
+                                AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                             }
                             break;
                     }
@@ -485,7 +485,7 @@ namespace LycansNewRoles
                 {
                     if (playerCustom.PrimaryRolePower == PlayerPrimaryRolePower.Angel && playerCustom.PrimaryRolePowerRemainingUses > 0)
                     {
-                        AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.SFX, 0.35f);
+                        AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                     }
                 }
             }

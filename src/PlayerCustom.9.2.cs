@@ -282,8 +282,8 @@ namespace LycansNewRoles
                                     ItemCustom.DisableInventorScrap(customPlayerController.Item);
                                     customPlayerController.Item.DestroyItem();
                                 }
-                                Item newItem = ItemUtility.SpawnItem(scrollItem, Vector3.zero, Quaternion.identity, runner);
-                                newItem.Rpc_ClaimItem(customPlayerController.Ref);
+                                Item newScrollItem = ItemUtility.SpawnItem(scrollItem, Vector3.zero, Quaternion.identity, runner);
+                                newScrollItem.Rpc_ClaimItem(customPlayerController.Ref);
                                 customPlayer.TriggerSecondaryRolePowerCooldown(runner);
                             }
                             else

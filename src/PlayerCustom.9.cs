@@ -118,7 +118,7 @@ namespace LycansNewRoles
                                 }
                                 else if (!targetPlayer.IsDead && targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.Zombie && !targetPlayer.IsWolf && !targetPlayerCustom.Strengthened)
                                 {
-                                    ApplyEffectToPlayer(targetPlayerCustom.PlayerController, "LycansNewRoles.EffectStrengthened", runner, duration: 40f);
+                                    ApplyEffectToPlayer(targetPlayerCustom.PlayerController, "LycansNewRoles.EffectStrengthened", runner, specificBaseDuration: 40f);
                                     Rpc_Effect_On_Player(runner, targetPlayerCustom.Index, 3);
                                 }
                                 break;
@@ -127,7 +127,7 @@ namespace LycansNewRoles
                                     return;
                                 if (targetPlayer.IsWolf)
                                 {
-                                    ApplyEffectToPlayer(targetPlayer, "LycansNewRoles.EffectDowned", targetPlayer.Runner, duration: 6f);
+                                    ApplyEffectToPlayer(targetPlayer, "LycansNewRoles.EffectDowned", targetPlayer.Runner, specificBaseDuration: 6f);
                                     var dir = customPlayer.PlayerController.transform.forward.normalized;
                                     targetPlayer.GetComponent<KnockbackComponent>().Init(new Vector3(dir.x, 0, dir.z), 7f, 7f, 9);
                                     targetPlayerCustom.GrantResilience(18f);
@@ -369,7 +369,7 @@ namespace LycansNewRoles
                                         var effectList = new List<string>()
                                             {"LycansNewRoles.EffectNearsighted", "LycansNewRoles.EffectDeafness"};
                                         var effect = effectList.Grab(1).First();
-                                        ApplyEffectToPlayer(targetPlayer, effect, runner, duration: 12f);
+                                        ApplyEffectToPlayer(targetPlayer, effect, runner, specificBaseDuration: 12f);
                                         customPlayer.PrimaryRolePowerRemainingUses--;
                                         customPlayer.TriggerPrimaryRolePowerCooldown(targetPlayer.Runner);
                                     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Logging;
 using HarmonyLib;
@@ -12,6 +13,17 @@ namespace LycansNewRoles
     public class Plugin : BaseUnityPlugin
     {
         public new static ManualLogSource Logger;
+
+        /// <summary>The game settings the host chose for the mod's roles, gadgets and potions.</summary>
+        public static CustomConfig CustomConfig = new CustomConfig();
+
+        public static MinimapComponent Minimap;
+
+        public static List<Skin> Skins = new List<Skin> { new Skin() };
+
+        public static List<string> PetNames = new List<string> { "Pet" };
+
+        public static bool PlayerIllusionCreated;
 
         private void Awake()
         {

@@ -274,8 +274,12 @@ namespace Fusion
         }
 
         public NetworkObject Spawn(NetworkPrefabId prefabId, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null,
-            OnBeforeSpawned onBeforeSpawned = null) =>
+            OnBeforeSpawned onBeforeSpawned = null, object predictionKey = null, bool? returnObject = null, object flags = null) =>
             Spawn(GetPrefab(prefabId), position, rotation, inputAuthority, onBeforeSpawned);
+
+        public NetworkObject Spawn(GameObject prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null,
+            OnBeforeSpawned onBeforeSpawned = null) =>
+            Spawn(prefab.GetComponent<NetworkObject>(), position, rotation, inputAuthority, onBeforeSpawned);
 
         public T Spawn<T>(T prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null,
             OnBeforeSpawned onBeforeSpawned = null) where T : SimulationBehaviour =>

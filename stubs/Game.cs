@@ -102,6 +102,7 @@ public class PlayerController : NetworkBehaviour
     [Networked] public NetworkBool IsClimbing { get; set; }
     [Networked] public NetworkBool IsTalking { get; set; }
     [Networked] public NetworkBool IsTrapped { get; set; }
+    [Networked] public NetworkBool IsMoving { get; set; }
     [Networked] public NetworkBool TransformedNight { get; set; }
     [Networked] public NetworkBool CanMove { get; set; } = true;
     [Networked] public NetworkBool CanMoveAnimation { get; set; } = true;
@@ -112,7 +113,7 @@ public class PlayerController : NetworkBehaviour
     [Networked] public NetworkPlayerData PlayerData { get; set; }
     public int Index => Ref.PlayerId;
     public LocalCameraHandler LocalCameraHandler { get; } = new LocalCameraHandler();
-    public CharacterMovementHandler CharacterMovementHandler { get; } = new CharacterMovementHandler();
+    public CharacterMovementHandler CharacterMovementHandler => GetComponent<CharacterMovementHandler>() ?? gameObject.AddComponent<CharacterMovementHandler>();
     public GameObject hats = new GameObject("hats");
     public GameObject hatsContainer = new GameObject("hatsContainer");
     private Transform villagerHandLeft = new GameObject("handLeft").transform;
@@ -125,7 +126,7 @@ public class PlayerController : NetworkBehaviour
 
     public bool IsStarving() => Hunger <= 0f;
 
-    public void Feed(int amount) => Hunger = Mathf.Min(GameManager.Instance.MaxHunger, Hunger + amount);
+    public void Feed(float amount) => Hunger = Mathf.Min(GameManager.Instance.MaxHunger, Hunger + amount);
 
     public bool CheckDoorRayCast() => true;
 
@@ -148,7 +149,7 @@ public class PlayerController : NetworkBehaviour
     {
     }
 
-    public void UpdateAnimation(int hash, bool value)
+    public void UpdateAnimation(int hash, bool value = true)
     {
     }
 
@@ -209,7 +210,7 @@ public class GameManager : NetworkBehaviour
     }
 
     [Rpc]
-    public static void Rpc_BroadcastFollowSound(NetworkRunner runner, string sound, Vector3 position, float range, float volume)
+    public static void Rpc_BroadcastFollowSound(NetworkRunner runner, string sound, Vector3 position, float range = 20f, float volume = 1f)
     {
     }
 
@@ -320,6 +321,26 @@ public class PlayerEffectsManager : NetworkBehaviour
 {
     public List<NetworkId> ActiveEffects { get; } = new List<NetworkId>();
 
+    [Networked] public NetworkBool Audition { get; set; }
+    [Networked] public NetworkBool BonusSpeed { get; set; }
+    [Networked(OnChanged = nameof(GiantChanged))] public NetworkBool Giant { get; set; }
+    [Networked] public NetworkBool Glowing { get; set; }
+    [Networked(OnChanged = nameof(InvisibleChanged))] public NetworkBool Invisible { get; set; }
+    [Networked] public NetworkBool NightVision { get; set; }
+    [Networked] public NetworkBool Paranoia { get; set; }
+
+    private PlayerController _playerController => GetComponent<PlayerController>();
+
+    public static void GiantChanged(Changed<PlayerEffectsManager> changed)
+    {
+    }
+
+    public static void InvisibleChanged(Changed<PlayerEffectsManager> changed)
+    {
+    }
+
+    public void ClearEffects() => ActiveEffects.ToList().ForEach(RemoveEffect);
+
     public void ApplyEffect(Effect effect) => ActiveEffects.Add(effect.Object.Id);
 
     public IEnumerable<Effect> GetActiveEffects() =>
@@ -350,6 +371,8 @@ public class DraftManager : NetworkBehaviour
 
 public class Teleporter : NetworkBehaviour
 {
+    public int MapID;
+
 }
 
 public struct NetworkTeleportData
@@ -373,11 +396,15 @@ public struct NetworkTeleportData
 public class LocalCameraHandler
 {
     public PlayerController PovPlayer;
+
+    public void SwitchPov(PlayerController player) => PovPlayer = player;
     public Camera LocalCamera = new GameObject("Camera").AddComponent<Camera>();
 }
 
-public class CharacterMovementHandler
+public class CharacterMovementHandler : MonoBehaviour
 {
+    private NetworkCharacterControllerPrototypeCustom _networkCharacterControllerPrototypeCustom = new NetworkCharacterControllerPrototypeCustom();
+
     public NetworkTeleportData TeleportData;
 }
 
@@ -385,6 +412,8 @@ public struct NetworkPlayerData
 {
     public string Username;
     public string ID;
+
+    public bool IsValid => !string.IsNullOrEmpty(ID);
 }
 
 public class LightingManager
@@ -404,6 +433,16 @@ public class PreviewCamera
 
 public class Trap : NetworkBehaviour
 {
+    private Animator animator = new Animator();
+
+    [Networked] public PlayerRef Owner { get; set; }
+
+    [Networked] public NetworkBool Closed { get; set; }
+
+    public void Init(PlayerRef owner) => Owner = owner;
+
+    public bool TrapCanBeDisarmed() => !Closed;
+
 }
 
 /// <summary>An item a player holds: used by its owner, with a quantity and a delay between uses.</summary>
@@ -416,6 +455,39 @@ public class Item : NetworkBehaviour
     [Networked] public int ItemQuantity { get; set; } = 1;
 
     [Networked] public TickTimer ItemTimer { get; set; }
+
+    [Networked] public TickTimer TriggerTimer { get; set; }
+
+    [Networked] public TickTimer AnimationTimer { get; set; }
+
+    [SerializeField] private string translateKey;
+
+    public string ItemToTranslateKey() => translateKey ?? GetType().Name;
+
+    public Item SpawnItem(Vector3 position, Quaternion rotation, NetworkRunner runner) => runner.Spawn(this, position, rotation);
+
+    public void Cancel()
+    {
+        TriggerTimer = TickTimer.None;
+        AnimationTimer = TickTimer.None;
+        ItemCancelled();
+    }
+
+    /// <summary>Networked values live in the properties themselves here: nothing to copy.</summary>
+    public void CopyStateToBackingFields()
+    {
+    }
+
+    [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+    public void Rpc_ClaimItem(PlayerRef player)
+    {
+        PlayerController owner = PlayerRegistry.GetPlayer(player);
+        if (owner == null)
+            return;
+        Owner = player;
+        owner.Item = this;
+        ItemCollected();
+    }
 
     /// <summary>The owner uses the item: it fires when it can be used and is not cooling down.</summary>
     public void Use()
@@ -495,6 +567,17 @@ public static class PlayerRegistry
 
 public class TranslationManager
 {
+    public static TranslationManager Instance { get; } = new TranslationManager();
+
+    private readonly Dictionary<string, string> translations = new Dictionary<string, string>();
+
+    public void Add(string key, string text) => translations[key] = text;
+
+    /// <summary>The text of a key as the stats record it: the same text as shown.</summary>
+    public string GetTranslationForStats(string key) => GetTranslation(key);
+
+    /// <summary>The text of a key, or the key itself when it has none.</summary>
+    public string GetTranslation(string key) => key != null && translations.TryGetValue(key, out string text) ? text : key;
 }
 
 /// <summary>The game's tick timer, which also tells how far through its span it is.</summary>
@@ -514,4 +597,208 @@ public struct CustomTickTimer
 
     public float NormalizedValue(NetworkRunner runner) =>
         IsRunning ? Mathf.Clamp01((float)(runner.Tick - _start) / (_target - _start)) : 0f;
+}
+
+public static class AudioManager
+{
+    public enum MixerTarget
+    {
+        Sfx,
+        Foley
+    }
+
+    public static void Play(string sound, MixerTarget target = MixerTarget.Sfx, float volume = 1f, float pitch = 1f)
+    {
+    }
+
+    public static void PlayPosition(string sound, Vector3 position, MixerTarget target, float range, float volume)
+    {
+    }
+
+    public static void PlayAndFollow(string sound, Transform follow, MixerTarget target, float range, float volume)
+    {
+    }
+}
+
+/// <summary>The game's table of effect prefabs, indexed as the game registers them.</summary>
+public class EffectManager
+{
+    private static EffectManager _instance = new EffectManager();
+    private static readonly List<Effect> effects = new List<Effect>();
+
+    /// <summary>How far the wolves' music is heard from a wolf.</summary>
+    private float WolfMusicDistance(PlayerController wolf) => 30f;
+
+    public static void Register(Effect effect) => effects.Add(effect);
+
+    public static List<Effect> GetEffects() => effects.ToList();
+
+    public static Effect GetEffect(int index) => index >= 0 && index < effects.Count ? effects[index] : null;
+
+    public static int GetEffectIndex(Effect effect) => effects.IndexOf(effect);
+}
+
+public static class ColorAdjustmentManager
+{
+    public static void FlashScreen(Color color)
+    {
+    }
+
+    public static void UpdateColorAdjustment()
+    {
+    }
+}
+
+public static class ColorManager
+{
+    private static readonly Color[] colors = { Color.red, Color.blue, Color.green, Color.yellow, Color.cyan, Color.magenta, Color.white, Color.gray };
+
+    public static Color GetColor(int index) => colors[Math.Abs(index) % colors.Length];
+}
+
+public static class SkinPicker
+{
+    public static int SkinsLength = 8;
+}
+
+public class ExtraSettings
+{
+    public static ExtraSettings Instance { get; } = new ExtraSettings();
+
+    public bool DisableLivingVoicesWhenInDeadChannel;
+}
+
+public static class Managers
+{
+    public enum InputActionName
+    {
+        Ability1,
+        Ability2,
+        Ability2Hold
+    }
+}
+
+public class PlayerSoundEffect
+{
+    public enum EGamePlayerEffect
+    {
+        Break
+    }
+}
+
+public class Potion : Item
+{
+    [Networked] public int ColorIndex { get; set; }
+    [Networked] public int EffectIndex { get; set; }
+
+    public void Init(int colorIndex, int effectIndex)
+    {
+        ColorIndex = colorIndex;
+        EffectIndex = effectIndex;
+    }
+}
+
+public class SmokeItem : Item
+{
+}
+
+public class TrapItem : Item
+{
+}
+
+public class SpyglassItem : Item
+{
+}
+
+public class BulletItem : Item
+{
+}
+
+public class LockItem : Item
+{
+}
+
+public class Smoke : NetworkBehaviour
+{
+    [Networked] public TickTimer SmokeTimer { get; set; }
+
+    public void Init(Vector3 position) => transform.position = position;
+}
+
+public class Loot : NetworkBehaviour
+{
+    [Networked] public NetworkBool Available { get; set; } = true;
+}
+
+public class Door : NetworkBehaviour
+{
+    private Animator _animator = new Animator();
+
+    [Networked] public NetworkBool IsOpen { get; set; }
+    [Networked] public NetworkBool IsLocked { get; set; }
+    [Networked] public NetworkBool IsMoving { get; set; }
+
+    [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+    public void Rpc_Interact(PlayerRef player)
+    {
+        if (!IsLocked)
+            IsOpen = !IsOpen;
+    }
+}
+
+public class VoiceSpeaker : MonoBehaviour
+{
+    public float Pitch { get; private set; } = 1f;
+
+    public void UpdatePitch(float pitch) => Pitch = pitch;
+}
+
+public class PlayerDisplay : MonoBehaviour
+{
+}
+
+public class NetworkCharacterControllerPrototypeCustom : MonoBehaviour
+{
+    public float gravity = -20f;
+    public float maxSpeed = 6f;
+}
+
+public class FlatulenceEffect : Effect
+{
+}
+
+public class ParanoiaEffect : Effect
+{
+}
+
+public class GlowingEffect : Effect
+{
+}
+
+public class SpeedEffect : Effect
+{
+}
+
+public class InvisibilityEffect : Effect
+{
+}
+
+public class GiantEffect : Effect
+{
+}
+
+public class NightVision : Effect
+{
+}
+
+public class AuditionEffect : Effect
+{
+}
+
+public static class ItemUtility
+{
+    public static Item SpawnItem(Item prefab, Vector3 position, Quaternion rotation, NetworkRunner runner) =>
+        runner.Spawn(prefab, position, rotation);
+
+    public static string ItemToTranslateKey(Item item) => item.ItemToTranslateKey();
 }

@@ -24,6 +24,20 @@ namespace UnityEngine
             return (T)original.MemberwiseClone();
         }
 
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            T copy = Instantiate(original);
+            ((copy as GameObject)?.transform ?? (copy as Component)?.transform)?.SetParent(parent);
+            return copy;
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            T copy = Instantiate(original, position, rotation);
+            ((copy as GameObject)?.transform ?? (copy as Component)?.transform)?.SetParent(parent);
+            return copy;
+        }
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             T copy = Instantiate(original);
@@ -170,7 +184,11 @@ namespace UnityEngine
 
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Vector3 forward => rotation * new Vector3(0, 0, 1);
+        public Vector3 forward
+        {
+            get => rotation * new Vector3(0, 0, 1);
+            set => rotation = Quaternion.Euler(0, (float)(Math.Atan2(value.x, value.z) * 180 / Math.PI), 0);
+        }
 
         public Transform parent { get; private set; }
 
@@ -247,6 +265,7 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        public bool enabled { get; set; } = true;
     }
 
     public class Shader : Object
@@ -259,6 +278,16 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public Color color { get; set; } = Color.white;
+
+        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
+        public void SetColor(string name, Color value) => properties[name] = value;
+
+        public void SetFloat(string name, float value) => properties[name] = value;
+    }
+
+    public class Texture : Object
+    {
     }
 
     public class Sprite : Object
@@ -279,6 +308,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        public bool enabled { get; set; } = true;
+
         public Material material { get; set; } = new Material();
 
         public Material[] materials { get; set; } = new Material[0];

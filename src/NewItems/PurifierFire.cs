@@ -101,7 +101,7 @@ public class PurifierFire : NetworkBehaviour
                         }
                         PlayerCustom.ApplyEffectToPlayer(
                             player.PlayerController,
-                            EffectPurifierBurn.TranslateKey,
+                            GlobalManager.PurifierBurnEffectName,
                             Runner,
                             1f,
                             _burnDuration);
@@ -109,7 +109,7 @@ public class PurifierFire : NetworkBehaviour
                         {
                             PlayerCustom.ApplyEffectToPlayer(
                                 player.PlayerController,
-                                EffectConfused.TranslateKey,
+                                GlobalManager.ConfusedEffectName,
                                 Runner,
                                 1f,
                                 3f);

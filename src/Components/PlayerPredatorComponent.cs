@@ -1,0 +1,9 @@
+using Fusion;
+using UnityEngine;
+
+namespace LycansNewRoles
+{
+    public class PlayerPredatorComponent : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fusion;
+using LycansNewRoles.NewEffects;
+using LycansNewRoles.NewItems;
+using UnityEngine;
+
+namespace LycansNewRoles
+{
+    /// <summary>
+    /// The mod's network prefabs, each registered under the name the code asks for: every custom
+    /// effect under its CustomEffectName, every custom item under its PrefabName, and the mod's
+    /// other network objects under their GlobalManager names.
+    /// </summary>
+    public class NetworkObjectService
+    {
+        public static NetworkObjectService Instance { get; } = new NetworkObjectService();
+
+        private readonly Dictionary<string, NetworkPrefabId> ids = new Dictionary<string, NetworkPrefabId>();
+        private readonly Dictionary<NetworkPrefabId, NetworkObject> prefabs = new Dictionary<NetworkPrefabId, NetworkObject>();
+
+        private NetworkObjectService()
+        {
+            foreach (Type type in typeof(NetworkObjectService).Assembly.GetTypes().Where(t => !t.IsAbstract))
+            {
+                if (typeof(CustomEffect).IsAssignableFrom(type))
+                    Register(type, prefab => ((CustomEffect)prefab).CustomEffectName);
+                else if (typeof(CustomItem).IsAssignableFrom(type))
+                    Register(type, prefab => ((CustomItem)prefab).PrefabName);
+            }
+            Register(GlobalManager.PlayerCustomName, typeof(PlayerCustom));
+            Register(GlobalManager.GameManagerCustomName, typeof(GameManagerCustom));
+            Register(GlobalManager.BeastManagerName, typeof(BeastManager));
+            Register(GlobalManager.CultistManagerName, typeof(CultistManager));
+            Register(GlobalManager.VoodooManagerName, typeof(VoodooManager));
+            Register(GlobalManager.SabotageManagerName, typeof(SabotageManager));
+        }
+
+        /// <summary>Makes a prefab of one behaviour and registers it under a name.</summary>
+        public NetworkPrefabId Register(string name, Type behaviour)
+        {
+            var prefab = new GameObject(name);
+            prefab.SetActive(false);
+            NetworkObject networkObject = prefab.AddComponent<NetworkObject>();
+            prefab.AddComponent(behaviour);
+            NetworkPrefabId id = NetworkRunner.RegisterPrefab(networkObject);
+            ids[name] = id;
+            prefabs[id] = networkObject;
+            return id;
+        }
+
+        private void Register(Type behaviour, Func<Component, string> nameOf)
+        {
+            var probe = new GameObject();
+            string name = nameOf(probe.AddComponent(behaviour));
+            UnityEngine.Object.Destroy(probe);
+            Register(name, behaviour);
+        }
+
+        public NetworkPrefabId GetNetworkObject(string name) =>
+            ids.TryGetValue(name, out NetworkPrefabId id) ? id : throw new KeyNotFoundException("No network prefab named " + name);
+
+        public NetworkObject GetPrefabByPrefabId(NetworkPrefabId id) => prefabs[id];
+    }
+}

@@ -1,0 +1,10 @@
+namespace LycansNewRoles
+{
+    public class NewGameEvent
+    {
+        public enum Event
+        {
+            NaturalCycle
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LycansNewRoles.NewItems.Accessories
+{
+    public class AccessoryHorn : Accessory
+    {
+        public override string PrefabName => "LycansNewRoles.AccessoryHorns";
+    }
+}

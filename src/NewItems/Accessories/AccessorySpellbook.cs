@@ -1,0 +1,7 @@
+namespace LycansNewRoles.NewItems.Accessories
+{
+    public class AccessorySpellbook : Accessory
+    {
+        public override string PrefabName => "LycansNewRoles.AccessorySpellbook";
+    }
+}

@@ -1,0 +1,7 @@
+namespace LycansNewRoles.NewItems
+{
+    public class GrenadeItem : CustomItem
+    {
+        public override string PrefabName => "LycansNewRoles.ItemGrenade";
+    }
+}

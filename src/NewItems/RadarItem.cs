@@ -1,0 +1,7 @@
+namespace LycansNewRoles.NewItems
+{
+    public class RadarItem : CustomItem
+    {
+        public override string PrefabName => "LycansNewRoles.ItemRadar";
+    }
+}

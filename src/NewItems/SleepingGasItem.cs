@@ -1,0 +1,7 @@
+namespace LycansNewRoles.NewItems
+{
+    public class SleepingGasItem : CustomItem
+    {
+        public override string PrefabName => "LycansNewRoles.ItemSleepingGas";
+    }
+}
