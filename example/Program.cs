@@ -1,9 +1,12 @@
-// The host's part: BepInEx creates the plug-in on a game object and Unity sends it Awake.
+// The host's part: BepInEx creates the plug-in on a game object and Unity sends it Awake; the game
+// then opens a session, players join, roles are given and the simulation runs.
 using System;
 using System.Linq;
+using Fusion;
 using HarmonyLib;
 using LycansNewRoles;
 using UnityEngine;
+using static LycansNewRoles.PlayerCustom;
 
 new GameObject().AddComponent<Plugin>();
 
@@ -11,3 +14,23 @@ Console.WriteLine($"{PluginInfo.PLUGIN_NAME} {PluginInfo.PLUGIN_VERSION}");
 Console.WriteLine("Patched methods:");
 foreach (var method in Harmony.GetAllPatchedMethods().Where(m => Harmony.GetPatchInfo(m).Owners.Contains(PluginInfo.PLUGIN_GUID)))
     Console.WriteLine($"  {method.DeclaringType?.Name}.{method.Name}");
+
+var runner = new GameObject("Runner").AddComponent<NetworkRunner>();
+GameManager game = GameManager.StartGame(runner);
+string[] names = { "Alice", "Bob", "Carol", "Dave" };
+for (int i = 0; i < names.Length; i++)
+    game.SpawnPlayer(PlayerRef.FromIndex(i), names[i], "7656119800000000" + i);
+
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(1)).PlayerController.Role = PlayerController.PlayerRole.Wolf;
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(0)).GivePrimaryRolePower(PlayerPrimaryRolePower.Hunter);
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(2)).GiveNewPrimaryRole(PlayerNewPrimaryRole.Spy);
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(3)).GiveSecondaryRole(PlayerSecondaryRole.BothSprinter);
+GameManager.State.ChangeState(GameState.EGameState.InGame);
+runner.Step(60);
+
+Console.WriteLine($"Players after {runner.Tick} ticks:");
+foreach (PlayerCustom player in PlayerCustomRegistry.AllPlayers)
+{
+    RoleDescription role = UpdateRoleUtility.GetFullRoleDescription(player.PlayerController, player, false);
+    Console.WriteLine($"  {player.PlayerController.PlayerData.Username}: {role.Key} {GetPrimaryRolePowerString(player.PrimaryRolePower)} {GetSecondaryRoleString(player.SecondaryRole)} colour {ColorUtility.ToHtmlStringRGB(role.Color)}");
+}

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using BepInEx;
 using BepInEx.Logging;
 using HarmonyLib;
@@ -28,8 +30,36 @@ namespace LycansNewRoles
         private void Awake()
         {
             Logger = base.Logger;
+            LoadAssets();
             new Harmony(PluginInfo.PLUGIN_GUID).PatchAll();
             Logger.LogInfo($"Plugin {PluginInfo.PLUGIN_GUID} is loaded!");
+        }
+
+        /// <summary>
+        /// The mod's art (particle systems, colliders, minimap blips, shaders) comes from its asset
+        /// bundle, which is not part of this repository: each static prefab and shader that is still
+        /// unset gets a blank placeholder, a particle system for particle prefabs and the declaring
+        /// component for a component's own prefab.
+        /// </summary>
+        private static void LoadAssets()
+        {
+            foreach (FieldInfo field in typeof(Plugin).Assembly.GetTypes()
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public))
+                .Where(f => f.GetValue(null) == null))
+            {
+                if (field.FieldType == typeof(UnityEngine.Shader))
+                    field.SetValue(null, UnityEngine.Shader.Find(field.Name));
+                else if (field.FieldType == typeof(UnityEngine.GameObject) && field.Name.EndsWith("Prefab"))
+                {
+                    var prefab = new UnityEngine.GameObject(field.Name);
+                    if (field.Name.Contains("ParticleSystem"))
+                        prefab.AddComponent<UnityEngine.ParticleSystem>();
+                    else if (typeof(UnityEngine.MonoBehaviour).IsAssignableFrom(field.DeclaringType) && !typeof(Fusion.NetworkBehaviour).IsAssignableFrom(field.DeclaringType))
+                        prefab.AddComponent(field.DeclaringType);
+                    prefab.SetActive(false);
+                    field.SetValue(null, prefab);
+                }
+            }
         }
     }
 }

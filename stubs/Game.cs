@@ -4,7 +4,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Fusion;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Localization.Components;
 
 public class StateMachine<T>
 {
@@ -114,8 +116,8 @@ public class PlayerController : NetworkBehaviour
     public int Index => Ref.PlayerId;
     public LocalCameraHandler LocalCameraHandler { get; } = new LocalCameraHandler();
     public CharacterMovementHandler CharacterMovementHandler => GetComponent<CharacterMovementHandler>() ?? gameObject.AddComponent<CharacterMovementHandler>();
-    public GameObject hats = new GameObject("hats");
-    public GameObject hatsContainer = new GameObject("hatsContainer");
+    public GameObject hats { get; } = new GameObject("hats");
+    public GameObject hatsContainer { get; } = new GameObject("hatsContainer");
     private Transform villagerHandLeft = new GameObject("handLeft").transform;
     private Transform villagerHandRight = new GameObject("handRight").transform;
     private Transform villagerItem = new GameObject("item").transform;
@@ -190,6 +192,29 @@ public class GameManager : NetworkBehaviour
     public bool CanVote = true;
     public bool IsFinished;
 
+    /// <summary>Starts a game on the runner, as the game does when a session opens: its manager and its state.</summary>
+    public static GameManager StartGame(NetworkRunner runner)
+    {
+        var prefab = new GameObject("GameManager");
+        prefab.AddComponent<NetworkObject>();
+        prefab.AddComponent<GameState>();
+        prefab.AddComponent<GameManager>();
+        return runner.Spawn(prefab.GetComponent<NetworkObject>(), null, null, runner.LocalPlayer).GetComponent<GameManager>();
+    }
+
+    /// <summary>Spawns the character of a player who joins, as the game's player prefab holds it.</summary>
+    public PlayerController SpawnPlayer(PlayerRef player, string username, string id)
+    {
+        var prefab = new GameObject("Player");
+        prefab.AddComponent<NetworkObject>();
+        prefab.AddComponent<PlayerEffectsManager>();
+        prefab.AddComponent<CharacterMovementHandler>();
+        new GameObject("Voice").AddComponent<VoiceSpeaker>().transform.SetParent(prefab.transform);
+        prefab.AddComponent<PlayerController>();
+        return Runner.Spawn(prefab.GetComponent<NetworkObject>(), Vector3.zero, Quaternion.identity, player,
+            (_, no) => no.GetComponent<PlayerController>().PlayerData = new NetworkPlayerData { Username = username, ID = id }).GetComponent<PlayerController>();
+    }
+
     public override void Spawned()
     {
         Instance = this;
@@ -230,13 +255,28 @@ public class GameManager : NetworkBehaviour
 
 public class GameUI : MonoBehaviour
 {
+    private LocalizeStringEvent role;
+    private TextMeshProUGUI roleText;
+
+    private void Awake()
+    {
+        var roleObject = new GameObject("Role");
+        role = roleObject.AddComponent<LocalizeStringEvent>();
+        roleObject.AddComponent<TextMeshProUGUI>();
+        roleText = new GameObject("RoleText").AddComponent<TextMeshProUGUI>();
+    }
+
     public static Color VillagerColor = new Color(0.4f, 0.8f, 1f);
     public static Color WolfColor = new Color(0.9f, 0.2f, 0.2f);
     public static Color HunterColor = new Color(1f, 0.6f, 0.1f);
     public static Color AlchemistColor = new Color(0.6f, 0.3f, 0.9f);
 
+    /// <summary>The game's own role line: the side's key and colour.</summary>
     public void UpdateRole(PlayerController.PlayerRole playerRole)
     {
+        role.StringReference.SetReference("UI Text", "ROLE_" + playerRole.ToString().ToUpperInvariant());
+        role.RefreshString();
+        roleText.color = playerRole == PlayerController.PlayerRole.Wolf ? WolfColor : VillagerColor;
     }
 
     public void UpdateSpectatedUsername(string username, PlayerController.PlayerRole role)

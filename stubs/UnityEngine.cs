@@ -136,19 +136,28 @@ namespace UnityEngine
             return component != null;
         }
 
+        /// <summary>
+        /// Copies the object as Unity instantiates a prefab: new components (with their own field
+        /// initialisers) whose public and [SerializeField] fields take the original's values, then
+        /// the children, each component sent Awake.
+        /// </summary>
         internal GameObject Clone()
         {
-            var copy = new GameObject(name);
+            var copy = new GameObject(name) { layer = layer };
             copy.transform.position = transform.position;
             copy.transform.rotation = transform.rotation;
-            foreach (Component component in components)
+            copy.transform.localScale = transform.localScale;
+            foreach (Component component in components.Where(c => !(c is Transform)))
             {
-                var clone = component is Transform ? null : (Component)component.CloneComponent();
-                if (clone == null)
-                    continue;
-                clone.gameObject = copy;
-                copy.components.Add(clone);
+                var clone = (Component)Activator.CreateInstance(component.GetType());
+                for (Type type = component.GetType(); type != typeof(Component); type = type.BaseType)
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                                 .Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+                        field.SetValue(clone, field.GetValue(component));
+                copy.Attach(clone);
             }
+            foreach (Transform child in transform.children)
+                child.gameObject.Clone().transform.SetParent(copy.transform);
             return copy;
         }
     }
@@ -169,7 +178,6 @@ namespace UnityEngine
 
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
-        internal object CloneComponent() => MemberwiseClone();
     }
 
     public class Transform : Component

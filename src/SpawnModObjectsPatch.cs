@@ -1,0 +1,49 @@
+using System;
+using Fusion;
+using HarmonyLib;
+
+namespace LycansNewRoles
+{
+    /// <summary>
+    /// The host spawns the mod's managers with the game manager, and the mod's state of each player
+    /// (PlayerCustom) with the player, bound to the player's ref and index.
+    /// </summary>
+    [HarmonyPatch(typeof(GameManager), nameof(GameManager.Spawned))]
+    internal class SpawnModManagersPatch
+    {
+        private static void Postfix(GameManager __instance)
+        {
+            try
+            {
+                if (!__instance.Runner.IsServer)
+                    return;
+                foreach (string name in new[] { GlobalManager.GameManagerCustomName, GlobalManager.BeastManagerName, GlobalManager.CultistManagerName,
+                             GlobalManager.VoodooManagerName, GlobalManager.SabotageManagerName })
+                    __instance.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(name));
+            }
+            catch (Exception e)
+            {
+                Plugin.Logger.LogError("SpawnModManagersPatch error: " + e);
+            }
+        }
+    }
+
+    [HarmonyPatch(typeof(PlayerController), nameof(PlayerController.Spawned))]
+    internal class SpawnPlayerCustomPatch
+    {
+        private static void Postfix(PlayerController __instance)
+        {
+            try
+            {
+                if (!__instance.Runner.IsServer)
+                    return;
+                __instance.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.PlayerCustomName), null, null, __instance.Ref,
+                    (_, no) => no.GetComponent<PlayerCustom>().Server_Init(__instance.Ref, (byte)__instance.Ref.PlayerId));
+            }
+            catch (Exception e)
+            {
+                Plugin.Logger.LogError("SpawnPlayerCustomPatch error: " + e);
+            }
+        }
+    }
+}
