@@ -305,6 +305,13 @@ namespace Fusion
             Destroy(obj.gameObject);
         }
 
+        /// <summary>Ends the session: every spawned object is despawned.</summary>
+        public void Shutdown()
+        {
+            foreach (NetworkObject obj in objects.ToList())
+                Despawn(obj);
+        }
+
         public NetworkObject FindObject(NetworkId id) => objects.FirstOrDefault(o => o.Id == id);
 
         public bool TryFindObject(NetworkId id, out NetworkObject obj) => (obj = FindObject(id)) != null;

@@ -477,6 +477,10 @@ public class Trap : NetworkBehaviour
 
     [Networked] public PlayerRef Owner { get; set; }
 
+    private PlayerRef _TrappedPlayer;
+
+    [Networked] public PlayerRef TrappedPlayer { get => _TrappedPlayer; set => _TrappedPlayer = value; }
+
     [Networked] public NetworkBool Closed { get; set; }
 
     public void Init(PlayerRef owner) => Owner = owner;

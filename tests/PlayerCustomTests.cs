@@ -1,0 +1,111 @@
+using System.Linq;
+using Fusion;
+using UnityEngine;
+using Xunit;
+using static LycansNewRoles.PlayerCustom;
+
+namespace LycansNewRoles.Tests;
+
+public class PlayerCustomTests
+{
+    [Fact]
+    public void RoleStringsColoursAvailabilityAndDraftLists()
+    {
+        Assert.Equal("HOST", GetPrimaryRolePowerString(PlayerPrimaryRolePower.Host));
+        Assert.Equal("VILLAGE_IDIOT", GetNewPrimaryRoleString(PlayerNewPrimaryRole.VillageIdiot));
+        Assert.Equal(NewPrimaryRoleVoodooColor, GetNewPrimaryRoleColor(PlayerNewPrimaryRole.Zombie));
+        Assert.Equal(GameUI.HunterColor, GetPrimaryRolePowerColor(PlayerPrimaryRolePower.Hunter));
+        Assert.True(IsWolfPowerAvailableForTraitor(PlayerPrimaryRolePower.Tracker));
+        Assert.False(IsWolfPowerAvailableForTraitor(PlayerPrimaryRolePower.Necromancer));
+        Assert.False(IsWolfPowerAvailableForWolfPup(PlayerPrimaryRolePower.Necromancer));
+
+        var forTraitor = GetAvailableSecondaryRoles(DraftManager.DraftPlayerMainRole.Traitor, PlayerNewPrimaryRole.Traitor, PlayerPrimaryRolePower.None);
+        var forWolf = GetAvailableSecondaryRoles(DraftManager.DraftPlayerMainRole.WolfPup, PlayerNewPrimaryRole.None, PlayerPrimaryRolePower.None);
+        Assert.DoesNotContain(PlayerSecondaryRole.BothInfected, forTraitor);
+        Assert.DoesNotContain(PlayerSecondaryRole.Cannibal, forTraitor);
+        Assert.Contains(PlayerSecondaryRole.BothSprinter, forTraitor);
+        Assert.Contains(PlayerSecondaryRole.Cannibal, forWolf);
+        Assert.DoesNotContain(PlayerSecondaryRole.None, forWolf);
+    }
+
+    [Fact]
+    public void LoversAreToldApartBySide()
+    {
+        using var session = new Session(2);
+        session.Player(1).PlayerController.Role = PlayerController.PlayerRole.Wolf;
+        session.Player(0).GiveNewPrimaryRole(PlayerNewPrimaryRole.Lover);
+        session.Player(1).GiveNewPrimaryRole(PlayerNewPrimaryRole.Lover);
+
+        Assert.Equal("LOVER_VILLAGER", GetNewPrimaryRoleString(session.Player(0)));
+        Assert.Equal("LOVER_WOLF", GetNewPrimaryRoleString(session.Player(1)));
+    }
+
+    [Fact]
+    public void SpawnAndDespawnFillAndEmptyTheRegistry()
+    {
+        using (var session = new Session(3))
+        {
+            Assert.Equal(3, PlayerCustomRegistry.Count);
+            Assert.True(PlayerCustomRegistry.HasPlayerWithIndex(2));
+            Assert.Same(session.Player(2), PlayerCustomRegistry.GetPlayer(2));
+
+            session.Runner.Despawn(session.Player(2).Object);
+
+            Assert.Equal(2, PlayerCustomRegistry.Count);
+            Assert.False(PlayerCustomRegistry.HasPlayer(PlayerRef.FromIndex(2)));
+        }
+        Assert.Equal(0, PlayerCustomRegistry.Count);
+    }
+
+    [Fact]
+    public void PowerCooldownAndTrapDisarmExpireOnTicks()
+    {
+        using var session = new Session(2);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom deceiver = session.Player(0);
+        deceiver.GivePrimaryRolePower(PlayerPrimaryRolePower.Deceiver);
+        deceiver.TriggerPrimaryRolePowerCooldown(session.Runner);
+        var trapObject = new GameObject("Trap");
+        trapObject.AddComponent<NetworkObject>();
+        trapObject.AddComponent<Trap>();
+        Trap trap = session.Runner.Spawn(trapObject.GetComponent<NetworkObject>()).GetComponent<Trap>();
+
+        Rpc_Disarm_Trap(session.Runner, session.Player(1).Index, trap.Object.Id);
+        session.Runner.Step(2 * 60);
+        Assert.True(session.Player(1).TrapDisarmTimer.IsRunning);
+        Assert.True(deceiver.PrimaryRolePowerCooldownTimer.IsRunning);
+
+        session.Runner.Step(deceiver.PrimaryRolePowerCooldown.Value * 60);
+
+        Assert.False(session.Player(1).TrapDisarmTimer.IsRunning);
+        Assert.Equal(session.Player(1).Ref, trap.TrappedPlayer);
+        Assert.False(deceiver.PrimaryRolePowerCooldownTimer.IsRunning);
+    }
+
+    [Fact]
+    public void BeastMarksItsTargetThroughTheRpc()
+    {
+        using var session = new Session(3);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        session.Player(0).GiveNewPrimaryRole(PlayerNewPrimaryRole.Beast);
+
+        Rpc_Activate_Primary_Role_Power_With_Target(session.Runner, 0, 2);
+
+        Assert.True(session.Player(2).BeastMark);
+        Assert.False(session.Player(1).BeastMark);
+        Assert.True(session.Player(0).PrimaryRolePowerCooldownTimer.IsRunning);
+    }
+
+    [Fact]
+    public void ValidationRecordsTheClientVersionOnTheServer()
+    {
+        using var session = new Session(2);
+        Assert.Equal(0.372f, session.Player(0).ModVersion);
+        Assert.Null(session.Player(1).ModVersion);
+
+        Rpc_Set_Validation(session.Runner, 1, 0.5f);
+
+        Assert.Equal(0.5f, session.Player(1).ModVersion);
+        Assert.Equal(0.5f, UIManager.ModInstallationPanel.Players[session.Player(1).Ref]);
+    }
+}
