@@ -34,3 +34,18 @@ foreach (PlayerCustom player in PlayerCustomRegistry.AllPlayers)
     RoleDescription role = UpdateRoleUtility.GetFullRoleDescription(player.PlayerController, player, false);
     Console.WriteLine($"  {player.PlayerController.PlayerData.Username}: {role.Key} {GetPrimaryRolePowerString(player.PrimaryRolePower)} {GetSecondaryRoleString(player.SecondaryRole)} colour {ColorUtility.ToHtmlStringRGB(role.Color)}");
 }
+
+// The HUD of the local player (Alice): her role line, then as a possessed player, then kidnapped.
+PlayerCustom alice = PlayerCustom.Local;
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(2)).GiveNewPrimaryRole(PlayerNewPrimaryRole.Kidnapper);
+void ShowHud(string state)
+{
+    game.gameUI.UpdateRole(alice.PlayerController.Role);
+    Console.WriteLine($"HUD ({state}): {ShowRoleClass.TraverseRole.GetComponent<TMPro.TextMeshProUGUI>().text} | {ShowRoleClass.TraverseRoleText.text} colour {ColorUtility.ToHtmlStringRGB(ShowRoleClass.TraverseRoleText.color)}");
+}
+ShowHud("playing");
+alice.Possessed = true;
+ShowHud("possessed");
+alice.Possessed = false;
+alice.Kidnapped = true;
+ShowHud("kidnapped");

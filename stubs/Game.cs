@@ -219,7 +219,7 @@ public class GameManager : NetworkBehaviour
     {
         Instance = this;
         State = GetComponent<GameState>();
-        gameUI = gameUI ?? new GameObject("GameUI").AddComponent<GameUI>();
+        gameUI = gameUI ?? FindObjectOfType<GameUI>() ?? new GameObject("GameUI").AddComponent<GameUI>();
     }
 
     public void CheckForEndGame()

@@ -26,9 +26,19 @@ namespace UnityEngine.Localization.Components
     {
         public LocalizedString StringReference { get; set; } = new LocalizedString();
 
-        /// <summary>How many times the shown string was refreshed from its reference.</summary>
-        public int Refreshes { get; private set; }
-
-        public void RefreshString() => Refreshes++;
+        /// <summary>
+        /// Shows the referenced entry in the text component beside it. With no string tables here,
+        /// the entry's key is shown, followed by its arguments.
+        /// </summary>
+        public void RefreshString()
+        {
+            TMPro.TextMeshProUGUI text = GetComponent<TMPro.TextMeshProUGUI>();
+            if (text == null)
+                return;
+            IList<object> arguments = StringReference.Arguments;
+            text.text = arguments != null && arguments.Count > 0
+                ? $"{StringReference.TableEntryReference} ({string.Join(", ", arguments)})"
+                : StringReference.TableEntryReference;
+        }
     }
 }
