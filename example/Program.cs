@@ -49,3 +49,13 @@ ShowHud("possessed");
 alice.Possessed = false;
 alice.Kidnapped = true;
 ShowHud("kidnapped");
+
+// An effect on Dave: the downed effect for two seconds.
+PlayerCustom dave = PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(3));
+void ShowEffects(string when) =>
+    Console.WriteLine($"Dave {when}: downed {(bool)dave.Downed}, effects [{string.Join(", ", dave.PlayerController.PlayerEffectManager.GetActiveEffects().Select(e => e.GetType().Name))}]");
+ShowEffects("before");
+PlayerCustom.ApplyEffectToPlayer(dave.PlayerController, GlobalManager.DownedEffectName, runner, 1f, 2f);
+ShowEffects("after the effect");
+runner.Step(2 * 60);
+ShowEffects("two seconds later");

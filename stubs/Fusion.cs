@@ -356,7 +356,14 @@ namespace Fusion
                         continue;
                     object changed = Activator.CreateInstance(method.GetParameters()[0].ParameterType, true);
                     changed.GetType().GetProperty("Behaviour").SetValue(changed, behaviour);
-                    method.Invoke(null, new[] { changed });
+                    try
+                    {
+                        method.Invoke(null, new[] { changed });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogError(e.InnerException);
+                    }
                 }
             }
         }

@@ -74,10 +74,26 @@ public class PlayerController : NetworkBehaviour
 
     [Networked] public Item Item { get; set; }
 
+    private SkinnedMeshRenderer villagerMeshRenderer = new GameObject("VillagerMesh").AddComponent<SkinnedMeshRenderer>();
+    private SkinnedMeshRenderer wolfMeshRenderer = new GameObject("WolfMesh").AddComponent<SkinnedMeshRenderer>();
+    private Animator villagerAnimator = new Animator();
+    private Animator wolfAnimator = new Animator();
+    private ParticleSystem smokeParticleSystem = new GameObject("Smoke").AddComponent<ParticleSystem>();
+    private Light shotLight = new GameObject("ShotLight").AddComponent<Light>();
+
+    [Networked] private TickTimer WolfDelay { get; set; }
+
+    [Networked] private int HatIndex { get; set; }
+
+    private void UpdateCollider()
+    {
+    }
+
     public override void Spawned()
     {
         LocalCameraHandler.PovPlayer = this;
         PlayerRegistry.Add(this);
+        GameManager.Instance?.gameUI.AddPlayerDisplay(this);
     }
 
     public override void Despawned(NetworkRunner runner, bool hasState) => PlayerRegistry.Remove(this);
@@ -180,6 +196,11 @@ public class GameManager : NetworkBehaviour
     public static GameState.EGameState LocalGameState => State != null ? State.Current : GameState.EGameState.None;
     public static LightingManager LightingManager { get; } = new LightingManager();
     public GameUI gameUI;
+    [SerializeField] private Item[] spawnableItemPrefabs = new Item[0];
+    [SerializeField] private Potion potionPrefab;
+    [SerializeField] private BulletItem bulletPrefab;
+    [SerializeField] private Transform[] mapSpawns = new Transform[0];
+    private List<Effect> _potionEffects = new List<Effect>();
     public PreviewCamera previewCamera = new PreviewCamera();
     public int MapID;
     public float MaxHunger = 100f;
@@ -257,9 +278,21 @@ public class GameUI : MonoBehaviour
 {
     private LocalizeStringEvent role;
     private TextMeshProUGUI roleText;
+    private LocalizeStringEvent transition;
+    private TextMeshProUGUI transitionText;
+    private TextMeshProUGUI wolvesRecap;
+    private readonly Dictionary<PlayerRef, PlayerDisplay> _playerDisplays = new Dictionary<PlayerRef, PlayerDisplay>();
+
+    /// <summary>Adds the player to the list of players shown on screen.</summary>
+    public void AddPlayerDisplay(PlayerController player) =>
+        _playerDisplays[player.Ref] = new GameObject("PlayerDisplay").AddComponent<PlayerDisplay>();
 
     private void Awake()
     {
+        var transitionObject = new GameObject("Transition");
+        transition = transitionObject.AddComponent<LocalizeStringEvent>();
+        transitionText = transitionObject.AddComponent<TextMeshProUGUI>();
+        wolvesRecap = new GameObject("WolvesRecap").AddComponent<TextMeshProUGUI>();
         var roleObject = new GameObject("Role");
         role = roleObject.AddComponent<LocalizeStringEvent>();
         roleObject.AddComponent<TextMeshProUGUI>();
@@ -311,9 +344,9 @@ public class GameUI : MonoBehaviour
     {
     }
 
-    public void AddEffectDisplay(Effect effect)
-    {
-    }
+    public List<Effect> DisplayedEffects { get; } = new List<Effect>();
+
+    public void AddEffectDisplay(Effect effect) => DisplayedEffects.Add(effect);
 
 }
 
@@ -369,7 +402,12 @@ public class PlayerEffectsManager : NetworkBehaviour
     [Networked] public NetworkBool NightVision { get; set; }
     [Networked] public NetworkBool Paranoia { get; set; }
 
-    private PlayerController _playerController => GetComponent<PlayerController>();
+    private PlayerController _playerController;
+
+    public override void Spawned() => _playerController = GetComponent<PlayerController>();
+    private Transform villager = new GameObject("Villager").transform;
+    private Light glowingLight = new GameObject("GlowingLight").AddComponent<Light>();
+    private Transform wolf = new GameObject("Wolf").transform;
 
     public static void GiantChanged(Changed<PlayerEffectsManager> changed)
     {
@@ -494,7 +532,9 @@ public class Item : NetworkBehaviour
 {
     [SerializeField] private float resetDelay = 1f;
 
-    [Networked] public PlayerRef Owner { get; set; }
+    private PlayerRef _Owner;
+
+    [Networked] public PlayerRef Owner { get => _Owner; set => _Owner = value; }
 
     [Networked] public int ItemQuantity { get; set; } = 1;
 
@@ -744,10 +784,12 @@ public class Potion : Item
 
 public class SmokeItem : Item
 {
+    [SerializeField] private GameObject smokePrefab;
 }
 
 public class TrapItem : Item
 {
+    [SerializeField] private Trap trapPrefab;
 }
 
 public class SpyglassItem : Item
@@ -799,6 +841,10 @@ public class VoiceSpeaker : MonoBehaviour
 
 public class PlayerDisplay : MonoBehaviour
 {
+    private TextMeshProUGUI username = new GameObject("Username").AddComponent<TextMeshProUGUI>();
+    private UnityEngine.UI.Image deadIcon = new GameObject("DeadIcon").AddComponent<UnityEngine.UI.Image>();
+    private UnityEngine.UI.Image borderColor = new GameObject("Border").AddComponent<UnityEngine.UI.Image>();
+    private bool _isDead;
 }
 
 public class NetworkCharacterControllerPrototypeCustom : MonoBehaviour

@@ -1,0 +1,76 @@
+using System.Linq;
+using Fusion;
+using LycansNewRoles.NewEffects;
+using UnityEngine;
+using Xunit;
+
+namespace LycansNewRoles.Tests;
+
+public class EffectTests
+{
+    private static Effect[] Effects(PlayerCustom player) => player.PlayerController.PlayerEffectManager.GetActiveEffects().ToArray();
+
+    [Fact]
+    public void AnEffectIsAppliedTicksAndIsRemovedWhenItEnds()
+    {
+        using var session = new Session(2);
+        PlayerCustom target = session.Player(1);
+
+        PlayerCustom.ApplyEffectToPlayer(target.PlayerController, GlobalManager.DownedEffectName, session.Runner, 1f, 2f);
+        Assert.True(target.Downed);
+        Assert.IsType<DownedEffect>(Assert.Single(Effects(target)));
+
+        session.Runner.Step(2 * 60 - 1);
+        Assert.True(target.Downed);
+
+        session.Runner.Step();
+        Assert.False(target.Downed);
+        Assert.Empty(Effects(target));
+    }
+
+    [Fact]
+    public void ImmunityResilienceAndAShorterReapplyShapeTheEffect()
+    {
+        using var session = new Session(3);
+        PlayerCustom immune = session.Player(1), resilient = session.Player(2);
+        immune.Immune = true;
+        resilient.Resilience = true;
+
+        PlayerCustom.ApplyEffectToPlayer(immune.PlayerController, GlobalManager.DownedEffectName, session.Runner, 1f, 4f);
+        PlayerCustom.ApplyEffectToPlayer(immune.PlayerController, GlobalManager.PhasingEffectName, session.Runner, 1f, 4f);
+        Assert.False(immune.Downed);
+        Assert.True(immune.Phasing);
+
+        PlayerCustom.ApplyEffectToPlayer(resilient.PlayerController, GlobalManager.DownedEffectName, session.Runner, 1f, 4f);
+        PlayerCustom.ApplyEffectToPlayer(resilient.PlayerController, GlobalManager.DownedEffectName, session.Runner, 1f, 1f);
+        Assert.Single(Effects(resilient));
+        session.Runner.Step(2 * 60);
+        Assert.False(resilient.Downed);
+    }
+
+    [Fact]
+    public void ThePatchesChangeTheGameResults()
+    {
+        using var session = new Session(2);
+        PlayerCustom player = session.Player(1);
+        PlayerCustom.ApplyEffectToPlayer(player.PlayerController, GlobalManager.DownedEffectName, session.Runner, 1f, 5f);
+        Effect downed = Effects(player).Single();
+
+        Assert.Equal(Effect.EffectType.Negative, downed.GetEffectType());
+
+        session.Game.gameUI.AddEffectDisplay(downed);
+        Assert.Contains(downed, session.Game.gameUI.DisplayedEffects);
+
+        Assert.True(player.PlayerController.CheckDoorRayCast());
+        player.Tiny = true;
+        Assert.False(player.PlayerController.CheckDoorRayCast());
+
+        AudioListener.volume = 0f;
+        session.Game.QuitGame();
+        Assert.Equal(1f, AudioListener.volume);
+
+        player.PlayerController.PlayerEffectManager.Giant = true;
+        session.Runner.RaiseChanges();
+        Assert.Equal(new Vector3(8f, 8f, 8f), HarmonyLib.Traverse.Create(player.PlayerController.PlayerEffectManager).Field<Transform>("villager").Value.localScale);
+    }
+}
