@@ -59,3 +59,16 @@ PlayerCustom.ApplyEffectToPlayer(dave.PlayerController, GlobalManager.DownedEffe
 ShowEffects("after the effect");
 runner.Step(2 * 60);
 ShowEffects("two seconds later");
+
+// Alice throws a molotov; the fire it leaves burns whoever stands in it.
+var molotov = runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.ItemMolotovName)).GetComponent<Item>();
+molotov.Rpc_ClaimItem(alice.Ref);
+alice.PlayerController.Item.Use();
+runner.Step(60);
+var fire = UnityEngine.Object.FindObjectOfType<MolotovFire>();
+Console.WriteLine($"The molotov broke at {fire.transform.position}");
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(1)).PlayerController.transform.position = fire.transform.position + new Vector3(1, 0, 0);
+PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(2)).PlayerController.transform.position = fire.transform.position + new Vector3(6, 0, 0);
+runner.Step(60);
+foreach (PlayerCustom player in PlayerCustomRegistry.AllPlayers)
+    Console.WriteLine($"  {player.PlayerController.PlayerData.Username} at {Vector3.Distance(player.PlayerController.transform.position, fire.transform.position):F1} from the fire: burning {(bool)player.Burning}");

@@ -4,6 +4,7 @@ using System.Linq;
 using Fusion;
 using LycansNewRoles.NewEffects;
 using LycansNewRoles.NewItems;
+using LycansNewRoles.PowerObjects;
 using UnityEngine;
 
 namespace LycansNewRoles
@@ -35,19 +36,47 @@ namespace LycansNewRoles
             Register(GlobalManager.CultistManagerName, typeof(CultistManager));
             Register(GlobalManager.VoodooManagerName, typeof(VoodooManager));
             Register(GlobalManager.SabotageManagerName, typeof(SabotageManager));
+            Register(GlobalManager.ItemCustomName, typeof(ItemCustom));
+            Register(GlobalManager.LanternCustomName, typeof(LanternCustom));
+            Register(GlobalManager.DeceiverIllusionName, typeof(DeceiverIllusionComponent));
+            Register(GlobalManager.AstralSpiritName, typeof(PlayerAstralSpiritComponent));
+            Register(GlobalManager.SummonedSpiritName, typeof(PlayerSummonedSpiritComponent));
+            Register(GlobalManager.ExorcistDetectorName, typeof(ExorcistDetector));
+            Register(GlobalManager.MerchantCoinName, typeof(MerchantCoin));
+            Register(GlobalManager.ScoutRadarName, typeof(ScoutRadar));
+            Register(GlobalManager.InvestigatorHintName, typeof(InvestigatorHint));
+            Register(GlobalManager.DiscipleAnchorName, typeof(DiscipleAnchor), "DiscipleAnchorEffect");
+            Register(GlobalManager.MagicianBeaconName, typeof(MagicianBeacon));
+            Register(GlobalManager.CultistSkullName, typeof(CultistSkull));
+            Register(GlobalManager.HermitHideoutName, typeof(HermitHideout));
+            Register(GlobalManager.HostParasiteName, typeof(HostParasite));
+            Register(GlobalManager.RunemasterRuneName, typeof(RunemasterRune));
+            Register(GlobalManager.WolfIllusionName, typeof(WolfIllusion));
+            Register(GlobalManager.ItemGrenadeNameActive, typeof(GrenadeActive));
+            Register(GlobalManager.ItemSleepingGasNamePlaced, typeof(SleepingGasPlaced));
+            Register(GlobalManager.ItemMolotovNameActive, typeof(MolotovActive)).AddComponent<Rigidbody>();
+            Register(GlobalManager.ItemMolotovNameFire, typeof(MolotovFire));
+            Register(GlobalManager.ItemPurifierNameActive, typeof(PurifierActive));
+            Register(GlobalManager.ItemPurifierNameFire, typeof(PurifierFire), "Flames");
+            Register(GlobalManager.ItemRadarNameActive, typeof(RadarActive));
         }
 
-        /// <summary>Makes a prefab of one behaviour and registers it under a name.</summary>
-        public NetworkPrefabId Register(string name, Type behaviour)
+        /// <summary>
+        /// Makes a prefab of one behaviour, with the named child objects its art would hold (each
+        /// with a blank particle system), and registers it under a name.
+        /// </summary>
+        public GameObject Register(string name, Type behaviour, params string[] children)
         {
             var prefab = new GameObject(name);
             prefab.SetActive(false);
             NetworkObject networkObject = prefab.AddComponent<NetworkObject>();
+            foreach (string child in children)
+                new GameObject(child).AddComponent<ParticleSystem>().transform.SetParent(prefab.transform);
             prefab.AddComponent(behaviour);
             NetworkPrefabId id = NetworkRunner.RegisterPrefab(networkObject);
             ids[name] = id;
             prefabs[id] = networkObject;
-            return id;
+            return prefab;
         }
 
         private void Register(Type behaviour, Func<Component, string> nameOf)

@@ -80,13 +80,13 @@ namespace LycansNewRoles
                             else
                             {
                                 List<string> cursesToChooseFrom;
-                                if (GameManager.LocalGameState == GameState.EGameState.Night)
+                                if (GameManager.LocalGameState == GameState.EGameState.InGame)
                                     cursesToChooseFrom = new List<string> { "LycansNewRoles.EffectMute", "LycansNewRoles.EffectConfused", "Flatulences", "Paranoia" };
                                 else
                                     cursesToChooseFrom = new List<string> { "LycansNewRoles.EffectNearsighted", "LycansNewRoles.EffectDeafness", "LycansNewRoles.EffectMute", "Paranoia" };
 
                                 string curse = CollectionsUtil.Grab<string>(cursesToChooseFrom, 1).First();
-                                float cursesDuration = GameManager.LocalGameState == GameState.EGameState.Night ? 8f : 25f;
+                                float cursesDuration = GameManager.LocalGameState == GameState.EGameState.InGame ? 8f : 25f;
                                 switch (curse)
                                 {
                                     case "Paranoia":
@@ -109,7 +109,7 @@ namespace LycansNewRoles
                             Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.SoundSuccess);
                             GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetPlayerController.transform.position, 10f, 0.5f);
 
-                            float cooldown = GameManager.LocalGameState == GameState.EGameState.Night ? 40f : 25f;
+                            float cooldown = GameManager.LocalGameState == GameState.EGameState.InGame ? 40f : 25f;
                             player.SummonedSpirit.AttackCooldown = TickTimer.CreateFromSeconds(runner, cooldown);
                         }
                         break; 

@@ -448,13 +448,13 @@ namespace LycansNewRoles
                 {
                     playerCustom.UpdateDescriptionStatusIfNeeded();
                     // For the played or observed player, the cue plays only in the Game or
-                    // MeetingEnd states. Scientist and Beast are matched on the primary role, and
+                    // Night states. Scientist and Beast are matched on the primary role, and
                     // the list below on the role power.
                     switch (playerCustom.NewPrimaryRole)
                     {
                         case PlayerNewPrimaryRole.Scientist:
                         case PlayerNewPrimaryRole.Beast:
-                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
+                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.Night))
                             {
                                 AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                             }
@@ -472,7 +472,7 @@ namespace LycansNewRoles
                         case PlayerPrimaryRolePower.Priest:
                         case PlayerPrimaryRolePower.Scout:
                         case PlayerPrimaryRolePower.Runemaster:
-                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.MeetingEnd))
+                            if (playerCustom.PrimaryRolePowerRemainingUses > 0 && (GameManager.LocalGameState == GameState.EGameState.InGame || GameManager.LocalGameState == GameState.EGameState.Night))
                             {
                                 AudioManager.Play("PowerAvailable", AudioManager.MixerTarget.Sfx, 0.35f);
                             }

@@ -31,6 +31,7 @@ namespace LycansNewRoles
         {
             Logger = base.Logger;
             LoadAssets();
+            Minimap = gameObject.AddComponent<MinimapComponent>();
             new Harmony(PluginInfo.PLUGIN_GUID).PatchAll();
             Logger.LogInfo($"Plugin {PluginInfo.PLUGIN_GUID} is loaded!");
         }

@@ -321,13 +321,14 @@ namespace Fusion
 
         public IEnumerable<NetworkObject> Objects => objects.ToList();
 
-        /// <summary>Runs one simulation tick: FixedUpdateNetwork on every spawned behaviour, then the change callbacks.</summary>
+        /// <summary>Runs one simulation tick: FixedUpdateNetwork on every spawned behaviour, the physics, then the change callbacks.</summary>
         public void Step()
         {
             Simulation.Tick++;
             foreach (NetworkBehaviour behaviour in objects.ToList().SelectMany(o => o.Behaviours))
                 if (objects.Contains(behaviour.Object))
                     behaviour.FixedUpdateNetwork();
+            Physics.Simulate(DeltaTime);
             RaiseChanges();
         }
 

@@ -47,7 +47,6 @@ public class GameState : NetworkBehaviour
         InGame,
         Night,
         Meeting,
-        MeetingEnd,
         End,
         Paused
     }

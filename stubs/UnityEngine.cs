@@ -107,14 +107,17 @@ namespace UnityEngine
 
         public Component AddComponent(Type type) => Attach((Component)Activator.CreateInstance(type));
 
-        private Component Attach(Component component)
+        private Component Attach(Component component, bool awake = true)
         {
             component.gameObject = this;
             components.Add(component);
-            component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                ?.Invoke(component, null);
+            if (awake)
+                Awake(component);
             return component;
         }
+
+        private static void Awake(Component component) =>
+            component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
 
         internal void RemoveComponent(Component component) => components.Remove(component);
 
@@ -154,10 +157,12 @@ namespace UnityEngine
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                                  .Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
                         field.SetValue(clone, field.GetValue(component));
-                copy.Attach(clone);
+                copy.Attach(clone, false);
             }
             foreach (Transform child in transform.children)
                 child.gameObject.Clone().transform.SetParent(copy.transform);
+            foreach (Component component in copy.components.Where(c => !(c is Transform)).ToList())
+                Awake(component);
             return copy;
         }
     }
@@ -487,6 +492,19 @@ namespace UnityEngine
         public static float time { get; set; }
     }
 
+    /// <summary>The engine's frame loop: one frame sends Update to every enabled behaviour of the active objects.</summary>
+    public static class PlayerLoop
+    {
+        public static void RunFrame(float deltaTime)
+        {
+            Time.deltaTime = deltaTime;
+            Time.time += deltaTime;
+            foreach (Behaviour behaviour in Object.FindObjectsOfType<Behaviour>().Where(b => b.enabled))
+                behaviour.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)
+                    ?.Invoke(behaviour, null);
+        }
+    }
+
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
@@ -541,6 +559,36 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
+    }
+
+    /// <summary>
+    /// The physics stand-in: no colliders, only a flat ground at height 0. Each step moves every
+    /// rigidbody by its velocity under gravity; one that reaches the ground stops on it, and its
+    /// object receives OnCollisionEnter.
+    /// </summary>
+    public static class Physics
+    {
+        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+
+        public static void Simulate(float step)
+        {
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                body.velocity += gravity * step;
+                Vector3 position = body.transform.position + body.velocity * step;
+                if (position.y <= 0 && body.velocity.y < 0)
+                {
+                    body.transform.position = new Vector3(position.x, 0, position.z);
+                    body.velocity = Vector3.zero;
+                    var collision = new Collision();
+                    foreach (Component component in body.GetComponents<Component>())
+                        component.GetType().GetMethod("OnCollisionEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                            ?.Invoke(component, new object[] { collision });
+                }
+                else
+                    body.transform.position = position;
+            }
+        }
     }
 
     public class Light : Behaviour

@@ -73,7 +73,7 @@ namespace LycansNewRoles.PowerObjects
                 var gameState = GameManager.LocalGameState;
                 // The anchor survives only in states above None other than Day2; any other state
                 // removes it.
-                if (!(gameState > GameState.EGameState.None && gameState != GameState.EGameState.InGame))
+                if (!(gameState > GameState.EGameState.None && gameState != GameState.EGameState.End))
                 {
                     shouldBeDestroyed = true;
                 }
