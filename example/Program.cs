@@ -18,8 +18,9 @@ foreach (var method in Harmony.GetAllPatchedMethods().Where(m => Harmony.GetPatc
 var runner = new GameObject("Runner").AddComponent<NetworkRunner>();
 GameManager game = GameManager.StartGame(runner);
 string[] names = { "Alice", "Bob", "Carol", "Dave" };
+string[] ids = { "76561190000000001", "76561198000000011", "76561198000000012", "76561198000000013" };
 for (int i = 0; i < names.Length; i++)
-    game.SpawnPlayer(PlayerRef.FromIndex(i), names[i], "7656119800000000" + i);
+    game.SpawnPlayer(PlayerRef.FromIndex(i), names[i], ids[i]);
 
 PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(1)).PlayerController.Role = PlayerController.PlayerRole.Wolf;
 PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(0)).GivePrimaryRolePower(PlayerPrimaryRolePower.Hunter);
@@ -72,3 +73,13 @@ PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(2)).PlayerController.transfor
 runner.Step(60);
 foreach (PlayerCustom player in PlayerCustomRegistry.AllPlayers)
     Console.WriteLine($"  {player.PlayerController.PlayerData.Username} at {Vector3.Distance(player.PlayerController.transform.position, fire.transform.position):F1} from the fire: burning {(bool)player.Burning}");
+
+// The wolves win. Alice's ID is one of those the mod posts stats for: the session stats and the
+// tournament points go to the stats server, here a replacement on this machine.
+using (var statsServer = new StatsServer())
+{
+    Plugin.StatsServerAddress.Value = statsServer.Address;
+    PlayerCustom.Rpc_End_Game(runner, PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(1)).Index);
+    for (int i = 0; i < 2 && statsServer.Received.TryTake(out string body, TimeSpan.FromSeconds(5)); i++)
+        Console.WriteLine($"Stats server received: {body}");
+}

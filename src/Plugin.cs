@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
+using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 
@@ -27,9 +28,14 @@ namespace LycansNewRoles
 
         public static bool PlayerIllusionCreated;
 
+        /// <summary>Where the end-of-game stats and tournament points are posted.</summary>
+        public static ConfigEntry<string> StatsServerAddress;
+
         private void Awake()
         {
             Logger = base.Logger;
+            StatsServerAddress = Config.Bind("Stats", "ServerAddress", "https://stats-collector.example/",
+                "Address of the server the end-of-game stats and tournament points are posted to");
             LoadAssets();
             Minimap = gameObject.AddComponent<MinimapComponent>();
             new Harmony(PluginInfo.PLUGIN_GUID).PatchAll();
