@@ -60,7 +60,7 @@ namespace LycansNewRoles
                                     switch (customPlayer.SoloRoleObjectiveTarget)
                                     {
                                         case 0: //  Curse
-                                            if (targetPlayer.Role != PlayerController.PlayerRole.Villager)
+                                            if (targetPlayer.Role != PlayerController.PlayerRole.Wolf)
                                                 targetPlayerCustom.CurseDormant = true;
 
                                             customPlayer.PrimaryRolePowerRemainingUses--;
@@ -200,7 +200,7 @@ namespace LycansNewRoles
                             case PlayerPrimaryRolePower.Warlock:
                                 if (customPlayer.PrimaryRolePowerRemainingUses > 0 && !targetPlayer.IsWolf && !player.IsWolf)
                                 {
-                                    if (targetPlayer.Role != PlayerController.PlayerRole.Villager)
+                                    if (targetPlayer.Role != PlayerController.PlayerRole.Wolf)
                                         targetPlayerCustom.CurseDormant = true;
 
                                     customPlayer.PrimaryRolePowerRemainingUses--;
@@ -356,7 +356,7 @@ namespace LycansNewRoles
                                 if (customPlayer.PrimaryRolePowerRemainingUses > 0 && GameManager.LocalGameState == GameState.EGameState.InGame)
                                 {
                                     EffectManager effectManager = Traverse.Create(typeof(EffectManager)).Field("_instance").GetValue<EffectManager>();
-                                    if (targetPlayer.Role != PlayerController.PlayerRole.Villager && targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.None && !targetPlayerCustom.AlreadyAngeledToday && !targetPlayerCustom.Dying && (targetPlayer.Hunger <= GameManager.Instance.MaxHunger * 0.25f || 
+                                    if (targetPlayer.Role != PlayerController.PlayerRole.Wolf && targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.None && !targetPlayerCustom.AlreadyAngeledToday && !targetPlayerCustom.Dying && (targetPlayer.Hunger <= GameManager.Instance.MaxHunger * 0.25f || 
                                                                                                                                   PlayerCustomRegistry.Any(o => o.PlayerController.IsWolf && Vector3.Distance(targetPlayer.transform.position, o.PlayerController.transform.position) < Traverse.Create(effectManager).Method("WolfMusicDistance", new List<Type>{typeof(PlayerController)}.ToArray()).GetValue<float>(o.PlayerController))))
                                     {
                                         targetPlayer.Hunger = Mathf.Min(GameManager.Instance.MaxHunger, targetPlayer.Hunger + GameManager.Instance.MaxHunger * 0.2f);
@@ -364,7 +364,7 @@ namespace LycansNewRoles
                                         customPlayer.PrimaryRolePowerRemainingUses--;
                                         customPlayer.TriggerPrimaryRolePowerCooldown(targetPlayer.Runner);
                                     }
-                                    else if (targetPlayer.Role == PlayerController.PlayerRole.Villager && targetPlayer.IsWolf)
+                                    else if (targetPlayer.Role == PlayerController.PlayerRole.Wolf && targetPlayer.IsWolf)
                                     {
                                         var effectList = new List<string>()
                                             {"LycansNewRoles.EffectNearsighted", "LycansNewRoles.EffectDeafness"};
