@@ -27,7 +27,11 @@ PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(0)).GivePrimaryRolePower(Play
 PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(2)).GiveNewPrimaryRole(PlayerNewPrimaryRole.Spy);
 PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(3)).GiveSecondaryRole(PlayerSecondaryRole.BothSprinter);
 GameManager.State.ChangeState(GameState.EGameState.InGame);
-runner.Step(60);
+for (int frame = 0; frame < 60; frame++)
+{
+    runner.Step();
+    PlayerLoop.RunFrame(runner.DeltaTime);
+}
 
 Console.WriteLine($"Players after {runner.Tick} ticks:");
 foreach (PlayerCustom player in PlayerCustomRegistry.AllPlayers)
