@@ -29,7 +29,12 @@ namespace LycansNewRoles.Stats
             public string Timing;
         }
 
-        private static readonly string[] deathTypes = { "BY_WOLF", "BY_BEAST", "SHOT", "STARVATION", "VOTE", "BOMB", "SEER", "ASSASSIN" };
+        /// <summary>The death types the mod records, in the order their numbers are sent.</summary>
+        private static readonly string[] deathTypes =
+        {
+            "BY_WOLF", "BY_BEAST", "BY_ZOMBIE", "ASSASSIN", "BOMB", "CRUSHED", "MERCENARY_HUNT_KILL", "OTHER_AGENT", "SEER",
+            "SHERIF_MISTAKE", "SHERIF_SUCCESS", "SURVIVALIST_NOT_SAVED"
+        };
 
         [JsonIgnore] public PlayerRef PlayerRef;
         public string ID;
