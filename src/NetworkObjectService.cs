@@ -91,5 +91,17 @@ namespace LycansNewRoles
             ids.TryGetValue(name, out NetworkPrefabId id) ? id : throw new KeyNotFoundException("No network prefab named " + name);
 
         public NetworkObject GetPrefabByPrefabId(NetworkPrefabId id) => prefabs[id];
+
+        /// <summary>
+        /// Spawns a prefab at a random teleporter of the current map that is not in the excluded
+        /// list, or where its creator stands when there is none.
+        /// </summary>
+        public T SpawnAtTeleporter<T>(NetworkRunner runner, string name, PlayerCustom creator, List<Teleporter> excluded) where T : NetworkBehaviour
+        {
+            List<Teleporter> teleporters = UnityEngine.Object.FindObjectsOfType<Teleporter>()
+                .Where(o => o.MapID == GameManager.Instance.MapID && !excluded.Contains(o)).ToList();
+            Vector3 position = teleporters.Count > 0 ? teleporters.Grab(1)[0].transform.position : creator.PlayerController.transform.position;
+            return runner.Spawn(GetNetworkObject(name), position, Quaternion.identity).GetComponent<T>();
+        }
     }
 }

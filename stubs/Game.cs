@@ -219,7 +219,9 @@ public class GameManager : NetworkBehaviour
         prefab.AddComponent<NetworkObject>();
         prefab.AddComponent<GameState>();
         prefab.AddComponent<GameManager>();
-        return runner.Spawn(prefab.GetComponent<NetworkObject>(), null, null, runner.LocalPlayer).GetComponent<GameManager>();
+        GameManager game = runner.Spawn(prefab.GetComponent<NetworkObject>(), null, null, runner.LocalPlayer).GetComponent<GameManager>();
+        Destroy(prefab);
+        return game;
     }
 
     /// <summary>Spawns the character of a player who joins, as the game's player prefab holds it.</summary>
@@ -231,8 +233,10 @@ public class GameManager : NetworkBehaviour
         prefab.AddComponent<CharacterMovementHandler>();
         new GameObject("Voice").AddComponent<VoiceSpeaker>().transform.SetParent(prefab.transform);
         prefab.AddComponent<PlayerController>();
-        return Runner.Spawn(prefab.GetComponent<NetworkObject>(), Vector3.zero, Quaternion.identity, player,
+        PlayerController spawned = Runner.Spawn(prefab.GetComponent<NetworkObject>(), Vector3.zero, Quaternion.identity, player,
             (_, no) => no.GetComponent<PlayerController>().PlayerData = new NetworkPlayerData { Username = username, ID = id }).GetComponent<PlayerController>();
+        Destroy(prefab);
+        return spawned;
     }
 
     public override void Spawned()

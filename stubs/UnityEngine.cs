@@ -57,6 +57,8 @@ namespace UnityEngine
                 go.destroyed = true;
                 go.activeSelf = false;
                 live.Remove(go);
+                foreach (Transform child in go.transform.children.ToList())
+                    Destroy(child.gameObject);
             }
             else if (obj is Component component)
                 component.gameObject?.RemoveComponent(component);
