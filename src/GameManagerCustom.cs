@@ -10,7 +10,7 @@ namespace LycansNewRoles
     {
         public static GameManagerCustom Instance { get; private set; }
 
-        /// <summary>The accessory prefabs that may be spawned, registered as the mod loads them.</summary>
+        /// <summary>The accessory prefabs that may be spawned, registered when the game manager spawns.</summary>
         public static List<Accessory> SpawnableAccessories = new List<Accessory>();
 
         public EventsManager EventsManager = new EventsManager();

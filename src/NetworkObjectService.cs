@@ -21,6 +21,9 @@ namespace LycansNewRoles
         private readonly Dictionary<string, NetworkPrefabId> ids = new Dictionary<string, NetworkPrefabId>();
         private readonly Dictionary<NetworkPrefabId, NetworkObject> prefabs = new Dictionary<NetworkPrefabId, NetworkObject>();
 
+        /// <summary>The prefabs of the mod's items and accessories.</summary>
+        public List<CustomItem> CustomItemPrefabs => prefabs.Values.Select(o => o.GetComponent<CustomItem>()).Where(o => o != null).ToList();
+
         private NetworkObjectService()
         {
             foreach (Type type in typeof(NetworkObjectService).Assembly.GetTypes().Where(t => !t.IsAbstract))

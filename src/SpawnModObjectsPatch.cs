@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Fusion;
 using HarmonyLib;
+using LycansNewRoles.NewItems;
+using LycansNewRoles.NewItems.Accessories;
 
 namespace LycansNewRoles
 {
     /// <summary>
-    /// The host spawns the mod's managers with the game manager, and the mod's state of each player
-    /// (PlayerCustom) with the player, bound to the player's ref and index.
+    /// The mod's items join the game's when the game manager spawns; the host spawns the mod's
+    /// managers with it, and the mod's state of each player (PlayerCustom) with the player, bound to
+    /// the player's ref and index.
     /// </summary>
     [HarmonyPatch(typeof(GameManager), nameof(GameManager.Spawned))]
     internal class SpawnModManagersPatch
@@ -15,6 +20,12 @@ namespace LycansNewRoles
         {
             try
             {
+                // The mod's gadgets join the game's spawnable items, and its accessories their own list.
+                Traverse<Item[]> spawnable = Traverse.Create(__instance).Field<Item[]>("spawnableItemPrefabs");
+                List<CustomItem> items = NetworkObjectService.Instance.CustomItemPrefabs;
+                spawnable.Value = spawnable.Value.Concat(items.Where(o => !(o is Accessory))).ToArray();
+                GameManagerCustom.SpawnableAccessories = items.OfType<Accessory>().ToList();
+
                 if (!__instance.Runner.IsServer)
                     return;
                 foreach (string name in new[] { GlobalManager.GameManagerCustomName, GlobalManager.BeastManagerName, GlobalManager.CultistManagerName,

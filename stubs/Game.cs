@@ -195,11 +195,20 @@ public class GameManager : NetworkBehaviour
     public static GameState.EGameState LocalGameState => State != null ? State.Current : GameState.EGameState.None;
     public static LightingManager LightingManager { get; } = new LightingManager();
     public GameUI gameUI;
-    [SerializeField] private Item[] spawnableItemPrefabs = new Item[0];
-    [SerializeField] private Potion potionPrefab;
-    [SerializeField] private BulletItem bulletPrefab;
+    [SerializeField] private Item[] spawnableItemPrefabs = { Prefab<LockItem>(), Prefab<TrapItem>(), Prefab<SmokeItem>(), Prefab<SpyglassItem>() };
+    [SerializeField] private Potion potionPrefab = Prefab<Potion>();
+    [SerializeField] private BulletItem bulletPrefab = Prefab<BulletItem>();
     [SerializeField] private Transform[] mapSpawns = new Transform[0];
-    private List<Effect> _potionEffects = new List<Effect>();
+    private List<Effect> _potionEffects = EffectManager.GetEffects();
+
+    /// <summary>A prefab of the game: an inactive network object holding the component.</summary>
+    private static T Prefab<T>() where T : Component, new()
+    {
+        var prefab = new GameObject(typeof(T).Name);
+        prefab.SetActive(false);
+        prefab.AddComponent<NetworkObject>();
+        return prefab.AddComponent<T>();
+    }
     public PreviewCamera previewCamera = new PreviewCamera();
     public int MapID;
     public float MaxHunger = 100f;
@@ -370,8 +379,8 @@ public class Effect : NetworkBehaviour
     }
 
     [SerializeField] private float duration = 10f;
-    [SerializeField] private string translateKey;
-    [SerializeField] private EffectType effectType = EffectType.Both;
+    [SerializeField] protected string translateKey;
+    [SerializeField] protected EffectType effectType = EffectType.Both;
     private PlayerRef _EffectPlayer;
     private CustomTickTimer _EffectTimer;
 
@@ -707,16 +716,26 @@ public static class AudioManager
     }
 }
 
-/// <summary>The game's table of effect prefabs, indexed as the game registers them.</summary>
+/// <summary>The game's table of its effect prefabs, the potions' effects among them.</summary>
 public class EffectManager
 {
     private static EffectManager _instance = new EffectManager();
-    private static readonly List<Effect> effects = new List<Effect>();
+    private static readonly List<Effect> effects = new[]
+        {
+            typeof(SpeedEffect), typeof(InvisibilityEffect), typeof(GiantEffect), typeof(NightVision), typeof(AuditionEffect),
+            typeof(FlatulenceEffect), typeof(ParanoiaEffect), typeof(GlowingEffect)
+        }
+        .Select(type =>
+        {
+            var prefab = new GameObject(type.Name);
+            prefab.SetActive(false);
+            prefab.AddComponent<NetworkObject>();
+            return (Effect)prefab.AddComponent(type);
+        })
+        .ToList();
 
     /// <summary>How far the wolves' music is heard from a wolf.</summary>
     private float WolfMusicDistance(PlayerController wolf) => 30f;
-
-    public static void Register(Effect effect) => effects.Add(effect);
 
     public static List<Effect> GetEffects() => effects.ToList();
 
@@ -858,34 +877,74 @@ public class NetworkCharacterControllerPrototypeCustom : MonoBehaviour
 
 public class FlatulenceEffect : Effect
 {
+    public FlatulenceEffect()
+    {
+        translateKey = "EFFECT_FLATULENCE";
+        effectType = EffectType.Negative;
+    }
 }
 
 public class ParanoiaEffect : Effect
 {
+    public ParanoiaEffect()
+    {
+        translateKey = "EFFECT_PARANOIA";
+        effectType = EffectType.Negative;
+    }
 }
 
 public class GlowingEffect : Effect
 {
+    public GlowingEffect()
+    {
+        translateKey = "EFFECT_GLOWING";
+        effectType = EffectType.Negative;
+    }
 }
 
 public class SpeedEffect : Effect
 {
+    public SpeedEffect()
+    {
+        translateKey = "EFFECT_SPEED";
+        effectType = EffectType.Positive;
+    }
 }
 
 public class InvisibilityEffect : Effect
 {
+    public InvisibilityEffect()
+    {
+        translateKey = "EFFECT_INVISIBILITY";
+        effectType = EffectType.Positive;
+    }
 }
 
 public class GiantEffect : Effect
 {
+    public GiantEffect()
+    {
+        translateKey = "EFFECT_GIANT";
+        effectType = EffectType.Positive;
+    }
 }
 
 public class NightVision : Effect
 {
+    public NightVision()
+    {
+        translateKey = "EFFECT_NIGHT_VISION";
+        effectType = EffectType.Positive;
+    }
 }
 
 public class AuditionEffect : Effect
 {
+    public AuditionEffect()
+    {
+        translateKey = "EFFECT_AUDITION";
+        effectType = EffectType.Positive;
+    }
 }
 
 public static class ItemUtility
