@@ -73,4 +73,22 @@ public class EffectTests
         session.Runner.RaiseChanges();
         Assert.Equal(new Vector3(8f, 8f, 8f), HarmonyLib.Traverse.Create(player.PlayerController.PlayerEffectManager).Field<Transform>("villager").Value.localScale);
     }
+
+    [Fact]
+    public void HubrisShortensPositiveEffectsUnlessTheEffectIgnoresModifiers()
+    {
+        using var session = new Session(2);
+        PlayerCustom proud = session.Player(1);
+        proud.Hubris = true;
+
+        PlayerCustom.ApplyEffectToPlayer(proud.PlayerController, GlobalManager.ResistanceEffectName, session.Runner, 1f, 10f);
+        PlayerCustom.ApplyEffectToPlayer(proud.PlayerController, GlobalManager.SneakyEffectName, session.Runner, 1f, 10f);
+        session.Runner.Step(445);
+        Assert.Equal(2, Effects(proud).Length);
+        session.Runner.Step(10);
+        Assert.IsType<SneakyEffect>(Assert.Single(Effects(proud)));
+
+        session.Runner.Step(150);
+        Assert.Empty(Effects(proud));
+    }
 }
