@@ -379,9 +379,20 @@ public class Effect : NetworkBehaviour
     }
 
     [SerializeField] private float duration = 10f;
-    [SerializeField] protected string translateKey;
-    [SerializeField] protected EffectType effectType = EffectType.Both;
+    [SerializeField] private string translateKey;
+    [SerializeField] private EffectType effectType = EffectType.Both;
     private PlayerRef _EffectPlayer;
+
+    public Effect()
+    {
+    }
+
+    /// <summary>A kind of effect of the game: its translation key and whether it helps or harms.</summary>
+    protected Effect(string translateKey, EffectType effectType)
+    {
+        this.translateKey = translateKey;
+        this.effectType = effectType;
+    }
     private CustomTickTimer _EffectTimer;
 
     [Networked] public PlayerRef EffectPlayer { get => _EffectPlayer; set => _EffectPlayer = value; }
@@ -877,73 +888,57 @@ public class NetworkCharacterControllerPrototypeCustom : MonoBehaviour
 
 public class FlatulenceEffect : Effect
 {
-    public FlatulenceEffect()
+    public FlatulenceEffect() : base("EFFECT_FLATULENCE", EffectType.Negative)
     {
-        translateKey = "EFFECT_FLATULENCE";
-        effectType = EffectType.Negative;
     }
 }
 
 public class ParanoiaEffect : Effect
 {
-    public ParanoiaEffect()
+    public ParanoiaEffect() : base("EFFECT_PARANOIA", EffectType.Negative)
     {
-        translateKey = "EFFECT_PARANOIA";
-        effectType = EffectType.Negative;
     }
 }
 
 public class GlowingEffect : Effect
 {
-    public GlowingEffect()
+    public GlowingEffect() : base("EFFECT_GLOWING", EffectType.Negative)
     {
-        translateKey = "EFFECT_GLOWING";
-        effectType = EffectType.Negative;
     }
 }
 
 public class SpeedEffect : Effect
 {
-    public SpeedEffect()
+    public SpeedEffect() : base("EFFECT_SPEED", EffectType.Positive)
     {
-        translateKey = "EFFECT_SPEED";
-        effectType = EffectType.Positive;
     }
 }
 
 public class InvisibilityEffect : Effect
 {
-    public InvisibilityEffect()
+    public InvisibilityEffect() : base("EFFECT_INVISIBILITY", EffectType.Positive)
     {
-        translateKey = "EFFECT_INVISIBILITY";
-        effectType = EffectType.Positive;
     }
 }
 
 public class GiantEffect : Effect
 {
-    public GiantEffect()
+    public GiantEffect() : base("EFFECT_GIANT", EffectType.Positive)
     {
-        translateKey = "EFFECT_GIANT";
-        effectType = EffectType.Positive;
     }
 }
 
 public class NightVision : Effect
 {
-    public NightVision()
+    public NightVision() : base("EFFECT_NIGHT_VISION", EffectType.Positive)
     {
-        translateKey = "EFFECT_NIGHT_VISION";
-        effectType = EffectType.Positive;
     }
 }
 
 public class AuditionEffect : Effect
 {
-    public AuditionEffect()
+    public AuditionEffect() : base("EFFECT_AUDITION", EffectType.Positive)
     {
-        translateKey = "EFFECT_AUDITION";
-        effectType = EffectType.Positive;
     }
 }
 
