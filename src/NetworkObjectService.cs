@@ -11,8 +11,8 @@ namespace LycansNewRoles
 {
     /// <summary>
     /// The mod's network prefabs, each registered under the name the code asks for: every custom
-    /// effect under its CustomEffectName, every custom item under its PrefabName, and the mod's
-    /// other network objects under their GlobalManager names.
+    /// effect under its CustomEffectName, every custom item under its PrefabName, each pet under its
+    /// name in Plugin.PetNames, and the mod's other network objects under their GlobalManager names.
     /// </summary>
     public class NetworkObjectService
     {
@@ -62,6 +62,9 @@ namespace LycansNewRoles
             Register(GlobalManager.ItemPurifierNameActive, typeof(PurifierActive));
             Register(GlobalManager.ItemPurifierNameFire, typeof(PurifierFire), "Flames");
             Register(GlobalManager.ItemRadarNameActive, typeof(RadarActive));
+            Register(GlobalManager.SpiritSpell, typeof(SelfDestroyingObjectComponent));
+            foreach (string pet in Plugin.PetNames)
+                Register(pet, typeof(PlayerPetComponent));
         }
 
         /// <summary>

@@ -68,6 +68,7 @@ namespace LycansNewRoles
                         _playerController.gameObject.AddComponent<PlayerSpotterLightComponent>();
                         // Component for drowned
                         _playerController.gameObject.AddComponent<PlayerDyingComponent>();
+                        _playerController.gameObject.AddComponent<PlayerPhasingComponent>();
 
                         // For local player component needed for end of game and voted light touches (heartbeat)
                         if (_playerController.Ref == PlayerController.Local.Ref)

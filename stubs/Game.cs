@@ -253,6 +253,14 @@ public class GameManager : NetworkBehaviour
         Instance = this;
         State = GetComponent<GameState>();
         gameUI = gameUI ?? FindObjectOfType<GameUI>() ?? new GameObject("GameUI").AddComponent<GameUI>();
+        // The map's teleporters, as each of the game's maps holds a few.
+        for (int i = 0; i < 4; i++)
+        {
+            var teleporter = new GameObject("Teleporter").AddComponent<Teleporter>();
+            teleporter.MapID = MapID;
+            teleporter.transform.position = new Vector3(i * 10 - 15, 0, 20);
+            teleporter.transform.SetParent(transform);
+        }
     }
 
     public void CheckForEndGame()

@@ -91,4 +91,55 @@ public class EffectTests
         session.Runner.Step(150);
         Assert.Empty(Effects(proud));
     }
+
+    [Fact]
+    public void AnExorcismExorcisesAndBlindsItsTargetAndGrantsItResilienceAndHalfAsMuchEndurance()
+    {
+        using var session = new Session(3);
+        PlayerCustom target = session.Player(2);
+
+        PlayerCustom.Rpc_Exorcism(session.Runner, 0, 2);
+        Assert.True(target.Exorcised && target.Blind && target.Resilience && target.Endurance);
+
+        session.Runner.Step(6 * 60);
+        Assert.False(target.Blind || target.Endurance);
+        Assert.True(target.Resilience);
+        session.Runner.Step(6 * 60);
+        Assert.False(target.Resilience);
+        Assert.True(target.Exorcised);
+        session.Runner.Step(3 * 60);
+        Assert.False(target.Exorcised);
+    }
+
+    [Fact]
+    public void AnAlreadyResilientPlayerIsGrantedHalfTheTime()
+    {
+        using var session = new Session(1);
+        PlayerCustom player = session.Player(0);
+        player.Resilience = true;
+
+        player.GrantResilience(10f);
+        session.Runner.Step(150);
+        Assert.False(player.Endurance);
+        Assert.True(player.Resilience);
+        session.Runner.Step(150);
+        Assert.False(player.Resilience);
+    }
+
+    [Fact]
+    public void APetrifyingMidasDispelsAndPetrifiesItsTargetAndLosesItsTouch()
+    {
+        using var session = new Session(3);
+        PlayerCustom midas = session.Player(0), target = session.Player(2);
+        PlayerCustom.ApplyEffectToPlayer(midas.PlayerController, GlobalManager.MidasEffectName, session.Runner, 1f, 20f);
+        PlayerCustom.ApplyEffectToPlayer(target.PlayerController, GlobalManager.DownedEffectName, session.Runner, 1f, 20f);
+
+        PlayerCustom.Rpc_Petrify(session.Runner, 0, 2);
+
+        Assert.True(target.Petrified);
+        Assert.False(target.Downed || midas.Midas);
+        Assert.IsType<PetrifiedEffect>(Assert.Single(Effects(target)));
+        session.Runner.Step(30 * 60);
+        Assert.False(target.Petrified);
+    }
 }

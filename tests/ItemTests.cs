@@ -114,8 +114,6 @@ public class ItemTests
     {
         using var session = new Session(2);
         GameManager.State.ChangeState(GameState.EGameState.InGame);
-        var teleporter = new GameObject("Teleporter").AddComponent<Teleporter>();
-        teleporter.transform.position = new Vector3(5, 0, 5);
         PlayerCustom sneak = session.Player(1);
         sneak.GivePrimaryRolePower(PlayerPrimaryRolePower.Sneak);
 
@@ -123,7 +121,7 @@ public class ItemTests
         session.Runner.Step();
         DiscipleAnchor anchor = Object.FindObjectsOfType<DiscipleAnchor>().Single();
         Assert.Equal(sneak.Ref, anchor.CreatorRef);
-        Assert.Equal(teleporter.transform.position, anchor.transform.position);
+        Assert.Contains(Object.FindObjectsOfType<Teleporter>(), t => t.transform.position == anchor.transform.position);
 
         sneak.PlayerController.IsDead = true;
         session.Runner.Step();
