@@ -93,7 +93,9 @@ namespace LycansNewRoles
             { PlayerSecondaryRole.BothMedium, 1f }, { PlayerSecondaryRole.BothAstral, 0.5f }, { PlayerSecondaryRole.BothScavenger, 0.5f },
             { PlayerSecondaryRole.BothActor, 0.5f }, { PlayerSecondaryRole.BothScribe, 1f }, { PlayerSecondaryRole.BothCarabineer, 1f },
             { PlayerSecondaryRole.BothForger, 1f }, { PlayerSecondaryRole.BothImitator, 1f }, { PlayerSecondaryRole.BothMerchant, 1f },
-            { PlayerSecondaryRole.BothTelepath, 0.5f }
+            { PlayerSecondaryRole.BothTelepath, 0.5f }, { PlayerSecondaryRole.BothAlcoholic, 0.5f }, { PlayerSecondaryRole.BothInfected, 0.5f },
+            { PlayerSecondaryRole.BothSprinter, 0.5f }, { PlayerSecondaryRole.BothGambler, 1f }, { PlayerSecondaryRole.BothEngineer, 1f },
+            { PlayerSecondaryRole.BothMetabolic, 1f }
         };
 
         private static readonly Dictionary<PlayerSecondaryRole, int> secondaryRoleCastTime = new Dictionary<PlayerSecondaryRole, int>
@@ -108,7 +110,22 @@ namespace LycansNewRoles
             { PlayerPrimaryRolePower.Survivalist, new PowerMaterialsInfo { RequiredMaterials = 100, StartingMaterialsPercentage = 0.25f, MaximumMaterialsPercentage = 1f } },
             { PlayerPrimaryRolePower.Inventor, new PowerMaterialsInfo { RequiredMaterials = 60, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
             { PlayerPrimaryRolePower.Alchemist, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
-            { PlayerPrimaryRolePower.Purifier, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } }
+            { PlayerPrimaryRolePower.Purifier, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Saboteur, new PowerMaterialsInfo { RequiredMaterials = 60, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Magician, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Hermit, new PowerMaterialsInfo { RequiredMaterials = 60, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Spotter, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Necromancer, new PowerMaterialsInfo { RequiredMaterials = 100, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Possessor, new PowerMaterialsInfo { RequiredMaterials = 100, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Host, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Bomber, new PowerMaterialsInfo { RequiredMaterials = 100, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Priest, new PowerMaterialsInfo { RequiredMaterials = 100, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Ritualist, new PowerMaterialsInfo { RequiredMaterials = 100, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Exorcist, new PowerMaterialsInfo { RequiredMaterials = 80, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            { PlayerPrimaryRolePower.Scout, new PowerMaterialsInfo { RequiredMaterials = 60, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 1f } },
+            // A shadow's materials come from kills near it (10000, up to the cap) and are spent by
+            // its invisibility: 2000 to start it, then 1500 a second.
+            { PlayerPrimaryRolePower.Shadow, new PowerMaterialsInfo { RequiredMaterials = 2000, StartingMaterialsPercentage = 0f, MaximumMaterialsPercentage = 5f } }
         };
 
         /// <summary>The cooldown of a power in seconds, a share of the cycle; null for a power without one.</summary>

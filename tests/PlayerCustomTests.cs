@@ -108,4 +108,36 @@ public class PlayerCustomTests
         Assert.Equal(0.5f, session.Player(1).ModVersion);
         Assert.Equal(0.5f, UIManager.ModInstallationPanel.Players[session.Player(1).Ref]);
     }
+
+    [Fact]
+    public void ASpotterSpendsItsMaterialsToSpot()
+    {
+        using var session = new Session(2);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom spotter = session.Player(1);
+        spotter.GivePrimaryRolePower(PlayerPrimaryRolePower.Spotter);
+        spotter.PrimaryRolePowerCurrentMaterials = spotter.PowerMaterialsInfo.RequiredMaterials + 5;
+
+        Rpc_Activate_Primary_Role_Power_Without_Target(session.Runner, 1);
+
+        Assert.True(spotter.Spotter);
+        Assert.Equal(5, spotter.PrimaryRolePowerCurrentMaterials);
+    }
+
+    [Fact]
+    public void AnInfectedVillagerWaitsOutItsCooldownForItsNextUse()
+    {
+        using var session = new Session(2);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom infected = session.Player(1);
+        infected.GiveSecondaryRole(PlayerSecondaryRole.BothInfected);
+
+        Rpc_Activate_Secondary_Role_Power_Without_Target(session.Runner, 1);
+        Assert.Equal(0, infected.SecondaryRoleFirstRemainingUses);
+        Assert.True(infected.SecondaryRolePowerCooldownTimer.IsRunning);
+
+        session.Runner.Step(infected.SecondaryRolePowerCooldown.Value * 60 + 1);
+        Assert.False(infected.SecondaryRolePowerCooldownTimer.IsRunning);
+        Assert.Equal(1, infected.SecondaryRoleFirstRemainingUses);
+    }
 }
