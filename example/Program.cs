@@ -65,7 +65,9 @@ ShowEffects("after the effect");
 runner.Step(2 * 60);
 ShowEffects("two seconds later");
 
-// Alice throws a molotov; the fire it leaves burns whoever stands in it.
+// Alice, standing at (40, 0, -20) and facing +x, throws a molotov; the fire it leaves burns whoever stands in it.
+alice.PlayerController.transform.position = new Vector3(40, 0, -20);
+alice.PlayerController.transform.forward = new Vector3(1, 0, 0);
 var molotov = runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.ItemMolotovName)).GetComponent<Item>();
 molotov.Rpc_ClaimItem(alice.Ref);
 alice.PlayerController.Item.Use();

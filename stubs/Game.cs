@@ -91,6 +91,7 @@ public class PlayerController : NetworkBehaviour
     public override void Spawned()
     {
         LocalCameraHandler.PovPlayer = this;
+        LocalCameraHandler.LocalCamera = gameObject.AddComponent<Camera>();
         PlayerRegistry.Add(this);
         GameManager.Instance?.gameUI.AddPlayerDisplay(this);
     }
@@ -507,7 +508,8 @@ public class LocalCameraHandler
     public PlayerController PovPlayer;
 
     public void SwitchPov(PlayerController player) => PovPlayer = player;
-    public Camera LocalCamera = new GameObject("Camera").AddComponent<Camera>();
+    /// <summary>The player's view, on the player's own object: it looks where the player faces.</summary>
+    public Camera LocalCamera;
 }
 
 public class CharacterMovementHandler : MonoBehaviour

@@ -23,13 +23,17 @@ public class ItemTests
         using var session = new Session(3);
         GameManager.State.ChangeState(GameState.EGameState.InGame);
         Spawn<Item>(session, GlobalManager.ItemMolotovName, Vector3.zero).Rpc_ClaimItem(session.Player(0).Ref);
+        Transform thrower = session.Player(0).PlayerController.transform;
+        thrower.position = new Vector3(40, 0, -20);
+        thrower.forward = new Vector3(1, 0, 0);
 
         session.Player(0).PlayerController.Item.Use();
         Assert.Null(session.Player(0).PlayerController.Item);
         session.Runner.Step(60);
         MolotovFire fire = Object.FindObjectOfType<MolotovFire>();
         Assert.Equal(0f, fire.transform.position.y);
-        Assert.True(fire.transform.position.z > 5f);
+        Assert.True(fire.transform.position.x > 45f);
+        Assert.Equal(-20f, fire.transform.position.z, 3);
 
         session.Player(1).PlayerController.transform.position = fire.transform.position + new Vector3(1.5f, 0, 0);
         session.Player(2).PlayerController.transform.position = fire.transform.position + new Vector3(2.5f, 0, 0);

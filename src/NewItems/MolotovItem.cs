@@ -52,7 +52,7 @@ namespace LycansNewRoles.NewItems
                             molotov.DestroyItem();
                         }
                         var obj = NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.ItemMolotovActive");
-                        Vector3 pos = new Vector3(player.transform.position.x + (player.transform.forward.x / 2), player.transform.position.y + 1, player.transform.position.z + (player.transform.forward.z / 2));
+                        Vector3 pos = new Vector3(player.PlayerController.transform.position.x + (player.PlayerController.transform.forward.x / 2), player.PlayerController.transform.position.y + 1, player.PlayerController.transform.position.z + (player.PlayerController.transform.forward.z / 2));
                         var networkObj = runner.Spawn(obj, pos, Quaternion.identity);
                         Vector3 direction = player.PlayerController.LocalCameraHandler.LocalCamera.transform.forward;
                         direction.y = Mathf.Min(1f, angleY + 0.1f);
