@@ -54,6 +54,15 @@ ShowHud("possessed");
 alice.Possessed = false;
 alice.Kidnapped = true;
 ShowHud("kidnapped");
+alice.Kidnapped = false;
+
+// Alice's role description, once she has used her secondary power: the seconds left on its cooldown.
+alice.GiveSecondaryRole(PlayerSecondaryRole.BothInfected);
+PlayerCustom.Rpc_Activate_Secondary_Role_Power_Without_Target(runner, alice.Index);
+runner.Step(5 * 60);
+PlayerLoop.RunFrame(runner.DeltaTime);
+var description = Traverse.Create(game.gameUI).Field<UnityEngine.Localization.Components.LocalizeStringEvent>("roleDescription").Value;
+Console.WriteLine($"Role description: {description.GetComponent<TMPro.TextMeshProUGUI>().text}");
 
 // An effect on Dave: the downed effect for two seconds.
 PlayerCustom dave = PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(3));

@@ -299,6 +299,7 @@ public class GameUI : MonoBehaviour
 {
     private LocalizeStringEvent role;
     private TextMeshProUGUI roleText;
+    private LocalizeStringEvent roleDescription;
     private LocalizeStringEvent transition;
     private TextMeshProUGUI transitionText;
     private TextMeshProUGUI wolvesRecap;
@@ -318,6 +319,14 @@ public class GameUI : MonoBehaviour
         role = roleObject.AddComponent<LocalizeStringEvent>();
         roleObject.AddComponent<TextMeshProUGUI>();
         roleText = new GameObject("RoleText").AddComponent<TextMeshProUGUI>();
+        var descriptionObject = new GameObject("RoleDescription");
+        roleDescription = descriptionObject.AddComponent<LocalizeStringEvent>();
+        descriptionObject.AddComponent<TextMeshProUGUI>();
+    }
+
+    /// <summary>The HUD's frame: the stand-in draws nothing.</summary>
+    private void Update()
+    {
     }
 
     public static Color VillagerColor = new Color(0.4f, 0.8f, 1f);
