@@ -140,4 +140,23 @@ public class PlayerCustomTests
         Assert.False(infected.SecondaryRolePowerCooldownTimer.IsRunning);
         Assert.Equal(1, infected.SecondaryRoleFirstRemainingUses);
     }
+
+    [Fact]
+    public void AnInventorPlacesOneDeviceOnHimselfAndOthersOnTargets()
+    {
+        using var session = new Session(3);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom inventor = session.Player(0);
+        inventor.GivePrimaryRolePower(PlayerPrimaryRolePower.Inventor);
+        inventor.PrimaryRolePowerCurrentMaterials = 3 * inventor.PowerMaterialsInfo.RequiredMaterials;
+
+        Rpc_Activate_Primary_Role_Power_Without_Target(session.Runner, 0);
+        int left = inventor.PrimaryRolePowerCurrentMaterials;
+        Rpc_Activate_Primary_Role_Power_Without_Target(session.Runner, 0);
+        Rpc_Activate_Primary_Role_Power_With_Target(session.Runner, 0, 2);
+
+        Assert.Equal(inventor.Ref, inventor.InventorDeviceRef);
+        Assert.Equal(inventor.Ref, session.Player(2).InventorDeviceRef);
+        Assert.Equal(left - inventor.PowerMaterialsInfo.RequiredMaterials, inventor.PrimaryRolePowerCurrentMaterials);
+    }
 }

@@ -8,10 +8,8 @@ namespace LycansNewRoles
     {
         private PlayerCustom player;
 
-        public PlayerRef DevicePlacedBy { get; private set; } = PlayerRef.None;
-
         public void Init(PlayerCustom player) => this.player = player;
 
-        public void PlaceDevice(PlayerRef inventor) => DevicePlacedBy = inventor;
+        public void PlaceDevice(PlayerRef inventor) => player.InventorDeviceRef = inventor;
     }
 }
