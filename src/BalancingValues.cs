@@ -29,7 +29,7 @@ namespace LycansNewRoles
         /// <summary>The places on each map (by id) from which an acrobat can jump.</summary>
         public static Dictionary<int, List<Vector3>> AcrobatSpotsByMapId = new Dictionary<int, List<Vector3>>
         {
-            { 0, new List<Vector3> { new Vector3(10, 0, 10), new Vector3(-10, 0, -10) } }
+            { 1, new List<Vector3> { new Vector3(10, 0, 10), new Vector3(-10, 0, -10) } }
         };
 
         public static Dictionary<HauntedEffect.HauntedPossibleEffect, int> HauntedChanceByEffect = new Dictionary<HauntedEffect.HauntedPossibleEffect, int>
@@ -101,7 +101,7 @@ namespace LycansNewRoles
         private static readonly Dictionary<PlayerSecondaryRole, int> secondaryRoleCastTime = new Dictionary<PlayerSecondaryRole, int>
         {
             { PlayerSecondaryRole.BothMedium, 5 }, { PlayerSecondaryRole.BothScavenger, 4 }, { PlayerSecondaryRole.BothScribe, 3 },
-            { PlayerSecondaryRole.BothForger, 3 }
+            { PlayerSecondaryRole.BothForger, 3 }, { PlayerSecondaryRole.BothTeleporter, 2 }
         };
 
         private static readonly Dictionary<PlayerPrimaryRolePower, PowerMaterialsInfo> materialsInfo = new Dictionary<PlayerPrimaryRolePower, PowerMaterialsInfo>
@@ -162,7 +162,7 @@ namespace LycansNewRoles
             };
         }
 
-        public static float DistanceMultiplierByMap(int mapId) => mapId == 0 ? 1f : 1.25f;
+        public static float DistanceMultiplierByMap(int mapId) => mapId == 1 ? 1f : 1.25f;
 
         public static float ScoutRadarRadiusMultiplierByMap(int mapId) => DistanceMultiplierByMap(mapId);
 
@@ -170,7 +170,7 @@ namespace LycansNewRoles
 
         public static float GravityMultiplier(int mapId) => 1f;
 
-        public static bool ShowMinimapArrowsOnMap(int mapId) => mapId != 0;
+        public static bool ShowMinimapArrowsOnMap(int mapId) => mapId != 1;
 
         public static float CultistSkullCreationCooldown(int skullNumber) => 30f * skullNumber;
 

@@ -211,7 +211,7 @@ public class GameManager : NetworkBehaviour
         return prefab.AddComponent<T>();
     }
     public PreviewCamera previewCamera = new PreviewCamera();
-    public int MapID;
+    public int MapID = 1;
     public float MaxHunger = 100f;
     public float DayDuration = 120f;
     public float NightDuration = 60f;
@@ -254,7 +254,9 @@ public class GameManager : NetworkBehaviour
         Instance = this;
         State = GetComponent<GameState>();
         gameUI = gameUI ?? FindObjectOfType<GameUI>() ?? new GameObject("GameUI").AddComponent<GameUI>();
-        // The map's teleporters, as each of the game's maps holds a few.
+        // The map's spawn (maps are numbered from 1) and its teleporters, as each of the game's maps holds a few.
+        mapSpawns = new[] { new GameObject("MapSpawn").transform };
+        mapSpawns[0].SetParent(transform);
         for (int i = 0; i < 4; i++)
         {
             var teleporter = new GameObject("Teleporter").AddComponent<Teleporter>();
@@ -422,6 +424,11 @@ public class Effect : NetworkBehaviour
     public EffectType GetEffectType() => effectType;
 
     public string GetTranslateKey() => translateKey;
+
+    /// <summary>What the effect does to its player once applied; the game's own effects do nothing more here.</summary>
+    protected virtual void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)
+    {
+    }
 
     public override void FixedUpdateNetwork()
     {
@@ -824,6 +831,8 @@ public class PlayerSoundEffect
 
 public class Potion : Item
 {
+    /// <summary>The colours a potion's flask can take; the last is the alchemist's.</summary>
+    private static Color[] PotionColors = { Color.red, Color.green, Color.blue, Color.magenta };
     [Networked] public int ColorIndex { get; set; }
     [Networked] public int EffectIndex { get; set; }
 

@@ -83,7 +83,7 @@ public class ItemTests
     {
         using var session = new Session(1);
         Plugin.Minimap.State = MinimapComponent.MinimapState.Small;
-        GameManager.Instance.MapID = 1;
+        GameManager.Instance.MapID = 2;
         var icon = new GameObject("Sabotage");
         icon.AddComponent<Image>();
         new GameObject("MinimapUp").AddComponent<Image>().transform.SetParent(icon.transform);

@@ -159,4 +159,41 @@ public class PlayerCustomTests
         Assert.Equal(inventor.Ref, session.Player(2).InventorDeviceRef);
         Assert.Equal(left - inventor.PowerMaterialsInfo.RequiredMaterials, inventor.PrimaryRolePowerCurrentMaterials);
     }
+
+    [Fact]
+    public void AnInfectedWolfGivesNearbyVillagersFlatulence()
+    {
+        using var session = new Session(3);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom wolf = session.Player(0);
+        wolf.PlayerController.Role = PlayerController.PlayerRole.Wolf;
+        wolf.PlayerController.IsWolf = true;
+        wolf.GiveSecondaryRole(PlayerSecondaryRole.BothInfected);
+
+        Rpc_Activate_Secondary_Role_Power_Without_Target(session.Runner, 0);
+
+        Assert.All(new[] { session.Player(1), session.Player(2) }, villager =>
+            Assert.Contains(villager.PlayerController.PlayerEffectManager.GetActiveEffects(), e => e is FlatulenceEffect));
+        Assert.Empty(wolf.PlayerController.PlayerEffectManager.GetActiveEffects());
+        Assert.Equal(0, wolf.SecondaryRoleFirstRemainingUses);
+    }
+
+    [Fact]
+    public void ATeleporterCastsBackToItsBeacon()
+    {
+        using var session = new Session(1);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom teleporter = session.Player(0);
+        teleporter.GiveSecondaryRole(PlayerSecondaryRole.BothTeleporter);
+        teleporter.PlayerController.transform.position = new Vector3(5, 0, 5);
+        Rpc_Activate_Secondary_Role_Power_Without_Target(session.Runner, 0);
+        teleporter.PlayerController.transform.position = new Vector3(30, 0, -8);
+
+        Rpc_Activate_Secondary_Role_Power_Without_Target(session.Runner, 0);
+        Assert.True(teleporter.SecondaryRoleActionTimer.IsRunning);
+        session.Runner.Step(teleporter.SecondaryRolePowerCastTime.Value * 60 + 1);
+
+        Assert.Equal(new Vector3(5, 0, 5), teleporter.PlayerController.CharacterMovementHandler.TeleportData.Position);
+        Assert.True(teleporter.SecondaryRoleTeleportData.IsNone);
+    }
 }

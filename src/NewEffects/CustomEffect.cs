@@ -35,10 +35,6 @@ namespace LycansNewRoles.NewEffects
             ApplyEffectToPlayerSpecific(player.Ref);
         }
 
-        protected virtual void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)
-        {
-        }
-
         protected virtual void RemoveEffectFromPlayerSpecific(PlayerRef targetPlayer)
         {
         }
