@@ -59,7 +59,7 @@ namespace LycansNewRoles
             Register(GlobalManager.ItemSleepingGasNamePlaced, typeof(SleepingGasPlaced));
             Register(GlobalManager.ItemMolotovNameActive, typeof(MolotovActive)).AddComponent<Rigidbody>();
             Register(GlobalManager.ItemMolotovNameFire, typeof(MolotovFire));
-            Register(GlobalManager.ItemPurifierNameActive, typeof(PurifierActive));
+            Register(GlobalManager.ItemPurifierNameActive, typeof(PurifierActive)).AddComponent<Rigidbody>();
             Register(GlobalManager.ItemPurifierNameFire, typeof(PurifierFire), "Flames");
             Register(GlobalManager.ItemRadarNameActive, typeof(RadarActive));
             Register(GlobalManager.SpiritSpell, typeof(SelfDestroyingObjectComponent));

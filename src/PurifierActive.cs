@@ -1,19 +1,17 @@
-using System.Collections.Generic;
-using System.Linq;
 using Fusion;
+using LycansNewRoles.NewItems;
 using UnityEngine;
 
 namespace LycansNewRoles
 {
-    /// <summary>The purifier's flask in flight.</summary>
-    public class PurifierActive : NetworkBehaviour
+    /// <summary>The purifier's flask: it flies and breaks as a molotov does, leaving the purifier's fire.</summary>
+    public class PurifierActive : MolotovActive
     {
-        [Networked] public Vector3 Velocity { get; set; }
         [Networked] public NetworkBool Enhanced { get; set; }
 
         public void Init(Vector3 velocity, bool enhanced)
         {
-            Velocity = velocity;
+            Init(PlayerRef.None, velocity);
             Enhanced = enhanced;
         }
     }

@@ -118,8 +118,7 @@ namespace UnityEngine
             return component;
         }
 
-        private static void Awake(Component component) =>
-            component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+        private static void Awake(Component component) => Message.Send(component, "Awake");
 
         internal void RemoveComponent(Component component) => components.Remove(component);
 
@@ -502,8 +501,25 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             foreach (Behaviour behaviour in Object.FindObjectsOfType<Behaviour>().Where(b => b.enabled))
-                behaviour.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)
-                    ?.Invoke(behaviour, null);
+                Message.Send(behaviour, "Update");
+        }
+    }
+
+    /// <summary>Sends a message as Unity does: the named method of the component's class or of a base class, public or private.</summary>
+    internal static class Message
+    {
+        public static void Send(Component component, string name, params object[] args)
+        {
+            for (Type type = component.GetType(); type != null; type = type.BaseType)
+            {
+                MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                    null, args.Select(a => a.GetType()).ToArray(), null);
+                if (method != null)
+                {
+                    method.Invoke(component, args);
+                    return;
+                }
+            }
         }
     }
 
@@ -584,8 +600,7 @@ namespace UnityEngine
                     body.velocity = Vector3.zero;
                     var collision = new Collision();
                     foreach (Component component in body.GetComponents<Component>())
-                        component.GetType().GetMethod("OnCollisionEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                            ?.Invoke(component, new object[] { collision });
+                        Message.Send(component, "OnCollisionEnter", collision);
                 }
                 else
                     body.transform.position = position;

@@ -44,15 +44,25 @@ public class ItemTests
     }
 
     [Fact]
-    public void PurifierFireBurnsThoseNearItAndConfusesWolves()
+    public void APurifiersFlaskLandsInFrontAndItsFireBurnsThoseNearItAndConfusesWolves()
     {
         using var session = new Session(3);
         GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom purifier = session.Player(0);
+        purifier.GivePrimaryRolePower(PlayerPrimaryRolePower.Purifier);
+        purifier.PrimaryRolePowerCurrentMaterials = purifier.PowerMaterialsInfo.RequiredMaterials;
+        purifier.PlayerController.transform.forward = new Vector3(0, 0, 1);
+        Rpc_Activate_Primary_Role_Power_Without_Target(session.Runner, 0);
+        session.Runner.Step(60);
+        PurifierFire fire = Object.FindObjectOfType<PurifierFire>();
+        Assert.Null(Object.FindObjectOfType<PurifierActive>());
+        Assert.Equal(0f, fire.transform.position.x, 3);
+        Assert.True(fire.transform.position.z > 5f);
+
         session.Player(1).PlayerController.IsWolf = true;
-        session.Player(1).PlayerController.transform.position = new Vector3(1, 0, 0);
-        session.Player(2).PlayerController.transform.position = new Vector3(3, 0, 0);
-        session.Player(0).PlayerController.transform.position = new Vector3(0, 0, 1);
-        Spawn<PurifierFire>(session, GlobalManager.ItemPurifierNameFire, Vector3.zero).Init(8000, 3f);
+        session.Player(1).PlayerController.transform.position = fire.transform.position + new Vector3(1, 0, 0);
+        session.Player(2).PlayerController.transform.position = fire.transform.position + new Vector3(3, 0, 0);
+        purifier.PlayerController.transform.position = fire.transform.position + new Vector3(0, 0, 1);
 
         Thread.Sleep(1050);
         session.Runner.Step();

@@ -196,4 +196,23 @@ public class PlayerCustomTests
         Assert.Equal(new Vector3(5, 0, 5), teleporter.PlayerController.CharacterMovementHandler.TeleportData.Position);
         Assert.True(teleporter.SecondaryRoleTeleportData.IsNone);
     }
+
+    [Fact]
+    public void AnAssassinKnocksAWolfBackTheWayItStrikes()
+    {
+        using var session = new Session(2);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        session.Player(0).Assassin = true;
+        session.Player(0).PlayerController.transform.forward = new Vector3(1, 0, 0);
+        PlayerController wolf = session.Player(1).PlayerController;
+        wolf.IsWolf = true;
+
+        Rpc_Assassinate(session.Runner, 0, 1);
+        for (int frame = 0; frame < 20; frame++)
+            PlayerLoop.RunFrame(1f / 60);
+
+        Assert.Equal(9 * 6f / 60, wolf.transform.position.x, 3);
+        Assert.Equal(0f, wolf.transform.position.z, 3);
+        Assert.True(session.Player(1).Downed);
+    }
 }

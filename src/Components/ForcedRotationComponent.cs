@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace LycansNewRoles
 {
-    /// <summary>Turns a player around against their will.</summary>
+    /// <summary>Turns a player around against their will: about an axis, in degrees a second, for a duration in milliseconds.</summary>
     public class ForcedRotationComponent : MonoBehaviour
     {
         private PlayerCustom player;
@@ -19,6 +19,15 @@ namespace LycansNewRoles
             Axis = axis;
             Speed = speed;
             Duration = duration;
+        }
+
+        private void Update()
+        {
+            if (Duration <= 0)
+                return;
+            float angle = Speed * Mathf.Min(Time.deltaTime, Duration / 1000f);
+            Duration -= Time.deltaTime * 1000f;
+            transform.Rotate(Axis.x * angle, Axis.y * angle, Axis.z * angle);
         }
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace LycansNewRoles
 {
-    /// <summary>Pushes a player in a direction.</summary>
+    /// <summary>Pushes a player in a direction, a frame at a time, for the frames it is given.</summary>
     public class KnockbackComponent : MonoBehaviour
     {
         public Vector3 Direction { get; private set; }
@@ -28,6 +28,15 @@ namespace LycansNewRoles
             VerticalPower = verticalPower;
             Frames = frames;
             IgnoreWalls = ignoreWalls;
+            FallVelocity = Vector3.zero;
+        }
+
+        private void Update()
+        {
+            if (Frames <= 0)
+                return;
+            Frames--;
+            transform.position += (Direction * HorizontalPower + Vector3.up * VerticalPower + FallVelocity) * Time.deltaTime;
         }
     }
 }

@@ -89,6 +89,8 @@ public class MolotovActive : NetworkBehaviour
             GameManager.Rpc_BroadcastFollowSound(Runner, "InquisitorFire", transform.position, 20f, 0.4f);
 
             MolotovEntity.FireType fireType = MolotovEntity.FireType.RegularMolotov;
+            if (this is PurifierActive purifierActive)
+                fireType = purifierActive.Enhanced ? MolotovEntity.FireType.PurifierEnhanced : MolotovEntity.FireType.PurifierStandard;
             // If the thrower is no longer registered, the fire stays a regular molotov.
             if (PlayerCustomRegistry.HasPlayer(_creatorRef) &&
                 PlayerCustomRegistry.GetPlayer(_creatorRef).PrimaryRolePower ==
@@ -114,6 +116,7 @@ public class MolotovActive : NetworkBehaviour
                     networkObject.GetComponent<MolotovFire>().Init(12000, 2f);
                     break;
                 case MolotovEntity.FireType.PurifierStandard:
+                case MolotovEntity.FireType.PurifierEnhanced:
                     var networkPrefabIdStandard =
                         NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.ItemPurifierFire");
                     var networkObjectStandard = GameManager.Instance.Runner.Spawn(networkPrefabIdStandard, transform.position, Quaternion.identity, null, (runner, no) => { });
