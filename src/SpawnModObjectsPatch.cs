@@ -10,8 +10,9 @@ namespace LycansNewRoles
 {
     /// <summary>
     /// The mod's items join the game's when the game manager spawns; the host spawns the mod's
-    /// managers with it, and the mod's state of each player (PlayerCustom) with the player, bound to
-    /// the player's ref and index.
+    /// managers with it and a LanternCustom on each lantern of the map, the mod's state of each
+    /// player (PlayerCustom) with the player, bound to the player's ref and index, and the mod's
+    /// state of each item (ItemCustom) under the item.
     /// </summary>
     [HarmonyPatch(typeof(GameManager), nameof(GameManager.Spawned))]
     internal class SpawnModManagersPatch
@@ -31,6 +32,9 @@ namespace LycansNewRoles
                 foreach (string name in new[] { GlobalManager.GameManagerCustomName, GlobalManager.BeastManagerName, GlobalManager.CultistManagerName,
                              GlobalManager.VoodooManagerName, GlobalManager.SabotageManagerName })
                     __instance.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(name));
+                foreach (Lantern lantern in UnityEngine.Object.FindObjectsOfType<Lantern>())
+                    __instance.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.LanternCustomName), lantern.transform.position)
+                        .transform.SetParent(lantern.transform);
             }
             catch (Exception e)
             {
@@ -54,6 +58,25 @@ namespace LycansNewRoles
             catch (Exception e)
             {
                 Plugin.Logger.LogError("SpawnPlayerCustomPatch error: " + e);
+            }
+        }
+    }
+
+    [HarmonyPatch(typeof(Item), nameof(Item.Spawned))]
+    internal class SpawnItemCustomPatch
+    {
+        private static void Postfix(Item __instance)
+        {
+            try
+            {
+                if (!__instance.Runner.IsServer)
+                    return;
+                __instance.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.ItemCustomName), __instance.transform.position)
+                    .transform.SetParent(__instance.transform);
+            }
+            catch (Exception e)
+            {
+                Plugin.Logger.LogError("SpawnItemCustomPatch error: " + e);
             }
         }
     }

@@ -203,7 +203,7 @@ public class GameManager : NetworkBehaviour
     private List<Effect> _potionEffects = EffectManager.GetEffects();
 
     /// <summary>A prefab of the game: an inactive network object holding the component.</summary>
-    private static T Prefab<T>() where T : Component, new()
+    internal static T Prefab<T>() where T : Component, new()
     {
         var prefab = new GameObject(typeof(T).Name);
         prefab.SetActive(false);
@@ -257,6 +257,14 @@ public class GameManager : NetworkBehaviour
         // The map's spawn (maps are numbered from 1) and its teleporters, as each of the game's maps holds a few.
         mapSpawns = new[] { new GameObject("MapSpawn").transform };
         mapSpawns[0].SetParent(transform);
+        // Its doors and lanterns.
+        for (int i = 0; i < 2; i++)
+        {
+            Runner.Spawn<Door>(PlayerRef.None).transform.position = new Vector3(i * 20 - 10, 0, 10);
+            var lantern = new GameObject("Lantern").AddComponent<Lantern>();
+            lantern.transform.position = new Vector3(i * 20 - 10, 3, -10);
+            lantern.transform.SetParent(transform);
+        }
         for (int i = 0; i < 4; i++)
         {
             var teleporter = new GameObject("Teleporter").AddComponent<Teleporter>();
@@ -419,7 +427,8 @@ public class Effect : NetworkBehaviour
 
     [Networked] public CustomTickTimer EffectTimer { get => _EffectTimer; set => _EffectTimer = value; }
 
-    public NetworkId Id => Object.Id;
+    /// <summary>The id of the spawned effect; an effect's prefab, never spawned, has none.</summary>
+    public NetworkId Id => Object != null ? Object.Id : default;
 
     public EffectType GetEffectType() => effectType;
 
@@ -596,6 +605,10 @@ public class Item : NetworkBehaviour
     [SerializeField] private string translateKey;
 
     public string ItemToTranslateKey() => translateKey ?? GetType().Name;
+
+    public override void Spawned()
+    {
+    }
 
     public Item SpawnItem(Vector3 position, Quaternion rotation, NetworkRunner runner) => runner.Spawn(this, position, rotation);
 
@@ -845,12 +858,12 @@ public class Potion : Item
 
 public class SmokeItem : Item
 {
-    [SerializeField] private GameObject smokePrefab;
+    [SerializeField] private GameObject smokePrefab = GameManager.Prefab<Smoke>().gameObject;
 }
 
 public class TrapItem : Item
 {
-    [SerializeField] private Trap trapPrefab;
+    [SerializeField] private Trap trapPrefab = GameManager.Prefab<Trap>();
 }
 
 public class SpyglassItem : Item
@@ -875,6 +888,11 @@ public class Smoke : NetworkBehaviour
 public class Loot : NetworkBehaviour
 {
     [Networked] public NetworkBool Available { get; set; } = true;
+}
+
+/// <summary>A lantern of the map.</summary>
+public class Lantern : MonoBehaviour
+{
 }
 
 public class Door : NetworkBehaviour

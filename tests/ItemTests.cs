@@ -75,17 +75,18 @@ public class ItemTests
     }
 
     [Fact]
-    public void ATinkererTakesThePowerCooldownOfTheAccessoryHeld()
+    public void ATinkererWearsTheAccessoryHeIsGivenAndTakesItsPowerCooldown()
     {
         using var session = new Session(1);
         PlayerCustom tinkerer = session.Player(0);
+        Item molotov = Spawn<Item>(session, GlobalManager.ItemMolotovName, Vector3.zero);
+        molotov.Rpc_ClaimItem(tinkerer.Ref);
+
         tinkerer.GiveSecondaryRole(PlayerSecondaryRole.BothTinkerer);
-        Assert.Null(tinkerer.SecondaryRolePowerCooldown);
 
-        tinkerer.Accessory = Spawn<AccessoryBoots>(session, GlobalManager.AccessoryBootsName, Vector3.zero);
-
+        Assert.NotNull(tinkerer.Accessory);
+        Assert.Same(molotov, tinkerer.PlayerController.Item);
         Assert.Equal(90, tinkerer.SecondaryRolePowerCooldown);
-        Assert.Equal("", tinkerer.Accessory.DescriptionTranslateKey);
     }
 
     [Fact]

@@ -215,4 +215,53 @@ public class PlayerCustomTests
         Assert.Equal(0f, wolf.transform.position.z, 3);
         Assert.True(session.Player(1).Downed);
     }
+
+    [Fact]
+    public void ASaboteurSabotagesTheItemInItsTargetsHand()
+    {
+        using var session = new Session(2);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom saboteur = session.Player(0);
+        saboteur.GivePrimaryRolePower(PlayerPrimaryRolePower.Saboteur);
+        saboteur.PrimaryRolePowerCurrentMaterials = saboteur.PowerMaterialsInfo.RequiredMaterials;
+        session.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.ItemMolotovName)).GetComponent<Item>().Rpc_ClaimItem(session.Player(1).Ref);
+
+        Rpc_Activate_Primary_Role_Power_With_Target(session.Runner, 0, 1);
+
+        Assert.True(session.Player(1).PlayerController.Item.GetComponentInChildren<ItemCustom>().Sabotaged);
+        Assert.Equal(0, saboteur.PrimaryRolePowerCurrentMaterials);
+    }
+
+    [Fact]
+    public void AnAcrobatWolfJumpsFromASpotOfTheMap()
+    {
+        using var session = new Session(1);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom acrobat = session.Player(0);
+        acrobat.GivePrimaryRolePower(PlayerPrimaryRolePower.Acrobat);
+        acrobat.PlayerController.IsWolf = true;
+        acrobat.PlayerController.transform.position = BalancingValues.AcrobatSpotsByMapId[1][0] + new Vector3(0.5f, 0, 0);
+
+        Rpc_Activate_Primary_Role_Power_Without_Target(session.Runner, 0);
+        session.Runner.Step(2 * 60 + 1);
+        PlayerLoop.RunFrame(1f / 60);
+
+        Assert.Contains(acrobat.PlayerController.PlayerEffectManager.GetActiveEffects(), e => e is NewEffects.JumpEffect);
+        Assert.True(acrobat.PlayerController.transform.position.y > 0);
+    }
+
+    [Fact]
+    public void TheHauntedOutcomesComeAndGoWithTheEffect()
+    {
+        using var session = new Session(1);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom haunted = session.Player(0);
+
+        ApplyEffectToPlayer(haunted.PlayerController, "LycansNewRoles.EffectHaunted", session.Runner, 1f, 10f);
+        Assert.True(haunted.HauntedTimer.IsRunning);
+
+        session.Runner.Step(10 * 60 + 1);
+        Assert.DoesNotContain(haunted.PlayerController.PlayerEffectManager.GetActiveEffects(), e => e is NewEffects.HauntedEffect);
+        Assert.False(haunted.HauntedTimer.IsRunning);
+    }
 }

@@ -35,6 +35,7 @@ public class PluginTests
     {
         Host.Load();
         var runner = new NetworkRunner { LocalPlayer = PlayerRef.FromIndex(1) };
+        GameManager.StartGame(runner);
 
         ShowRoleDescriptionPatch.NeedsUpdate = false;
         runner.Spawn<GameState>(PlayerRef.FromIndex(2)).ChangeState(GameState.EGameState.InGame);
@@ -42,5 +43,6 @@ public class PluginTests
 
         runner.Spawn<GameState>(PlayerRef.FromIndex(1)).ChangeState(GameState.EGameState.InGame);
         Assert.True(ShowRoleDescriptionPatch.NeedsUpdate);
+        runner.Shutdown();
     }
 }
