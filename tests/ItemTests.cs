@@ -14,15 +14,12 @@ namespace LycansNewRoles.Tests;
 
 public class ItemTests
 {
-    private static T Spawn<T>(Session session, string name, Vector3 position) where T : Component =>
-        session.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(name), position).GetComponent<T>();
-
     [Fact]
     public void AMolotovLandsAndItsFireBurnsOnlyInsideItsRadius()
     {
         using var session = new Session(3);
         GameManager.State.ChangeState(GameState.EGameState.InGame);
-        Spawn<Item>(session, GlobalManager.ItemMolotovName, Vector3.zero).Rpc_ClaimItem(session.Player(0).Ref);
+        session.Spawn<Item>(GlobalManager.ItemMolotovName).Rpc_ClaimItem(session.Player(0).Ref);
         Transform thrower = session.Player(0).PlayerController.transform;
         thrower.position = new Vector3(40, 0, -20);
         thrower.forward = new Vector3(1, 0, 0);
@@ -79,7 +76,7 @@ public class ItemTests
     {
         using var session = new Session(1);
         PlayerCustom tinkerer = session.Player(0);
-        Item molotov = Spawn<Item>(session, GlobalManager.ItemMolotovName, Vector3.zero);
+        Item molotov = session.Spawn<Item>(GlobalManager.ItemMolotovName);
         molotov.Rpc_ClaimItem(tinkerer.Ref);
 
         tinkerer.GiveSecondaryRole(PlayerSecondaryRole.BothTinkerer);

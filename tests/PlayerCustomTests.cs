@@ -224,7 +224,7 @@ public class PlayerCustomTests
         PlayerCustom saboteur = session.Player(0);
         saboteur.GivePrimaryRolePower(PlayerPrimaryRolePower.Saboteur);
         saboteur.PrimaryRolePowerCurrentMaterials = saboteur.PowerMaterialsInfo.RequiredMaterials;
-        session.Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(GlobalManager.ItemMolotovName)).GetComponent<Item>().Rpc_ClaimItem(session.Player(1).Ref);
+        session.Spawn<Item>(GlobalManager.ItemMolotovName).Rpc_ClaimItem(session.Player(1).Ref);
 
         Rpc_Activate_Primary_Role_Power_With_Target(session.Runner, 0, 1);
 

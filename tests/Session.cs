@@ -26,6 +26,10 @@ public sealed class Session : IDisposable
 
     public PlayerCustom Player(int index) => PlayerCustomRegistry.GetPlayer(PlayerRef.FromIndex(index));
 
+    /// <summary>Spawns one of the mod's network objects by the name it is registered under.</summary>
+    public T Spawn<T>(string name) where T : Component =>
+        Runner.Spawn(NetworkObjectService.Instance.GetNetworkObject(name)).GetComponent<T>();
+
     public void Dispose()
     {
         Runner.Shutdown();
