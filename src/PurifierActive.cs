@@ -9,6 +9,8 @@ namespace LycansNewRoles
     {
         [Networked] public NetworkBool Enhanced { get; set; }
 
+        protected override MolotovEntity.FireType FireType => Enhanced ? MolotovEntity.FireType.PurifierEnhanced : MolotovEntity.FireType.PurifierStandard;
+
         public void Init(Vector3 velocity, bool enhanced)
         {
             Init(PlayerRef.None, velocity);

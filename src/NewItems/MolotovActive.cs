@@ -10,6 +10,9 @@ public class MolotovActive : NetworkBehaviour
     public bool CreatedByChaosEffect = false;
 
     private PlayerRef _creatorRef;
+
+    /// <summary>The fire the flask leaves where it breaks.</summary>
+    protected virtual MolotovEntity.FireType FireType => MolotovEntity.FireType.RegularMolotov;
     
     private void Awake()
     {
@@ -88,9 +91,7 @@ public class MolotovActive : NetworkBehaviour
             GameManager.Rpc_BroadcastFollowSound(Runner, "SleepingGasBreak", transform.position, 20f, 0.4f);
             GameManager.Rpc_BroadcastFollowSound(Runner, "InquisitorFire", transform.position, 20f, 0.4f);
 
-            MolotovEntity.FireType fireType = MolotovEntity.FireType.RegularMolotov;
-            if (this is PurifierActive purifierActive)
-                fireType = purifierActive.Enhanced ? MolotovEntity.FireType.PurifierEnhanced : MolotovEntity.FireType.PurifierStandard;
+            MolotovEntity.FireType fireType = FireType;
             // If the thrower is no longer registered, the fire stays a regular molotov.
             if (PlayerCustomRegistry.HasPlayer(_creatorRef) &&
                 PlayerCustomRegistry.GetPlayer(_creatorRef).PrimaryRolePower ==
