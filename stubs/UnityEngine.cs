@@ -510,10 +510,11 @@ namespace UnityEngine
     {
         public static void Send(Component component, string name, params object[] args)
         {
+            Type[] parameters = args.Select(a => a.GetType()).ToArray();
             for (Type type = component.GetType(); type != null; type = type.BaseType)
             {
                 MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                    null, args.Select(a => a.GetType()).ToArray(), null);
+                    null, parameters, null);
                 if (method != null)
                 {
                     method.Invoke(component, args);
