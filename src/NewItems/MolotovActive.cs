@@ -92,7 +92,7 @@ public class MolotovActive : NetworkBehaviour
             GameManager.Rpc_BroadcastFollowSound(Runner, "InquisitorFire", transform.position, 20f, 0.4f);
 
             MolotovEntity.FireType fireType = FireType;
-            // If the thrower is no longer registered, the fire stays a regular molotov.
+            // If the thrower is no longer registered, the fire stays the flask's own (a regular molotov's, or the purifier's).
             if (PlayerCustomRegistry.HasPlayer(_creatorRef) &&
                 PlayerCustomRegistry.GetPlayer(_creatorRef).PrimaryRolePower ==
                 PlayerCustom.PlayerPrimaryRolePower.Purifier)
