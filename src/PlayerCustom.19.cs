@@ -388,6 +388,7 @@ public partial class PlayerCustom : NetworkBehaviour
         // The effect's own player-specific hook is invoked by reflection, last, once owner and
         // timer are set.
         Traverse.Create(effect).Method("ApplyEffectToPlayerSpecific", new[] { typeof(PlayerRef) }).GetValue(player.Ref);
+        pc.UpdateMoveSpeed();
     }
     
     /// <summary>

@@ -257,10 +257,11 @@ public class GameManager : NetworkBehaviour
         // The map's spawn (maps are numbered from 1) and its teleporters, as each of the game's maps holds a few.
         mapSpawns = new[] { new GameObject("MapSpawn").transform };
         mapSpawns[0].SetParent(transform);
-        // Its doors and lanterns.
+        // Its doors, loot and lanterns.
         for (int i = 0; i < 2; i++)
         {
             Runner.Spawn<Door>(PlayerRef.None).transform.position = new Vector3(i * 20 - 10, 0, 10);
+            Runner.Spawn<Loot>(PlayerRef.None).transform.position = new Vector3(i * 20 - 10, 0, -20);
             var lantern = new GameObject("Lantern").AddComponent<Lantern>();
             lantern.transform.position = new Vector3(i * 20 - 10, 3, -10);
             lantern.transform.SetParent(transform);

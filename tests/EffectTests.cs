@@ -29,6 +29,21 @@ public class EffectTests
     }
 
     [Fact]
+    public void ASlowingEffectSlowsItsPlayerWhileItLasts()
+    {
+        using var session = new Session(2);
+        PlayerCustom target = session.Player(1);
+        var controller = HarmonyLib.Traverse.Create(target.PlayerController.CharacterMovementHandler)
+            .Field<NetworkCharacterControllerPrototypeCustom>("_networkCharacterControllerPrototypeCustom").Value;
+
+        PlayerCustom.ApplyEffectToPlayer(target.PlayerController, GlobalManager.PanicEffectName, session.Runner, 1f, 2f);
+        Assert.Equal(1.5f * 0.65f, controller.maxSpeed, 4);
+
+        session.Runner.Step(2 * 60);
+        Assert.Equal(1.5f, controller.maxSpeed, 4);
+    }
+
+    [Fact]
     public void ImmunityResilienceAndAShorterReapplyShapeTheEffect()
     {
         using var session = new Session(3);

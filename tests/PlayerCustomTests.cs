@@ -217,6 +217,25 @@ public class PlayerCustomTests
     }
 
     [Fact]
+    public void AnAlchemistTurnsALootOfTheMapIntoAPotion()
+    {
+        using var session = new Session(2);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        PlayerCustom alchemist = session.Player(0);
+        alchemist.GivePrimaryRolePower(PlayerPrimaryRolePower.Alchemist);
+        alchemist.PrimaryRolePowerCurrentMaterials = alchemist.PowerMaterialsInfo.RequiredMaterials;
+        Loot loot = Object.FindObjectsOfType<Loot>().First();
+
+        Rpc_Manipulate_Item(session.Runner, 0, loot.Object.Id);
+
+        Assert.False(loot.Available);
+        Potion potion = Assert.Single(Object.FindObjectsOfType<Potion>(), o => o.Object != null);
+        Assert.Equal(loot.transform.position, potion.transform.position);
+        Assert.Equal(3, potion.ColorIndex);
+        Assert.Equal(0, alchemist.PrimaryRolePowerCurrentMaterials);
+    }
+
+    [Fact]
     public void ASaboteurSabotagesTheItemInItsTargetsHand()
     {
         using var session = new Session(2);

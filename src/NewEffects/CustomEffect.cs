@@ -33,16 +33,18 @@ namespace LycansNewRoles.NewEffects
             EffectTimer = CustomTickTimer.CreateFromTicks(Runner, (int)(duration * Runner.Config.Simulation.TickRate));
             player.PlayerEffectManager.ApplyEffect(this);
             ApplyEffectToPlayerSpecific(player.Ref);
+            PlayerCustomRegistry.GetPlayer(player.Ref).UpdateMoveSpeed();
         }
 
         protected virtual void RemoveEffectFromPlayerSpecific(PlayerRef targetPlayer)
         {
         }
 
-        /// <summary>The effect ends when its object is despawned: its player's flag is cleared.</summary>
+        /// <summary>The effect ends when its object is despawned: its player's flag is cleared and his speed worked out again.</summary>
         public override void Despawned(NetworkRunner runner, bool hasState)
         {
             RemoveEffectFromPlayerSpecific(EffectPlayer);
+            PlayerCustomRegistry.GetPlayer(EffectPlayer)?.UpdateMoveSpeed();
         }
     }
 }

@@ -13,19 +13,13 @@ namespace LycansNewRoles.NewEffects
         protected override void ApplyEffectToPlayerSpecific(PlayerRef targetPlayer)
         {
             if (HasStateAuthority && PlayerRegistry.GetPlayer(targetPlayer) != null)
-            {
                 PlayerCustomRegistry.GetPlayer(targetPlayer).Sprinting = true;
-                PlayerCustomRegistry.GetPlayer(targetPlayer).UpdateMoveSpeed();
-            }
         }
 
         protected override void RemoveEffectFromPlayerSpecific(PlayerRef targetPlayer)
         {
             if (HasStateAuthority && PlayerRegistry.GetPlayer(targetPlayer) != null)
-            {
                 PlayerCustomRegistry.GetPlayer(targetPlayer).Sprinting = false;
-                PlayerCustomRegistry.GetPlayer(targetPlayer).UpdateMoveSpeed();
-            }
         }
     }
 }
