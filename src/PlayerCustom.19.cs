@@ -385,8 +385,8 @@ public partial class PlayerCustom : NetworkBehaviour
         
         effect.CopyBackingFieldsToState(true);
 
-        // The effect's own player-specific hook is invoked by reflection, last, once owner and
-        // timer are set.
+        // The effect's own player-specific hook is invoked by reflection once owner and timer
+        // are set; the player's speed is then worked out from the flags it set.
         Traverse.Create(effect).Method("ApplyEffectToPlayerSpecific", new[] { typeof(PlayerRef) }).GetValue(player.Ref);
         pc.UpdateMoveSpeed();
     }
