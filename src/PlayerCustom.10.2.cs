@@ -14,7 +14,7 @@ namespace LycansNewRoles
         public static void Rpc_Activate_Secondary_Role_Power_With_Target(NetworkRunner runner, int playerIndex, int targetPlayerIndex)
         {
             PlayerCustom playerCustom = PlayerCustomRegistry.GetPlayer(playerIndex);
-            PlayerController playerController = playerCustom.PlayerController;
+            PlayerController playerController = playerCustom?.PlayerController;
 
             try
             {

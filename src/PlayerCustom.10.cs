@@ -192,13 +192,13 @@ namespace LycansNewRoles
             {
                 changed.Behaviour.TeleportToRandomTeleporter();
             }
-            if (Kidnapper.IsCurrentlyPlayedOrObserved)
+            if (Kidnapper != null && Kidnapper.IsCurrentlyPlayedOrObserved)
             {
                 changed.Behaviour.CustomAudio.UpdateVolume();
             }
             changed.Behaviour.UpdateCanMoveAnimation();
             Local.UpdatePrimaryRole();
-            Kidnapper.UpdateDescriptionStatusIfNeeded();
+            Kidnapper?.UpdateDescriptionStatusIfNeeded();
             changed.Behaviour.UpdateDescriptionStatusIfNeeded();
         }
 
@@ -283,7 +283,7 @@ namespace LycansNewRoles
                 }
             }
             Local.UpdatePrimaryRole();
-            possessor.UpdateDescriptionStatusIfNeeded();
+            possessor?.UpdateDescriptionStatusIfNeeded();
             changed.Behaviour.UpdateDescriptionStatusIfNeeded();
         }
 

@@ -126,9 +126,9 @@ namespace LycansNewRoles
                         {
                             PlayerCustom targetPlayer = PlayerCustomRegistry.GetPlayer(SecondaryRoleTargetRef);
                             // A body can be scavenged only once. The flag is checked and set on
-                            // every peer, and this return also skips the animation reset at the
-                            // end.
-                            if (targetPlayer.Scavenged) return;
+                            // every peer, and this return stops the animation itself, as the reset
+                            // at the end is skipped.
+                            if (targetPlayer.Scavenged) { PlayerAnimations.SetLoopAnimation("HumanM@Gathering02", false); return; }
                             targetPlayer.Scavenged = true;
                             if (Runner.IsServer)
                             {

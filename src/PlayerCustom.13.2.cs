@@ -71,7 +71,7 @@ namespace LycansNewRoles
                                 GameManager.LightingManager.IsNight &&
                                 !customPlayer.PlayerController.IsDead && !targetPlayer.IsDead &&
                                 !targetPlayer.PlayerEffectManager.Invisible && 
-                                !PlayerController.Local.LocalCameraHandler.PovPlayer.PlayerEffectManager.Paranoia &&
+                                !player.PlayerEffectManager.Paranoia &&
                                 !targetCustomPlayer.Petrified)
                             {
                                 targetCustomPlayer.Stats.UpdateDeathType("OTHER_AGENT");

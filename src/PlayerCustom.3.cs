@@ -29,7 +29,7 @@ namespace LycansNewRoles
                         _playerController = PlayerRegistry.GetPlayer(Ref);
                     } else {
                         PlayerController[] PlayerControllers = FindObjectsOfType<PlayerController>();
-                        _playerController = PlayerControllers.First(o => o.Ref == Ref);
+                        _playerController = PlayerControllers.FirstOrDefault(o => o.Ref == Ref);
                     }
                     if (_playerController != null)
                     {
@@ -71,7 +71,7 @@ namespace LycansNewRoles
                         _playerController.gameObject.AddComponent<PlayerPhasingComponent>();
 
                         // For local player component needed for end of game and voted light touches (heartbeat)
-                        if (_playerController.Ref == PlayerController.Local.Ref)
+                        if (PlayerController.Local != null && _playerController.Ref == PlayerController.Local.Ref)
                         {
                             this.PersonalComponent = _playerController.gameObject.AddComponent<PlayerLocalEachSecondTimerComponent>();
                             this.PersonalComponent.Init(this);

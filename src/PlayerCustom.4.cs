@@ -497,9 +497,9 @@ namespace LycansNewRoles
                             ApplyEffectToPlayer(playerController, "LycansNewRoles.EffectBomb", playerController.Runner, 1f);
                         }
                     }
-                    // A tiny player who is neither a wolf nor petrified is crushed by any living,
-                    // moving, non-tiny player within 0.6 units.
-                    if (Tiny && !PlayerController.IsWolf && !Petrified)
+                    // A living tiny player who is neither a wolf nor petrified is crushed by the first
+                    // living, moving, non-tiny player within 0.6 units.
+                    if (Tiny && !PlayerController.IsWolf && !Petrified && !PlayerController.IsDead)
                     {
                         var player = PlayerController;
                         var otherPlayers = PlayerRegistry.Where(o => o.Ref != Ref && !o.IsDead).ToList();
@@ -517,6 +517,7 @@ namespace LycansNewRoles
                                     Stats.UpdateDeathType("CRUSHED");
                                     player.Rpc_Kill(p.Ref);
                                     GameManager.Rpc_BroadcastFollowSound(Runner, "TinyCrush", player.transform.position, 10f, 0.8f);
+                                    break;
                                 }
                             }
                         }

@@ -49,7 +49,7 @@ public partial class PlayerCustom : NetworkBehaviour
                     _playerController.gameObject.AddComponent<PlayerSpotterLightComponent>();
                     _playerController.gameObject.AddComponent<PlayerDyingComponent>();
 
-                    if (_playerController.Ref == PlayerController.Local.Ref)
+                    if (PlayerController.Local != null && _playerController.Ref == PlayerController.Local.Ref)
                     {
                         PersonalComponent = _playerController.gameObject.AddComponent<PlayerLocalEachSecondTimerComponent>();
                         PersonalComponent.Init(this);

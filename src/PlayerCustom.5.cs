@@ -425,7 +425,7 @@ namespace LycansNewRoles
             // or every 100 ms of FlashingTimer, which is then reset below.
             if (!CurrentSkinColorIndex.HasValue || !CurrentColorIndex.HasValue || playerCustom.SkinColorIndex != CurrentSkinColorIndex || playerCustom.ColorIndex != CurrentColorIndex || FlashingTimer.ElapsedMilliseconds >= 100 || specialSkinColor != HasSpecialSkinColor)
             {
-                LycansUtility.UpdateVillagerSkinColor(Traverse.Create(PlayerController).Field<SkinnedMeshRenderer>("villagerMeshRenderer").Value, playerCustom.SkinIndex, playerCustom.SkinColorIndex, playerCustom.ColorIndex, this);
+                LycansUtility.UpdateVillagerSkinColor(Traverse.Create(PlayerController).Field<SkinnedMeshRenderer>("villagerMeshRenderer").Value, skinIndex, playerCustom.SkinColorIndex, playerCustom.ColorIndex, this);
                 CurrentSkinColorIndex = playerCustom.SkinColorIndex;
                 CurrentColorIndex = playerCustom.ColorIndex;
                 FlashingTimer.Reset();

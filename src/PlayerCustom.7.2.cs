@@ -498,7 +498,7 @@ namespace LycansNewRoles
             LycansUtility.UpdateVillagerSkinColor
             (
                Traverse.Create(PlayerController).Field<SkinnedMeshRenderer>("villagerMeshRenderer").Value,
-               playerToUse.SkinIndex, playerToUse.SkinColorIndex, playerToUse.ColorIndex,
+               skinIndex, playerToUse.SkinColorIndex, playerToUse.ColorIndex,
                this
             );
 

@@ -137,7 +137,10 @@ namespace LycansNewRoles
                         // reaches this point, not only on the server.
                         var targetPlayerCustom = PlayerCustomRegistry.GetPlayer(SecondaryRoleTargetRef);
                         if (targetPlayerCustom.Scavenged)
+                        {
+                            PlayerAnimations.SetLoopAnimation("HumanM@Gathering02", false);
                             return;
+                        }
 
                         targetPlayerCustom.Scavenged = true;
 
@@ -281,8 +284,8 @@ namespace LycansNewRoles
                     }
                 }
 
-                // The merchant has no looping animation to stop here. A scavenge that returned
-                // early never reaches this step.
+                // The merchant has no looping animation to stop here. A scavenge of a corpse
+                // already scavenged stops its animation before returning.
                 if (SecondaryRole == PlayerSecondaryRole.BothScavenger)
                     PlayerAnimations.SetLoopAnimation("HumanM@Gathering02", false);
                 else if (SecondaryRole == PlayerSecondaryRole.BothTeleporter || SecondaryRole == PlayerSecondaryRole.BothMedium)

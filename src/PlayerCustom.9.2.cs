@@ -366,7 +366,7 @@ namespace LycansNewRoles
                     switch (customPlayer.SecondaryRole)
                     {
                         case PlayerSecondaryRole.BothIllusionist:
-                            if (customPlayer.SecondaryRoleFirstRemainingUses <= 0)
+                            if (!runner.IsServer && customPlayer.SecondaryRoleFirstRemainingUses <= 0)
                             {
                                 return;
                             }

@@ -86,7 +86,7 @@ namespace LycansNewRoles
                                     return;
                                 break;
                             case PlayerNewPrimaryRole.Agent:
-                                if (targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.Agent && GameManager.LightingManager.IsNight && !customPlayer.PlayerController.IsDead && !targetPlayer.IsDead && !targetPlayer.PlayerEffectManager.Invisible && !PlayerController.Local.LocalCameraHandler.PovPlayer.PlayerEffectManager.Paranoia && !targetPlayerCustom.Petrified)
+                                if (targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.Agent && GameManager.LightingManager.IsNight && !customPlayer.PlayerController.IsDead && !targetPlayer.IsDead && !targetPlayer.PlayerEffectManager.Invisible && !player.PlayerEffectManager.Paranoia && !targetPlayerCustom.Petrified)
                                 {
                                     targetPlayerCustom.Stats.UpdateDeathType("OTHER_AGENT");
                                     targetPlayer.Rpc_Kill(player.Ref);

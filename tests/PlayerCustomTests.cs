@@ -283,4 +283,78 @@ public class PlayerCustomTests
         Assert.DoesNotContain(haunted.PlayerController.PlayerEffectManager.GetActiveEffects(), e => e is NewEffects.HauntedEffect);
         Assert.False(haunted.HauntedTimer.IsRunning);
     }
+
+    [Fact]
+    public void ARemotePlayerSpawnedBeforeTheLocalOneIsStillSetUp()
+    {
+        using var session = new Session(0);
+        session.Game.SpawnPlayer(PlayerRef.FromIndex(1), "Player1", "76561198000000001");
+        Assert.NotNull(session.Player(1).PlayerController);
+        session.Game.SpawnPlayer(PlayerRef.FromIndex(0), "Player0", "76561198000000000");
+
+        Assert.NotNull(session.Player(1).CustomAudio);
+        Assert.Null(session.Player(1).PersonalComponent);
+        Assert.Null(session.Spawn<PlayerCustom>(GlobalManager.PlayerCustomName).PlayerController);
+    }
+
+    [Fact]
+    public void ThePossessedAndKidnappedFlagsClearOnceThePossessorAndKidnapperAreGone()
+    {
+        using var session = new Session(3);
+        PlayerCustom local = session.Player(0);
+        session.Player(1).GivePrimaryRolePower(PlayerPrimaryRolePower.Possessor);
+        session.Player(2).GiveNewPrimaryRole(PlayerNewPrimaryRole.Kidnapper);
+        local.Possessed = true;
+        session.Runner.RaiseChanges();
+        session.Player(1).GivePrimaryRolePower(PlayerPrimaryRolePower.None);
+        ShowRoleDescriptionPatch.NeedsUpdate = false;
+        local.Possessed = false;
+        session.Runner.RaiseChanges();
+        Assert.True(ShowRoleDescriptionPatch.NeedsUpdate);
+
+        local.Kidnapped = true;
+        session.Runner.RaiseChanges();
+        session.Player(2).GiveNewPrimaryRole(PlayerNewPrimaryRole.None);
+        ShowRoleDescriptionPatch.NeedsUpdate = false;
+        local.Kidnapped = false;
+        session.Runner.RaiseChanges();
+        Assert.True(ShowRoleDescriptionPatch.NeedsUpdate);
+    }
+
+    [Fact]
+    public void ATinyPlayerIsCrushedOnceByTheFirstWhoWalksOverHim()
+    {
+        using var session = new Session(3);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        session.Player(0).Tiny = true;
+        session.Player(1).PlayerController.IsMoving = true;
+        session.Player(2).PlayerController.IsMoving = true;
+
+        session.Runner.Step(1);
+        Assert.True(session.Player(0).PlayerController.IsDead);
+        Assert.Equal(session.Player(1).Ref, session.Player(0).PlayerController.Killer);
+
+        session.Player(1).PlayerController.IsMoving = false;
+        session.Runner.Step(1);
+        Assert.Equal(session.Player(1).Ref, session.Player(0).PlayerController.Killer);
+    }
+
+    [Fact]
+    public void AnAgentsKillHangsOnItsOwnParanoiaNotTheHosts()
+    {
+        using var session = new Session(4);
+        GameManager.State.ChangeState(GameState.EGameState.InGame);
+        GameManager.LightingManager.IsNight = true;
+        for (int i = 1; i < 4; i++)
+            session.Player(i).GiveNewPrimaryRole(PlayerNewPrimaryRole.Agent);
+        session.Player(0).PlayerController.PlayerEffectManager.Paranoia = true;
+        session.Player(3).PlayerController.PlayerEffectManager.Paranoia = true;
+
+        Rpc_Activate_Primary_Role_Power_With_Target(session.Runner, 1, 2);
+        Rpc_Activate_Primary_Role_Power_With_Target(session.Runner, 3, 1);
+
+        Assert.True(session.Player(2).PlayerController.IsDead);
+        Assert.False(session.Player(1).PlayerController.IsDead);
+        GameManager.LightingManager.IsNight = false;
+    }
 }
