@@ -28,8 +28,8 @@ namespace LycansNewRoles
                 {
                     UIManager.UpdateTimer(player.LootCorpseTimer, player.Runner, "ZENLERA_UI_ACTION_LOOTING_CORPSE");
                 }
+                player.PlayerAnimations.SetLoopAnimation("HumanM@Gathering02", true);
             }
-            player.PlayerAnimations.SetLoopAnimation("HumanM@Gathering02", true);
         }
         private void FinishLootCorpse()
         {

@@ -38,14 +38,12 @@ namespace LycansNewRoles
                             var playerAttacked = PlayerCustomRegistry.GetPlayer(PrimaryRoleTargetRef);
 
                             // Voodoo acts only while the game is in play, the Voodoo is alive, and
-                            // the target is neither already a Zombie nor a wolf.
-                            if (LycansUtility.GameActuallyInPlay && !target.IsDead && playerAttacked.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && !playerAttacked.PlayerController.IsWolf)
+                            // the target is dead, neither already a Zombie nor a wolf.
+                            if (LycansUtility.GameActuallyInPlay && !target.IsDead && playerAttacked.PlayerController.IsDead && playerAttacked.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && !playerAttacked.PlayerController.IsWolf)
                             {
                                 if (Runner.IsServer)
                                 {
-                                    // Only an already dead player can be raised. Returning here
-                                    // leaves the whole method, so the CastingLoop reset further
-                                    // down is skipped on this path.
+                                    // Only an already dead player can be raised.
                                     if (!playerAttacked.PlayerController.IsDead)
                                         return;
 

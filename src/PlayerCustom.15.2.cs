@@ -78,7 +78,7 @@ namespace LycansNewRoles
                         Runner.Despawn(CurrentPet.GetComponent<NetworkObject>());
                     }
 
-                    if (PetIndex > 0)
+                    if (custom.PetIndex > 0)
                     {
                         var demonPetPosition = PlayerController.transform.position - PlayerController.transform.forward * 0.8f;
                         var demonPet = Plugin.PetNames[custom.PetIndex - 1];

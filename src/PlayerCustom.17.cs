@@ -285,7 +285,7 @@ namespace LycansNewRoles
                         .Field("spawnableItemPrefabs").GetValue<Item[]>();
 
                     var spawnable = items.Where(o => ((o is LockItem) || (o is PhasingDiamondItem) || (o is GrenadeItem)) && Plugin.CustomConfig.GadgetsAvailability[ItemUtility.ItemToTranslateKey(o)]).ToList();
-                    if (spawnable.Count == 0) return;
+                    if (spawnable.Count == 0) break;
                     var prefab = spawnable.Grab(1).First();
                     var item = ItemUtility.SpawnItem(prefab, Vector3.zero, Quaternion.identity, this.Runner);
                     item.Rpc_ClaimItem(this.Ref);
@@ -307,10 +307,10 @@ namespace LycansNewRoles
                     var items3 = HarmonyLib.Traverse.Create(GameManager.Instance)
                         .Field("spawnableItemPrefabs").GetValue<Item[]>();
 
-                    // The Scribe gets the magic scroll prefab; when it is missing, the method
-                    // returns at once.
+                    // The Scribe gets the magic scroll prefab; when it is missing, no item is
+                    // given.
                     var prefab3 = items3.FirstOrDefault(o => o is MagicScrollItem);
-                    if (prefab3 == null) return;
+                    if (prefab3 == null) break;
                     var item3 = ItemUtility.SpawnItem(prefab3, Vector3.zero, Quaternion.identity, this.Runner);
                     item3.Rpc_ClaimItem(this.PlayerController.Ref);
                     break;

@@ -284,6 +284,7 @@ public partial class PlayerCustom : NetworkBehaviour
         if (existingEffect != null)
         {
             var duration = specificBaseDuration ?? Traverse.Create(existingEffect).Field<float>("duration").Value;
+            duration *= durationMultiplier;
             var durationTicks = (int)runner.Simulation.Tick + (int)(duration * runner.Config.Simulation.TickRate);
         
             if (durationTicks <= Traverse.Create(existingEffect.EffectTimer).Field<int>("_target").Value)

@@ -227,7 +227,7 @@ namespace LycansNewRoles
                     break;
                 case PlayerSecondaryRole.BothScribe:
                     Item scrollItem = Traverse.Create(GameManager.Instance).Field<Item[]>("spawnableItemPrefabs").Value.Where(o => o is MagicScrollItem).FirstOrDefault();
-                    if (scrollItem == null) return;
+                    if (scrollItem == null) break;
                     Item newScroll = ItemUtility.SpawnItem(scrollItem, Vector3.zero, Quaternion.identity, Runner);
                     newScroll.Rpc_ClaimItem(PlayerController.Ref);
                     break;

@@ -326,6 +326,7 @@ public partial class PlayerCustom : NetworkBehaviour
         if (foundEffect != null)
         {
             float currentEffectDuration = specificBaseDuration.HasValue ? specificBaseDuration.Value : Traverse.Create(foundEffect).Field<float>("duration").Value;
+            currentEffectDuration *= durationMultiplier;
             var newEffectDuration = runner.Simulation.Tick + (int)(currentEffectDuration * runner.Config.Simulation.TickRate);
             if (newEffectDuration <= Traverse.Create(foundEffect.EffectTimer).Field<int>("_target").Value)
             {

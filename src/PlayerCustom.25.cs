@@ -166,8 +166,8 @@ namespace LycansNewRoles
 		{
 			switch (secondaryRole)
 			{
-			case PlayerSecondaryRole.WolfDecoy:
-			case PlayerSecondaryRole.Necromancer:
+			case PlayerSecondaryRole.Cannibal:
+			case PlayerSecondaryRole.Lycanthropist:
 			case PlayerSecondaryRole.BothInfected:
 				return true;
 			default:

@@ -357,4 +357,33 @@ public class PlayerCustomTests
         Assert.False(session.Player(1).PlayerController.IsDead);
         GameManager.LightingManager.IsNight = false;
     }
+
+    [Fact]
+    public void AnIllusionBringsItsTargetsPetAlong()
+    {
+        using var session = new Session(3);
+        session.Player(2).PetIndex = 1;
+
+        session.Player(1).IllusionTarget = session.Player(2).Ref;
+        session.Runner.RaiseChanges();
+
+        Assert.Contains(Object.FindObjectsOfType<PlayerPetComponent>(), pet => pet.OwnerRef == session.Player(1).Ref && pet.PetIndex == 1);
+    }
+
+    [Fact]
+    public void AScavengerWithNoGadgetToFindStillGetsItsPowerSetUp()
+    {
+        using var session = new Session(2);
+        foreach (Item prefab in HarmonyLib.Traverse.Create(session.Game).Field<Item[]>("spawnableItemPrefabs").Value)
+            Plugin.CustomConfig.GadgetsAvailability[ItemUtility.ItemToTranslateKey(prefab)] = false;
+        PlayerCustom scavenger = session.Player(1);
+        scavenger.GiveSecondaryRole(PlayerSecondaryRole.BothScavenger);
+        scavenger.GivePrimaryRolePower(PlayerPrimaryRolePower.Tracker);
+
+        scavenger.InitForGameStart();
+        Plugin.CustomConfig.GadgetsAvailability.Clear();
+
+        Assert.Null(scavenger.PlayerController.Item);
+        Assert.True(scavenger.NewPrimaryRoleUniqueBool);
+    }
 }
