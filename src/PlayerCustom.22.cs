@@ -607,7 +607,7 @@ namespace LycansNewRoles
                                 {
                                     HttpClient client = new HttpClient();
                                     var content = new StringContent(JsonConvert.SerializeObject(LycansNewRoles.Stats.SessionStats.Stats));
-                                    client.PostAsync(Plugin.StatsServerAddress.Value, content);
+                                    client.PostAsync(Plugin.StatsServerAddress.Value, content).ContinueWith(_ => client.Dispose());
                                 }
 
                                 // Tournament points use only the first three IDs, with no
@@ -714,7 +714,7 @@ namespace LycansNewRoles
 
                                     HttpClient client = new HttpClient();
                                     var content = new StringContent(JsonConvert.SerializeObject(stats));
-                                    client.PostAsync(Plugin.StatsServerAddress.Value, content);
+                                    client.PostAsync(Plugin.StatsServerAddress.Value, content).ContinueWith(_ => client.Dispose());
                                 }
                             }
                             catch (Exception ex) 

@@ -632,7 +632,7 @@ namespace LycansNewRoles
                                 // The post is not awaited. The method goes on without waiting for
                                 // the reply, and a failed request surfaces on the returned task
                                 // rather than in this catch.
-                                client.PostAsync("https://stats.example/", jsonContent2);
+                                client.PostAsync("https://stats.example/", jsonContent2).ContinueWith(_ => client.Dispose());
                             }
 
                             // The tournament upload needs one of the first three IDs only. The
@@ -757,7 +757,7 @@ namespace LycansNewRoles
                                 StringContent tournamentContent = new StringContent(JsonConvert.SerializeObject(stats));
                                 // This post is also fire-and-forget, with the same unawaited
                                 // behavior as the session upload.
-                                tournamentClient.PostAsync("https://stats.example/", tournamentContent);
+                                tournamentClient.PostAsync("https://stats.example/", tournamentContent).ContinueWith(_ => tournamentClient.Dispose());
                             }
                         }
                         catch (Exception e)

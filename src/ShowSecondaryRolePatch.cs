@@ -22,6 +22,8 @@ class ShowSecondaryRolePatch
             // Read once by reflection, then reused from the static.
             if (ShowRoleClass.TraverseRole == null)
                 ShowRoleClass.TraverseRole = Traverse.Create(__instance).Field<LocalizeStringEvent>("role").Value;
+            if (ShowRoleClass.TraverseRoleText == null)
+                ShowRoleClass.TraverseRoleText = Traverse.Create(__instance).Field<TextMeshProUGUI>("roleText").Value;
 
             // Possessed players get a fixed label, skipping the role lookup.
             if (PlayerCustom.Local.Possessed)
@@ -65,9 +67,6 @@ class ShowSecondaryRolePatch
                 // Appended after RefreshString so the refresh does not overwrite the extra line.
                 textMeshProUGUI.text += $@"<br>" + fullRoleName;
             }
-
-            if (ShowRoleClass.TraverseRoleText == null)
-                ShowRoleClass.TraverseRoleText = Traverse.Create(__instance).Field<TextMeshProUGUI>("roleText").Value;
 
             ShowRoleClass.TraverseRoleText.color = roleDescription.Color;
 

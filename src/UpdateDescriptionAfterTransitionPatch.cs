@@ -10,8 +10,8 @@ class UpdateDescriptionAfterTransitionPatch
     {
         try
         {
-            // Only the instance the local client has input authority over subscribes the handler.
-            if (!__instance.HasInputAuthority)
+            // Each peer with a local player subscribes the handler on its own game state.
+            if (!__instance.Runner.IsPlayer)
                 return;
 
             StateMachine<GameState.EGameState> stateMachine =

@@ -31,17 +31,18 @@ public class PluginTests
     }
 
     [Fact]
-    public void EnteringTheGameFlagsTheRoleDescriptionOnlyForTheLocalGameState()
+    public void EnteringTheGameFlagsTheRoleDescriptionOnEachPeerWithAPlayer()
     {
         Host.Load();
-        var runner = new NetworkRunner { LocalPlayer = PlayerRef.FromIndex(1) };
+        var runner = new NetworkRunner { LocalPlayer = PlayerRef.FromIndex(1), IsServer = false, IsPlayer = false };
         GameManager.StartGame(runner);
 
         ShowRoleDescriptionPatch.NeedsUpdate = false;
-        runner.Spawn<GameState>(PlayerRef.FromIndex(2)).ChangeState(GameState.EGameState.InGame);
+        runner.Spawn<GameState>(PlayerRef.FromIndex(0)).ChangeState(GameState.EGameState.InGame);
         Assert.False(ShowRoleDescriptionPatch.NeedsUpdate);
 
-        runner.Spawn<GameState>(PlayerRef.FromIndex(1)).ChangeState(GameState.EGameState.InGame);
+        runner.IsPlayer = true;
+        runner.Spawn<GameState>(PlayerRef.FromIndex(0)).ChangeState(GameState.EGameState.InGame);
         Assert.True(ShowRoleDescriptionPatch.NeedsUpdate);
         runner.Shutdown();
     }

@@ -36,7 +36,7 @@ public class MolotovActive : NetworkBehaviour
     {
         base.Despawned(runner, hasState);
         var particleGo =
-            Instantiate(PlayerCustom.BombExplosionParticleSystemPrefab, transform.position, Quaternion.identity);
+            Instantiate(MolotovExplosionParticleSystemPrefab, transform.position, Quaternion.identity);
         particleGo.SetActive(true);
         var temporaryObject = particleGo.AddComponent<SelfDestroyingObjectComponent>();
         // The effect object removes itself two seconds after its particle duration ends.

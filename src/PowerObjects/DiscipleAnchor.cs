@@ -49,7 +49,7 @@ namespace LycansNewRoles.PowerObjects
         private void UpdateVisibility()
         {
             // The effect shows only to clients playing or observing the creator.
-            _effect.SetActive(_creatorCustom.IsCurrentlyPlayedOrObserved);
+            _effect.SetActive(_creatorCustom != null && _creatorCustom.IsCurrentlyPlayedOrObserved);
         }
         
         public static void UpdateVisibilityForAllAnchors()
