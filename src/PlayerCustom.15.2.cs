@@ -87,6 +87,7 @@ namespace LycansNewRoles
 
                         networkObjectSpawned.GetComponent<PlayerPetComponent>().Init(Ref, custom.PetIndex);
                         networkObjectSpawned.transform.position = demonPetPosition;
+                        CurrentPet = networkObjectSpawned.GetComponent<PlayerPetComponent>();
                     }
                 }
 

@@ -368,6 +368,10 @@ public class PlayerCustomTests
         session.Runner.RaiseChanges();
 
         Assert.Contains(Object.FindObjectsOfType<PlayerPetComponent>(), pet => pet.OwnerRef == session.Player(1).Ref && pet.PetIndex == 1);
+
+        session.Player(1).IllusionTarget = PlayerRef.None;
+        session.Runner.RaiseChanges();
+        Assert.DoesNotContain(Object.FindObjectsOfType<PlayerPetComponent>(), pet => pet.OwnerRef == session.Player(1).Ref);
     }
 
     [Fact]
