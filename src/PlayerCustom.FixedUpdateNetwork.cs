@@ -318,8 +318,8 @@ namespace LycansNewRoles
                                     // Spins the player around the up axis with the values 3000 and
                                     // 2000. The punch sound carries half the map's wolf kill
                                     // range.
-                                    var component2 = player.GetComponent<ForcedRotationComponent>();
-                                    component2.Init(new Vector3(0f, 1f, 0f), 3000f, 2000f);
+                                    var forcedRotation = player.GetComponent<ForcedRotationComponent>();
+                                    forcedRotation.Init(new Vector3(0f, 1f, 0f), 3000f, 2000f);
                                     GameManager.Rpc_BroadcastFollowSound(Runner, "PUNCH", player.transform.position, BalancingValues.WolfKillSoundRangeByMap(GameManager.Instance.MapID) * 0.5f, 1f);
                                     break;
                             }
@@ -439,9 +439,9 @@ namespace LycansNewRoles
                                 case NewEffects.ChaosEffect.ChaosPossibleEffect.UnlockNearbyDoor:
                                     // Only locked doors in range are candidates. The pruning above
                                     // guarantees at least one exists.
-                                    var door2 = doorsNearby.Where(o => o.IsLocked).ToList().Grab().First();
-                                    GameManager.Rpc_BroadcastFollowSound(Runner, "LOCK_BREAK", door2.transform.position, 50f, 1f);
-                                    door2.IsLocked = false;
+                                    var lockedDoor = doorsNearby.Where(o => o.IsLocked).ToList().Grab().First();
+                                    GameManager.Rpc_BroadcastFollowSound(Runner, "LOCK_BREAK", lockedDoor.transform.position, 50f, 1f);
+                                    lockedDoor.IsLocked = false;
                                     break;
                                 case NewEffects.ChaosEffect.ChaosPossibleEffect.CreateSmoke:
                                     var smokeItem = (SmokeItem)Traverse.Create(GameManager.Instance).Field<Item[]>("spawnableItemPrefabs").Value.First(o => o is SmokeItem);

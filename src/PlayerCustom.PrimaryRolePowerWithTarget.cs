@@ -150,7 +150,7 @@ namespace LycansNewRoles
                                     }
 
                                     var shadows =
-                                        PlayerCustomRegistry.Where(o => o.PrimaryRolePower == PlayerPrimaryRolePower.Shadow && !(bool) o.PlayerController.IsDead).ToList();
+                                        PlayerCustomRegistry.Where(o => o.PrimaryRolePower == PlayerPrimaryRolePower.Shadow && !o.PlayerController.IsDead).ToList();
                                     foreach (PlayerCustom shadow in shadows)
                                         if (Vector3.Distance(shadow.PlayerController.transform.position, targetPlayer.transform.position) <= 30f * BalancingValues.DistanceMultiplierByMap(GameManager.Instance.MapID))
                                         {

@@ -152,27 +152,27 @@ public partial class PlayerCustom : NetworkBehaviour
                                 // candidates. Candidates are living, not elite villagers, not the
                                 // investigator, and not already named in one of this
                                 // investigator's OneIsEvil clues.
-                                var innerAttempt2 = 0;
-                                while (!foundValidIntells && innerAttempt2 < 20)
+                                var groupAttempt = 0;
+                                while (!foundValidIntells && groupAttempt < 20)
                                 {
-                                    innerAttempt2++;
+                                    groupAttempt++;
                                     var players = new List<PlayerCustom>();
-                                    var available1 = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && o.Ref != player.Ref && !IsPrimaryRolePowerForEliteVillagers(o.PrimaryRolePower) && !player.DetectiveIntelList.Any(j => j.Type == PlayerDetectiveIntel.PlayerDetectiveIntelType.OneIsEvil && (j as PlayerDetectiveIntelOneIsEvil).ContainsSpecificPlayer(o.Ref))).ToList();
+                                    var groupCandidates = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && o.Ref != player.Ref && !IsPrimaryRolePowerForEliteVillagers(o.PrimaryRolePower) && !player.DetectiveIntelList.Any(j => j.Type == PlayerDetectiveIntel.PlayerDetectiveIntelType.OneIsEvil && (j as PlayerDetectiveIntelOneIsEvil).ContainsSpecificPlayer(o.Ref))).ToList();
                                     if (player.SecondaryRole == PlayerSecondaryRole.BothTelepath)
                                     {
-                                        available1.RemoveAll(o => o.SecondaryRole == PlayerSecondaryRole.BothTelepath);
+                                        groupCandidates.RemoveAll(o => o.SecondaryRole == PlayerSecondaryRole.BothTelepath);
                                     }
                                     // Group size comes from the living count in PlayerRegistry. If
                                     // there are too few candidates, continue only advances the
                                     // inner counter, so all 20 tries can fail this way.
-                                    var amount1 = BalancingValues.DetectiveOneIsEvilPlayersToAdd(PlayerRegistry.CountWhere(o => !o.IsDead));
-                                    if (available1.Count < amount1)
+                                    var groupSize = BalancingValues.DetectiveOneIsEvilPlayersToAdd(PlayerRegistry.CountWhere(o => !o.IsDead));
+                                    if (groupCandidates.Count < groupSize)
                                     {
                                         continue;
                                     }
 
-                                    var refs1 = available1.Grab(amount1).Select(o => o.Ref);
-                                    foreach (var item in refs1)
+                                    var groupRefs = groupCandidates.Grab(groupSize).Select(o => o.Ref);
+                                    foreach (var item in groupRefs)
                                     {
                                         players.Add(PlayerCustomRegistry.GetPlayer(item));
                                     }
@@ -196,8 +196,8 @@ public partial class PlayerCustom : NetworkBehaviour
                                 // elite, not zombies, and not a Sherif unless that Sherif is a
                                 // wolf. Anyone already named in a DifferentSides clue or cleared
                                 // by NotWolf is excluded.
-                                var available2 = PlayerCustomRegistry.Where(o => o.Ref != player.Ref && !o.PlayerController.IsDead && !o.ResurrectedByNecromancer && !IsPrimaryRolePowerForEliteVillagers(o.PrimaryRolePower) && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && (o.SecondaryRole != PlayerSecondaryRole.BothSherif || o.PlayerController.Role == PlayerController.PlayerRole.Wolf) && !player.DetectiveIntelList.Any(j => j is PlayerDetectiveIntelDifferentSides k && k.PlayerRefs.Contains(o.Ref)) && !player.DetectiveIntelList.Any(j => j is PlayerDetectiveIntelNotWolf k && k.Target == o.Ref)).ToList();
-                                if (!available2.Any())
+                                var sideCandidates = PlayerCustomRegistry.Where(o => o.Ref != player.Ref && !o.PlayerController.IsDead && !o.ResurrectedByNecromancer && !IsPrimaryRolePowerForEliteVillagers(o.PrimaryRolePower) && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && (o.SecondaryRole != PlayerSecondaryRole.BothSherif || o.PlayerController.Role == PlayerController.PlayerRole.Wolf) && !player.DetectiveIntelList.Any(j => j is PlayerDetectiveIntelDifferentSides k && k.PlayerRefs.Contains(o.Ref)) && !player.DetectiveIntelList.Any(j => j is PlayerDetectiveIntelNotWolf k && k.Target == o.Ref)).ToList();
+                                if (!sideCandidates.Any())
                                 {
                                     break;
                                 }
@@ -206,36 +206,36 @@ public partial class PlayerCustom : NetworkBehaviour
                                 // differ. Wolves and traitors count as one side, lovers as
                                 // another, and plain villagers (no new role, not wolf) as a third.
                                 // If A has any other new role, no one is removed.
-                                var playerA = available2.Grab(1).First();
-                                available2.Remove(playerA);
+                                var playerA = sideCandidates.Grab(1).First();
+                                sideCandidates.Remove(playerA);
 
                                 if (playerA.PlayerController.Role == PlayerController.PlayerRole.Wolf || playerA.NewPrimaryRole == PlayerNewPrimaryRole.Traitor)
                                 {
-                                    available2.RemoveAll(o => o.PlayerController.Role == PlayerController.PlayerRole.Wolf || o.NewPrimaryRole == PlayerNewPrimaryRole.Traitor);
+                                    sideCandidates.RemoveAll(o => o.PlayerController.Role == PlayerController.PlayerRole.Wolf || o.NewPrimaryRole == PlayerNewPrimaryRole.Traitor);
                                 }
                                 else if (playerA.NewPrimaryRole == PlayerNewPrimaryRole.Lover)
                                 {
-                                    available2.RemoveAll(o => o.NewPrimaryRole == PlayerNewPrimaryRole.Lover);
+                                    sideCandidates.RemoveAll(o => o.NewPrimaryRole == PlayerNewPrimaryRole.Lover);
                                 }
                                 else if (playerA.NewPrimaryRole == PlayerNewPrimaryRole.None)
                                 {
-                                    available2.RemoveAll(o => o.PlayerController.Role != PlayerController.PlayerRole.Wolf && o.NewPrimaryRole == PlayerNewPrimaryRole.None);
+                                    sideCandidates.RemoveAll(o => o.PlayerController.Role != PlayerController.PlayerRole.Wolf && o.NewPrimaryRole == PlayerNewPrimaryRole.None);
                                 }
 
                                 // When the investigator is a Telepath, other Telepaths are dropped
                                 // from B's candidates.
                                 if (player.SecondaryRole == PlayerSecondaryRole.BothTelepath)
                                 {
-                                    available2.RemoveAll(o => o.SecondaryRole == PlayerSecondaryRole.BothTelepath);
+                                    sideCandidates.RemoveAll(o => o.SecondaryRole == PlayerSecondaryRole.BothTelepath);
                                 }
 
                                 // With no B left, this draw fails and the outer attempt loop draws
                                 // again.
-                                if (available2.Any())
+                                if (sideCandidates.Any())
                                 {
                                     foundValidIntells = true;
                                     materials -= PlayerDetectiveIntelDifferentSides.Cost;
-                                    var playerB = available2.Grab(1).First();
+                                    var playerB = sideCandidates.Grab(1).First();
                                     Rpc_Detective_Intel_Different_Sides(player.Runner, player.Index, playerA.Index, playerB.Index);
                                 }
                                 break;
@@ -244,17 +244,17 @@ public partial class PlayerCustom : NetworkBehaviour
                                 // is not yet cleared. Elite villagers, the Village Idiot and
                                 // zombies are excluded. Only the wolf role is checked, so a
                                 // Traitor can still be named.
-                                var available3 = PlayerCustomRegistry.Where(o => o.Ref != player.Ref && !player.DetectiveIntelList.Any(j => j is PlayerDetectiveIntelNotWolf k && k.Target == o.Ref) && !o.PlayerController.IsDead && o.PlayerController.Role != PlayerController.PlayerRole.Wolf && !IsPrimaryRolePowerForEliteVillagers(o.PrimaryRolePower) && o.NewPrimaryRole != PlayerNewPrimaryRole.VillageIdiot && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie).ToList();
+                                var notWolfCandidates = PlayerCustomRegistry.Where(o => o.Ref != player.Ref && !player.DetectiveIntelList.Any(j => j is PlayerDetectiveIntelNotWolf k && k.Target == o.Ref) && !o.PlayerController.IsDead && o.PlayerController.Role != PlayerController.PlayerRole.Wolf && !IsPrimaryRolePowerForEliteVillagers(o.PrimaryRolePower) && o.NewPrimaryRole != PlayerNewPrimaryRole.VillageIdiot && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie).ToList();
                                 if (player.SecondaryRole == PlayerSecondaryRole.BothTelepath)
                                 {
-                                    available3.RemoveAll(o => o.SecondaryRole == PlayerSecondaryRole.BothTelepath);
+                                    notWolfCandidates.RemoveAll(o => o.SecondaryRole == PlayerSecondaryRole.BothTelepath);
                                 }
 
-                                if (available3.Any())
+                                if (notWolfCandidates.Any())
                                 {
                                     foundValidIntells = true;
                                     materials -= PlayerDetectiveIntelNotWolf.Cost;
-                                    var target = available3.Grab(1).First();
+                                    var target = notWolfCandidates.Grab(1).First();
                                     Rpc_Detective_Intel_Not_Wolf(player.Runner, player.Index, target.Index);
                                 }
                                 break;

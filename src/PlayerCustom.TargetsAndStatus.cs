@@ -14,7 +14,7 @@ namespace LycansNewRoles
         {
             try
             {
-                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !(bool)o.PlayerController.IsDead && !o.IsOutOfTheWorld && !(bool)o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
+                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
                 List<PlayerCustom> closestPlayers = AllPlayers.Where(o => !PrimaryRolePowerPlayersList.Contains(o.Ref) && o.PlayerController.Role != PlayerController.PlayerRole.Villager && Vector3.Distance(o.ActualPositionIncludingTeleport(), ActualPositionIncludingTeleport()) <= 80 * BalancingValues.DistanceMultiplierByMap(GameManager.Instance.MapID)).ToList();
                 PlayerCustom target = FindTarget(closestPlayers, AllPlayers);
                 if (target != null)
@@ -31,7 +31,7 @@ namespace LycansNewRoles
         {
             try
             {
-                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !(bool)o.PlayerController.IsDead && !o.IsOutOfTheWorld && !(bool)o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
+                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
                 if (!AllPlayers.Any())
                 {
                     Plugin.Logger.LogInfo("Investigator: no target found");
@@ -95,7 +95,7 @@ namespace LycansNewRoles
         {
             try
             {
-                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !(bool)o.PlayerController.IsDead && !o.IsOutOfTheWorld && !(bool)o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && !(bool)o.Isolation && o.Ref != Ref).ToList();
+                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && !o.Isolation && o.Ref != Ref).ToList();
                 List<PlayerCustom> targets = AllPlayers.Where(o => !MercenaryTargetsAlreadyHit.Contains(o.Ref)).ToList();
                 PlayerCustom target = FindTarget(targets, AllPlayers);
                 if (target != null)
@@ -120,14 +120,14 @@ namespace LycansNewRoles
                     ColorAdjustmentManager.UpdateColorAdjustment();
                 }
                 behaviour.UpdateCanMoveAnimation();
-                if ((bool)behaviour.Asleep)
+                if (behaviour.Asleep)
                 {
                     behaviour.PlayerController.UpdateAnimation(Animator.StringToHash("Dead"), true);
                     behaviour.PlayerController.EnablePlayerHitBox(false);
                 }
                 else
                 {
-                    if (!(bool)behaviour.PlayerController.IsDead)
+                    if (!behaviour.PlayerController.IsDead)
                     {
                         behaviour.PlayerController.UpdateAnimation(Animator.StringToHash("Dead"), false);
                         behaviour.PlayerController.EnablePlayerHitBox(true);
@@ -142,13 +142,13 @@ namespace LycansNewRoles
         public static void KidnappedChanged(Changed<PlayerCustom> changed)
         {
             PlayerCustom Kidnapper = PlayerCustomRegistry.Where(o => o.NewPrimaryRole == PlayerNewPrimaryRole.Kidnapper).FirstOrDefault();
-            if ((bool)changed.Behaviour.Kidnapped)
+            if (changed.Behaviour.Kidnapped)
             {
                 changed.Behaviour.CurseDormant = false;
                 changed.Behaviour.BombDormant = false;
                 changed.Behaviour.PlayerController.PlayerEffectManager.ClearEffects();
                 changed.Behaviour.TeleportToVoid();
-                if (Local.NewPrimaryRole == PlayerNewPrimaryRole.Kidnapper || (bool)Local.Kidnapped)
+                if (Local.NewPrimaryRole == PlayerNewPrimaryRole.Kidnapper || Local.Kidnapped)
                 {
                     GameManager.Instance.gameUI.UpdateDeadPlayer(changed.Behaviour.Ref);
                 }
@@ -170,7 +170,7 @@ namespace LycansNewRoles
             }
             if (changed.Behaviour.Ref == PlayerController.Local.Ref)
             {
-                if ((bool)changed.Behaviour.Kidnapped)
+                if (changed.Behaviour.Kidnapped)
                 {
                     UIManager.ShowRedCenterMessage("ZENLERA_UI_KIDNAPPED");
                     PlayerController.Local.LocalCameraHandler.SwitchPov(PlayerRegistry.GetPlayer(Kidnapper.Ref));
@@ -181,14 +181,14 @@ namespace LycansNewRoles
                 }
                 ColorAdjustmentManager.UpdateColorAdjustment();
             }
-            if (PlayerController.Local.IsDead && PlayerController.Local.LocalCameraHandler.PovPlayer.Ref == changed.Behaviour.Ref && (bool)changed.Behaviour.Kidnapped)
+            if (PlayerController.Local.IsDead && PlayerController.Local.LocalCameraHandler.PovPlayer.Ref == changed.Behaviour.Ref && changed.Behaviour.Kidnapped)
             {
                 if (Kidnapper != null)
                 {
                     PlayerController.Local.LocalCameraHandler.SwitchPov(PlayerRegistry.GetPlayer(Kidnapper.Ref));
                 }
             }
-            if (changed.Behaviour.Runner.IsServer && !(bool)changed.Behaviour.Kidnapped && GameManager.LocalGameState == GameState.EGameState.InGame)
+            if (changed.Behaviour.Runner.IsServer && !changed.Behaviour.Kidnapped && GameManager.LocalGameState == GameState.EGameState.InGame)
             {
                 changed.Behaviour.TeleportToRandomTeleporter();
             }
@@ -210,7 +210,7 @@ namespace LycansNewRoles
                 PlayerCustom behaviour = changed.Behaviour;
                 if (behaviour.IsCurrentlyPlayedOrObserved)
                 {
-                    if ((bool)behaviour.Confused)
+                    if (behaviour.Confused)
                     {
                         GameManager.LightingManager.UpdateWolfEffect(1f);
                     }
@@ -235,11 +235,11 @@ namespace LycansNewRoles
             try
             {
                 PlayerCustom behaviour = changed.Behaviour;
-                if (!(bool)behaviour.ResurrectedByNecromancer && !(bool)behaviour.PlayerController.IsDead && GameManager.LocalGameState != GameState.EGameState.End && GameManager.LocalGameState != GameState.EGameState.Starting)
+                if (!behaviour.ResurrectedByNecromancer && !behaviour.PlayerController.IsDead && GameManager.LocalGameState != GameState.EGameState.End && GameManager.LocalGameState != GameState.EGameState.Starting)
                 {
                     behaviour.PlayerController.IsDead = true;
                 }
-                if ((bool)behaviour.ResurrectedByNecromancer)
+                if (behaviour.ResurrectedByNecromancer)
                 {
                     behaviour.HasZombieColor = true;
                 }
@@ -253,14 +253,14 @@ namespace LycansNewRoles
         {
             PlayerCustom possessor = PlayerCustomRegistry.Where(o => o.PrimaryRolePower == PlayerPrimaryRolePower.Possessor).FirstOrDefault();
             changed.Behaviour.AlreadyPossessed = true;
-            if ((bool)changed.Behaviour.Possessed)
+            if (changed.Behaviour.Possessed)
             {
                 changed.Behaviour.CurseDormant = false;
                 changed.Behaviour.BombDormant = false;
             }
             if (changed.Behaviour.Ref == PlayerController.Local.Ref)
             {
-                if ((bool)changed.Behaviour.Possessed)
+                if (changed.Behaviour.Possessed)
                 {
                     UIManager.ShowRedCenterMessage("ZENLERA_UI_POSSESSOR_POSSESSED");
                     PlayerController.Local.LocalCameraHandler.SwitchPov(PlayerRegistry.GetPlayer(possessor.Ref));
@@ -275,7 +275,7 @@ namespace LycansNewRoles
                     }
                 }
             }
-            if (PlayerController.Local.IsDead && PlayerController.Local.LocalCameraHandler.PovPlayer.Ref == changed.Behaviour.Ref && (bool)changed.Behaviour.Possessed)
+            if (PlayerController.Local.IsDead && PlayerController.Local.LocalCameraHandler.PovPlayer.Ref == changed.Behaviour.Ref && changed.Behaviour.Possessed)
             {
                 if (possessor != null)
                 {
@@ -342,7 +342,7 @@ namespace LycansNewRoles
             {
                 PlayerCustom player = PlayerCustomRegistry.GetPlayer(playerIndex);
                 PlayerController playerController = player.PlayerController;
-                if (runner.IsServer && playerController.Item != null && !(playerController.Item is Potion) && (bool)playerController.Item.GetComponentInChildren<ItemCustom>().Sabotaged)
+                if (runner.IsServer && playerController.Item != null && !(playerController.Item is Potion) && playerController.Item.GetComponentInChildren<ItemCustom>().Sabotaged)
                 {
                     playerController.Hunger = Mathf.Max(GameManager.Instance.MaxHunger * 0.05f, playerController.Hunger - GameManager.Instance.MaxHunger * 0.25f);
                     PlayerCustom.ApplyEffectToPlayer(playerController, "LycansNewRoles.EffectWounded", playerController.Runner, 1, 30);
@@ -368,7 +368,7 @@ namespace LycansNewRoles
                     PlayerCustom toPlayer = PlayerCustomRegistry.GetPlayer(playerIndex);
                     if (runner.IsServer)
                     {
-                        toPlayer.IsSpectator = !(bool)toPlayer.IsSpectator;
+                        toPlayer.IsSpectator = !toPlayer.IsSpectator;
                     }
                 }
             }
