@@ -142,8 +142,8 @@ namespace LycansNewRoles
                         .Property<CustomTickTimer>("EffectTimer")
                         .Value;
 
-                    var target1 = Traverse.Create(timer).Field<int>("_target").Value;
-                    float duration = (target1 - (float)runner.Simulation.Tick) / runner.Config.Simulation.TickRate;
+                    var targetTick = Traverse.Create(timer).Field<int>("_target").Value;
+                    float duration = (targetTick - (float)runner.Simulation.Tick) / runner.Config.Simulation.TickRate;
                     duration = Mathf.Max(duration, 1f);
 
                     var bombNetobj = NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.EffectBomb");

@@ -111,10 +111,10 @@ namespace LycansNewRoles
 								}
 							}
 							AudioManager.PlayPosition("MegaFart", playerController.transform.position, AudioManager.MixerTarget.Foley, 200f, 1f);
-							GameObject gameObject2 = UnityEngine.Object.Instantiate(MegaFartParticleSystemPrefab, playerController.transform.position, Quaternion.identity);
-							gameObject2.SetActive(true);
-							SelfDestroyingObjectComponent selfDestroyingObjectComponent2 = gameObject2.AddComponent<SelfDestroyingObjectComponent>();
-							selfDestroyingObjectComponent2.Init(4);
+							GameObject gameObject = UnityEngine.Object.Instantiate(MegaFartParticleSystemPrefab, playerController.transform.position, Quaternion.identity);
+							gameObject.SetActive(true);
+							SelfDestroyingObjectComponent selfDestroyingObjectComponent = gameObject.AddComponent<SelfDestroyingObjectComponent>();
+							selfDestroyingObjectComponent.Init(4);
 							break;
 						}
 					// Played only for the local viewer of this player, so no one else hears it.
@@ -136,17 +136,17 @@ namespace LycansNewRoles
 								}
 								else if (value > 0.33f)
 								{
-									Vector3 position2 = playerController.transform.position;
-									position2.x += 100f * UnityEngine.Random.Range(-1f, 1f);
-									position2.z += 100f * UnityEngine.Random.Range(-1f, 1f);
-									AudioManager.PlayPosition("SHOT_LONG", position2, AudioManager.MixerTarget.Foley, 500f, 0.25f);
+									Vector3 position = playerController.transform.position;
+									position.x += 100f * UnityEngine.Random.Range(-1f, 1f);
+									position.z += 100f * UnityEngine.Random.Range(-1f, 1f);
+									AudioManager.PlayPosition("SHOT_LONG", position, AudioManager.MixerTarget.Foley, 500f, 0.25f);
 								}
 								else
 								{
-									Vector3 position3 = playerController.transform.position;
-									position3.x += 30f * UnityEngine.Random.Range(-1f, 1f);
-									position3.z += 30f * UnityEngine.Random.Range(-1f, 1f);
-									AudioManager.PlayPosition("PUNCH", position3, AudioManager.MixerTarget.Foley, 30f, 0.4f);
+									Vector3 position = playerController.transform.position;
+									position.x += 30f * UnityEngine.Random.Range(-1f, 1f);
+									position.z += 30f * UnityEngine.Random.Range(-1f, 1f);
+									AudioManager.PlayPosition("PUNCH", position, AudioManager.MixerTarget.Foley, 30f, 0.4f);
 								}
 							}
 							break;
@@ -160,12 +160,12 @@ namespace LycansNewRoles
 					case EffectOnPlayer.KilledByCrystalBallGuess:
 						{
 							AudioManager.PlayPosition("SeerCorrectGuessSound", playerController.transform.position, AudioManager.MixerTarget.Foley, 200f, 1f);
-							GameObject gameObject3 = UnityEngine.Object.Instantiate(KilledByCrystalBallGuessParticleSystemPrefab, playerController.transform.position, Quaternion.identity);
-							gameObject3.SetActive(true);
-							SelfDestroyingObjectComponent selfDestroyingObjectComponent3 = gameObject3.AddComponent<SelfDestroyingObjectComponent>();
+							GameObject gameObject = UnityEngine.Object.Instantiate(KilledByCrystalBallGuessParticleSystemPrefab, playerController.transform.position, Quaternion.identity);
+							gameObject.SetActive(true);
+							SelfDestroyingObjectComponent selfDestroyingObjectComponent = gameObject.AddComponent<SelfDestroyingObjectComponent>();
 							// Lifetime is the particle system's main duration plus 2 s, so the
 							// emission can finish before the object is destroyed.
-							selfDestroyingObjectComponent3.Init(gameObject3.GetComponent<ParticleSystem>().main.duration + 2f);
+							selfDestroyingObjectComponent.Init(gameObject.GetComponent<ParticleSystem>().main.duration + 2f);
 							break;
 						}
 					case EffectOnPlayer.WolfAttack:
@@ -192,11 +192,11 @@ namespace LycansNewRoles
 					case EffectOnPlayer.BombExplosion:
 						{
 							AudioManager.PlayPosition("BombExplosion", playerController.transform.position, AudioManager.MixerTarget.Foley, 60f, 1f);
-							Vector3 position4 = new Vector3(playerController.transform.position.x, playerController.transform.position.y + 0.5f, playerController.transform.position.z);
-							GameObject gameObject4 = UnityEngine.Object.Instantiate(BombExplosionParticleSystemPrefab, position4, Quaternion.identity);
-							gameObject4.SetActive(true);
-							SelfDestroyingObjectComponent selfDestroyingObjectComponent4 = gameObject4.AddComponent<SelfDestroyingObjectComponent>();
-							selfDestroyingObjectComponent4.Init(gameObject4.GetComponent<ParticleSystem>().main.duration + 2f);
+							Vector3 position = new Vector3(playerController.transform.position.x, playerController.transform.position.y + 0.5f, playerController.transform.position.z);
+							GameObject gameObject = UnityEngine.Object.Instantiate(BombExplosionParticleSystemPrefab, position, Quaternion.identity);
+							gameObject.SetActive(true);
+							SelfDestroyingObjectComponent selfDestroyingObjectComponent = gameObject.AddComponent<SelfDestroyingObjectComponent>();
+							selfDestroyingObjectComponent.Init(gameObject.GetComponent<ParticleSystem>().main.duration + 2f);
 							break;
 						}
 					case EffectOnPlayer.Shift:
@@ -226,10 +226,10 @@ namespace LycansNewRoles
 						}
 					case EffectOnPlayer.DiscipleAnchorActivation:
 						{
-							GameObject gameObject5 = UnityEngine.Object.Instantiate(PowerObjects.DiscipleAnchor.ActivationParticleSystemPrefab, player.PlayerController.transform.position, Quaternion.identity);
-							gameObject5.SetActive(true);
-							SelfDestroyingObjectComponent selfDestroyingObjectComponent5 = gameObject5.AddComponent<SelfDestroyingObjectComponent>();
-							selfDestroyingObjectComponent5.Init(2f);
+							GameObject gameObject = UnityEngine.Object.Instantiate(PowerObjects.DiscipleAnchor.ActivationParticleSystemPrefab, player.PlayerController.transform.position, Quaternion.identity);
+							gameObject.SetActive(true);
+							SelfDestroyingObjectComponent selfDestroyingObjectComponent = gameObject.AddComponent<SelfDestroyingObjectComponent>();
+							selfDestroyingObjectComponent.Init(2f);
 							break;
 						}
 					case EffectOnPlayer.HauntedLanternsFlicker:
@@ -237,24 +237,24 @@ namespace LycansNewRoles
 							// Every lantern within 30 units of the player starts flickering, with
 							// 20 passed to StartFlicker.
 							List<LanternCustom> lanternCustoms = UnityEngine.Object.FindObjectsOfType<LanternCustom>().ToList();
-							foreach (LanternCustom item2 in lanternCustoms)
+							foreach (LanternCustom lantern in lanternCustoms)
 							{
-								if (Vector3.Distance(player.PlayerController.transform.position, item2.transform.position) <= 30f)
+								if (Vector3.Distance(player.PlayerController.transform.position, lantern.transform.position) <= 30f)
 								{
-									item2.StartFlicker(20);
+									lantern.StartFlicker(20);
 								}
 							}
 							break;
 						}
 					case EffectOnPlayer.KidnapperKidnap:
 						{
-							Vector3 position5 = new Vector3(playerController.transform.position.x, playerController.transform.position.y + 0.75f, playerController.transform.position.z);
-							GameObject gameObject6 = UnityEngine.Object.Instantiate(KidnapperKidnapParticleSystemPrefab, position5, Quaternion.identity);
-							gameObject6.SetActive(true);
-							SelfDestroyingObjectComponent selfDestroyingObjectComponent6 = gameObject6.AddComponent<SelfDestroyingObjectComponent>();
+							Vector3 position = new Vector3(playerController.transform.position.x, playerController.transform.position.y + 0.75f, playerController.transform.position.z);
+							GameObject gameObject = UnityEngine.Object.Instantiate(KidnapperKidnapParticleSystemPrefab, position, Quaternion.identity);
+							gameObject.SetActive(true);
+							SelfDestroyingObjectComponent selfDestroyingObjectComponent = gameObject.AddComponent<SelfDestroyingObjectComponent>();
 							// Unlike the bomb and crystal ball effects, this object is destroyed
 							// right at the end of the particle duration, with no extra margin.
-							selfDestroyingObjectComponent6.Init(gameObject6.GetComponent<ParticleSystem>().main.duration);
+							selfDestroyingObjectComponent.Init(gameObject.GetComponent<ParticleSystem>().main.duration);
 							break;
 						}
 					case EffectOnPlayer.ForceTransform:

@@ -277,10 +277,10 @@ namespace LycansNewRoles
                         // ListWolvesAsString. PlayerRef.None is passed for whichever is absent.
                         PlayerCustom special = PlayerCustomRegistry.AllPlayers.FirstOrDefault(o => o.NewPrimaryRole == PlayerNewPrimaryRole.Lover && o.PlayerController.Role == PlayerRole.Wolf);
                         PlayerRef fakeLover = special != null ? special.Ref : PlayerRef.None;
-                        PlayerRef mole2 = mole != null ? mole.Ref : PlayerRef.None;
+                        PlayerRef moleRef = mole != null ? mole.Ref : PlayerRef.None;
                         // The wolves line is always written first, unconditionally.
                         wolvesRecap += $"<color=#{ColorUtility.ToHtmlStringRGB(NewPrimaryRoleWolfRoleColor)}>" + TranslationManager.Instance.GetTranslation("ZENLERA_UI_ROLES_RECAP_WOLVES")
-                                       + UpdateRoleUtility.ListWolvesAsString(new List<PlayerRef>() { fakeLover, mole2 })
+                                       + UpdateRoleUtility.ListWolvesAsString(new List<PlayerRef>() { fakeLover, moleRef })
                                        + "</color>";
                         recapLinesNumber++;
                         // Every optional line starts with NewLine, so the first line has no

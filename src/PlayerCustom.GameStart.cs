@@ -208,7 +208,7 @@ namespace LycansNewRoles
 
             bool alreadyAlly = false;
 
-            if ((bool)GameManager.Instance.ShowAlly)
+            if (GameManager.Instance.ShowAlly)
             {
                 // Counts the wolves among all registered players. For example, with two wolves the
                 // count is 2, so a wolf sees the ally view; a lone wolf, with a count of 1, sees
@@ -297,22 +297,21 @@ namespace LycansNewRoles
                     var accessory = GameManagerCustom.SpawnableAccessories.FirstOrDefault(o => o is AccessorySpellbook);
                     if (accessory != null)
                     {
-                        var item2 = ItemUtility.SpawnItem(accessory, Vector3.zero, Quaternion.identity, this.Runner);
-                        item2.Rpc_ClaimItem(this.Ref);
+                        var spellbook = ItemUtility.SpawnItem(accessory, Vector3.zero, Quaternion.identity, this.Runner);
+                        spellbook.Rpc_ClaimItem(this.Ref);
                     }
-                    else { break; }
                     break;
 
                 case PlayerSecondaryRole.BothScribe:
-                    var items3 = HarmonyLib.Traverse.Create(GameManager.Instance)
+                    var scribeItems = HarmonyLib.Traverse.Create(GameManager.Instance)
                         .Field("spawnableItemPrefabs").GetValue<Item[]>();
 
                     // The Scribe gets the magic scroll prefab; when it is missing, no item is
                     // given.
-                    var prefab3 = items3.FirstOrDefault(o => o is MagicScrollItem);
-                    if (prefab3 == null) break;
-                    var item3 = ItemUtility.SpawnItem(prefab3, Vector3.zero, Quaternion.identity, this.Runner);
-                    item3.Rpc_ClaimItem(this.PlayerController.Ref);
+                    var scrollPrefab = scribeItems.FirstOrDefault(o => o is MagicScrollItem);
+                    if (scrollPrefab == null) break;
+                    var scroll = ItemUtility.SpawnItem(scrollPrefab, Vector3.zero, Quaternion.identity, this.Runner);
+                    scroll.Rpc_ClaimItem(this.PlayerController.Ref);
                     break;
 
                 case PlayerSecondaryRole.BothMerchant:
@@ -326,17 +325,16 @@ namespace LycansNewRoles
                 case PlayerSecondaryRole.BothTinkerer:
                     // The Tinkerer gets another enabled accessory here, without the held-accessory
                     // check done in GiveSecondaryRole.
-                    var accessories4 = GameManagerCustom.SpawnableAccessories
+                    var enabledAccessories = GameManagerCustom.SpawnableAccessories
                         .Where(o => Plugin.CustomConfig.AccessoriesAvailability[ItemUtility.ItemToTranslateKey(o)])
                         .ToList();
 
-                    if (accessories4.Count > 0)
+                    if (enabledAccessories.Count > 0)
                     {
-                        var prefab4 = accessories4.Grab(1).First();
-                        var item4 = ItemUtility.SpawnItem(prefab4, Vector3.zero, Quaternion.identity, this.Runner);
-                        item4.Rpc_ClaimItem(this.Ref);
+                        var accessoryPrefab = enabledAccessories.Grab(1).First();
+                        var tinkererAccessory = ItemUtility.SpawnItem(accessoryPrefab, Vector3.zero, Quaternion.identity, this.Runner);
+                        tinkererAccessory.Rpc_ClaimItem(this.Ref);
                     }
-                    else { }
                     break;
 
                 case PlayerSecondaryRole.BothActor:
@@ -567,31 +565,31 @@ namespace LycansNewRoles
             {
                 // This player is hidden when they have disappeared or are phasing. They are also
                 // hidden when they are isolated and the viewer is neither a wolf nor a Zombie.
-                if(((bool)Disappeared || (bool)Phasing) || ((bool)Isolation && (!(bool)playerController.IsWolf) && ((playerCustom.NewPrimaryRole != PlayerNewPrimaryRole.Zombie))))
+                if((Disappeared || Phasing) || (Isolation && (!playerController.IsWolf) && ((playerCustom.NewPrimaryRole != PlayerNewPrimaryRole.Zombie))))
                 {
                     UpdateVisible(false);
                 }
-                else if((bool)playerCustom.Isolation && (!(bool)myPlayer.IsWolf) && ((NewPrimaryRole != PlayerNewPrimaryRole.Zombie)))
+                else if(playerCustom.Isolation && (!myPlayer.IsWolf) && ((NewPrimaryRole != PlayerNewPrimaryRole.Zombie)))
                 {
                     UpdateVisible(false);
                 }
-                else if((bool)playerCustom.Phasing || (bool)Local.Possessed)
+                else if(playerCustom.Phasing || Local.Possessed)
                 {
                     UpdateVisible(false);
                 }
-                else if((bool)playerController.PlayerEffectManager.NightVision)
+                else if(playerController.PlayerEffectManager.NightVision)
                 {
                     UpdateVisible(true);
                 }
-                else if(((bool)myPlayer.PlayerEffectManager.Invisible) || (bool)Sneaky)
+                else if((myPlayer.PlayerEffectManager.Invisible) || Sneaky)
                 {
                     UpdateVisible(false);
                 }
-                else if((bool)Hidden && playerController.IsWolf)
+                else if(Hidden && playerController.IsWolf)
                 {
                     UpdateVisible(false);
                 }
-                else if((bool)Sanctuary && playerController.IsWolf)
+                else if(Sanctuary && playerController.IsWolf)
                 {
                     UpdateVisible(false);
                 }

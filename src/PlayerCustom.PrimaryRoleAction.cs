@@ -248,8 +248,8 @@ namespace LycansNewRoles
                                 var player = this.PlayerController;
                                 if (player != null && !player.IsDead)
                                 {
-                                    var target2 = PlayerRegistry.GetPlayer(PrimaryRoleTargetRef);
-                                    var target2Custom = PlayerCustomRegistry.GetPlayer(PrimaryRoleTargetRef);
+                                    var necromancerTarget = PlayerRegistry.GetPlayer(PrimaryRoleTargetRef);
+                                    var necromancerTargetCustom = PlayerCustomRegistry.GetPlayer(PrimaryRoleTargetRef);
 
                                     // On the first expiry the flag is false: the target is turned
                                     // into a Wolf2 and the flag is set. On every later expiry the
@@ -260,38 +260,38 @@ namespace LycansNewRoles
                                         {
                                             // A target that has disappeared is never resurrected.
                                             // Returning here also skips the wolf sound below.
-                                            if (target2Custom.Disappeared)
+                                            if (necromancerTargetCustom.Disappeared)
                                                 return;
 
-                                            target2.IsDead = false;
-                                            target2.IsAiming = false;
-                                            target2.IsDeadChannel = false;
-                                            target2.Hunger = GameManager.Instance.MaxHunger;
+                                            necromancerTarget.IsDead = false;
+                                            necromancerTarget.IsAiming = false;
+                                            necromancerTarget.IsDeadChannel = false;
+                                            necromancerTarget.Hunger = GameManager.Instance.MaxHunger;
 
                                             if (Object.HasStateAuthority)
                                             {
                                                 // WolfDelay is written through reflection and only
                                                 // with state authority. It holds the wolf for the
                                                 // game's normal transformation time.
-                                                Traverse.Create(target2).Property("WolfDelay").SetValue(TickTimer.CreateFromSeconds(Runner, GameManager.Instance.TransformationTime));
+                                                Traverse.Create(necromancerTarget).Property("WolfDelay").SetValue(TickTimer.CreateFromSeconds(Runner, GameManager.Instance.TransformationTime));
                                             }
 
-                                            target2.TransformedNight = true;
-                                            target2.IsWolf = true;
+                                            necromancerTarget.TransformedNight = true;
+                                            necromancerTarget.IsWolf = true;
 
-                                            target2.MovementAction = 0;
-                                            target2.CanMoveAnimation = false;
-                                            target2.IsZooming = false;
+                                            necromancerTarget.MovementAction = 0;
+                                            necromancerTarget.CanMoveAnimation = false;
+                                            necromancerTarget.IsZooming = false;
 
-                                            ApplyEffectToPlayer(target2, "LycansNewRoles.EffectResurrected", Runner, 1, 300);
+                                            ApplyEffectToPlayer(necromancerTarget, "LycansNewRoles.EffectResurrected", Runner, 1, 300);
 
-                                            GameManager.Rpc_BroadcastFollowSound(Runner, "WOLF_TRANSFORM", target2.transform.position, 30, 1);
+                                            GameManager.Rpc_BroadcastFollowSound(Runner, "WOLF_TRANSFORM", necromancerTarget.transform.position, 30, 1);
                                             GameManagerCustom.Instance.AddTransformation();
                                         }
 
                                         // The smoke plays on every client, outside the server
                                         // check, so everyone sees the resurrection.
-                                        Traverse.Create(target2).Field<ParticleSystem>("smokeParticleSystem").Value.Play();
+                                        Traverse.Create(necromancerTarget).Field<ParticleSystem>("smokeParticleSystem").Value.Play();
                                     }
                                     else
                                     {
@@ -299,23 +299,23 @@ namespace LycansNewRoles
                                         // exception while clearing still counts the conversion as
                                         // done.
                                         NewPrimaryRoleUniqueBool = true;
-                                        target2Custom.GiveNewPrimaryRole(PlayerNewPrimaryRole.None);
-                                        target2Custom.GivePrimaryRolePower(PlayerPrimaryRolePower.None);
+                                        necromancerTargetCustom.GiveNewPrimaryRole(PlayerNewPrimaryRole.None);
+                                        necromancerTargetCustom.GivePrimaryRolePower(PlayerPrimaryRolePower.None);
 
-                                        target2.Role = PlayerController.PlayerRole.Wolf;
-                                        target2.IsWolf = true;
+                                        necromancerTarget.Role = PlayerController.PlayerRole.Wolf;
+                                        necromancerTarget.IsWolf = true;
 
                                         if (Runner.IsServer)
                                         {
                                             // Stats are recorded only on the server, after the
                                             // role change, so the key reads the new role.
-                                            target2Custom.Stats.MainRoleChanges.Add(new PlayerStats.MainRoleChangeEvent(TranslationManager.Instance.GetTranslationForStats(UpdateRoleUtility.GetNewPrimaryRoleKey(target2Custom.PlayerController, target2Custom)).Replace("{0}", "").Replace("{1}", "").Replace("{2}", "")));
+                                            necromancerTargetCustom.Stats.MainRoleChanges.Add(new PlayerStats.MainRoleChangeEvent(TranslationManager.Instance.GetTranslationForStats(UpdateRoleUtility.GetNewPrimaryRoleKey(necromancerTargetCustom.PlayerController, necromancerTargetCustom)).Replace("{0}", "").Replace("{1}", "").Replace("{2}", "")));
                                         }
                                     }
 
                                     // The wolf sound plays only for the converted or resurrected
                                     // player.
-                                    if (target2.HasInputAuthority)
+                                    if (necromancerTarget.HasInputAuthority)
                                     {
                                         AudioManager.Play("WOLF", AudioManager.MixerTarget.Sfx);
                                     }

@@ -69,10 +69,10 @@ public partial class PlayerCustom : NetworkBehaviour
             }
             else
             {
-                foreach (ParticleSystem particleSystem2 in playerCustom.DownedParticleSystem
+                foreach (ParticleSystem particleSystem in playerCustom.DownedParticleSystem
                              .GetComponentsInChildren<ParticleSystem>())
                 {
-                    particleSystem2.Stop();
+                    particleSystem.Stop();
                 }
 
                 if (!playerCustom.PlayerController.IsDead)
@@ -168,7 +168,7 @@ public partial class PlayerCustom : NetworkBehaviour
                     resultPlayerCustom.PlayerController.GetComponent<PlayerDyingComponent>().PlayDyingEffect();
                 }
                 
-                if (resultPlayerCustom.PrimaryRolePower == PlayerPrimaryRolePower.Shadow && (bool)resultPlayerCustom.NewPrimaryRoleUniqueBool)
+                if (resultPlayerCustom.PrimaryRolePower == PlayerPrimaryRolePower.Shadow && resultPlayerCustom.NewPrimaryRoleUniqueBool)
                 {
                     resultPlayerCustom.NewPrimaryRoleUniqueBool = false;
                 }
@@ -474,10 +474,10 @@ public partial class PlayerCustom : NetworkBehaviour
 
     private void HealWolfAfterKill()
     {
-        if ((bool)Plugin.CustomConfig.ChangeWolfHunger)
+        if (Plugin.CustomConfig.ChangeWolfHunger)
         {
-            int num = Mathf.RoundToInt((GameManager.Instance.MaxHunger - this.PlayerController.Hunger) * 0.4f);
-            this.PlayerController.Feed(num);
+            int hungerGain = Mathf.RoundToInt((GameManager.Instance.MaxHunger - this.PlayerController.Hunger) * 0.4f);
+            this.PlayerController.Feed(hungerGain);
         }
         else
         {
