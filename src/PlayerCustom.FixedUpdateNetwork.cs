@@ -209,17 +209,17 @@ namespace LycansNewRoles
                             switch (chosenEffect)
                             {
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.HealthGain:
-                                    // Passes 0.25 to IncreaseHealth and sends effect code 1, the
-                                    // same code the GainItem branch uses.
+                                    // Passes 0.25 to IncreaseHealth and sends FlashScreenBlue, the
+                                    // same effect the GainItem branch sends.
                                     IncreaseHealth(0.25f);
-                                    Rpc_Effect_On_Player(Runner, player.Index, 1);
+                                    Rpc_Effect_On_Player(Runner, player.Index, (int)EffectOnPlayer.FlashScreenBlue);
                                     break;
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.HealthLoss:
                                     // Removes 20% of MaxHunger but never drops below 35%. With
                                     // MaxHunger 100: Hunger 80 becomes 60, Hunger 50 becomes 35
                                     // instead of 30, and Hunger 30 becomes 35.
                                     player.Hunger = Mathf.Max(GameManager.Instance.MaxHunger * 0.35f, player.Hunger - GameManager.Instance.MaxHunger *0.2f);
-                                    Rpc_Effect_On_Player(Runner, player.Index, 2);
+                                    Rpc_Effect_On_Player(Runner, player.Index, (int)EffectOnPlayer.FlashScreenRed);
                                     break;
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.OpenDoors:
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.CloseDoors:
@@ -256,7 +256,7 @@ namespace LycansNewRoles
                                     if ((player.Item == null) || !player.IsZooming && !player.Item.AnimationTimer.IsRunning && !player.Item.TriggerTimer.IsRunning)
                                     {
                                         GiveRandomItem();
-                                        Rpc_Effect_On_Player(Runner, player.Index, 1);
+                                        Rpc_Effect_On_Player(Runner, player.Index, (int)EffectOnPlayer.FlashScreenBlue);
                                     }
                                     break;
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.RandomEffect:
@@ -309,10 +309,10 @@ namespace LycansNewRoles
                                     }
                                     break;
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.Sound:
-                                    Rpc_Effect_On_Player(Runner, player.Index, 5);
+                                    Rpc_Effect_On_Player(Runner, player.Index, (int)EffectOnPlayer.HearHauntedSound);
                                     break;
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.FlickerLanterns:
-                                    Rpc_Effect_On_Player(Runner, player.Index, 14);
+                                    Rpc_Effect_On_Player(Runner, player.Index, (int)EffectOnPlayer.HauntedLanternsFlicker);
                                     break;
                                 case NewEffects.HauntedEffect.HauntedPossibleEffect.ForcedRotation:
                                     // Spins the player around the up axis with the values 3000 and
@@ -409,7 +409,7 @@ namespace LycansNewRoles
                                     var scrollPlayer = nearbyPlayers.Grab().First();
                                     var effect = NewItems.MagicScrollItem.GetRandomEffectWithPonderation();
                                     ApplyEffectToPlayer(scrollPlayer.PlayerController, effect, Runner, 0.75f);
-                                    Rpc_Effect_On_Player(Runner, scrollPlayer.Index, 1);
+                                    Rpc_Effect_On_Player(Runner, scrollPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
                                     GameManager.Rpc_BroadcastFollowSound(Runner, "SUCCESS_SHOT", scrollPlayer.PlayerController.transform.position, 15f, 0.5f);
                                     // A BothBlueMage target stores the index of the effect it
                                     // received in SecondaryRoleUniqueInt.
@@ -417,7 +417,7 @@ namespace LycansNewRoles
                                     {
                                         scrollPlayer.SecondaryRoleUniqueInt = EffectManager.GetEffectIndex(effect);
                                     }
-                                    Rpc_Effect_On_Player(Runner, scrollPlayer.Index, 1);
+                                    Rpc_Effect_On_Player(Runner, scrollPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
                                     break;
                                 case NewEffects.ChaosEffect.ChaosPossibleEffect.LockNearbyDoor:
                                     // An open door is closed directly: IsMoving and IsOpen are set
@@ -472,12 +472,12 @@ namespace LycansNewRoles
                                     newNetworkObjectRadar.GetComponent<NewItems.RadarActive>().CreatedByChaosEffect = true;
                                     break;
                             }
-                            // Every chaos branch ends with this 40-unit sound. The visual effect
-                            // code 6 is sent only while the player is not invisible.
+                            // Every chaos branch ends with this 40-unit sound. The ChaosEffect
+                            // visual is sent only while the player is not invisible.
                             GameManager.Rpc_BroadcastFollowSound(Runner, "ChaosEffect", player.transform.position, 40f, 0.5f);
                             if (!player.PlayerEffectManager.Invisible)
                             {
-                                Rpc_Effect_On_Player(Runner, player.Index, 6);
+                                Rpc_Effect_On_Player(Runner, player.Index, (int)EffectOnPlayer.ChaosEffect);
                             }
                         }
                         // Re-armed whether or not the game was in play, so chaos keeps recurring

@@ -119,7 +119,7 @@ namespace LycansNewRoles
                                 else if (!targetPlayer.IsDead && targetPlayerCustom.NewPrimaryRole == PlayerNewPrimaryRole.Zombie && !targetPlayer.IsWolf && !targetPlayerCustom.Strengthened)
                                 {
                                     ApplyEffectToPlayer(targetPlayerCustom.PlayerController, "LycansNewRoles.EffectStrengthened", runner, specificBaseDuration: 40f);
-                                    Rpc_Effect_On_Player(runner, targetPlayerCustom.Index, 3);
+                                    Rpc_Effect_On_Player(runner, targetPlayerCustom.Index, (int)EffectOnPlayer.FlashPlayerBlue);
                                 }
                                 break;
                             case PlayerNewPrimaryRole.Zombie:
@@ -258,7 +258,7 @@ namespace LycansNewRoles
                                 List<PlayerCustom> playersWithParasite = PlayerCustomRegistry.Where(o => o.Parasite).ToList();
                                 foreach (PlayerCustom playerWithParasite in playersWithParasite)
                                 {
-                                    Rpc_Effect_On_Player(runner, playerWithParasite.Index, 8);
+                                    Rpc_Effect_On_Player(runner, playerWithParasite.Index, (int)EffectOnPlayer.ParasiteExplosion);
                                     
                                     //  Add exploding parasite sound
                                     GameManager.Rpc_BroadcastFollowSound(runner, "Parasite", playerWithParasite.transform.position, 15f, 0.8f);

@@ -299,7 +299,7 @@ public partial class PlayerCustom : NetworkBehaviour
                     case PlayerPrimaryRolePower.Fartmaster:
                         if (player.IsWolf && customPlayer.PrimaryRolePowerRemainingUses > 0)
                         {
-                            Rpc_Effect_On_Player(runner, player.Index, 4);
+                            Rpc_Effect_On_Player(runner, player.Index, (int)EffectOnPlayer.Megafart);
                             customPlayer.PrimaryRolePowerRemainingUses--;
                             customPlayer.ReduceMaterialAfterPowerUse();
                         }

@@ -265,7 +265,7 @@ namespace LycansNewRoles
                                 // The bought effect is applied at strength 0.75 and announced with
                                 // an RPC and a sound.
                                 ApplyEffectToPlayer(localPlayer, effect, Runner, 0.75f);
-                                Rpc_Effect_On_Player(Runner, Index, 1);
+                                Rpc_Effect_On_Player(Runner, Index, (int)EffectOnPlayer.FlashScreenBlue);
                                 GameManager.Rpc_BroadcastFollowSound(Runner, "SUCCESS_SHOT", localPlayer.transform.position, 15.0f, 0.5f);
                                 break;
                             case MerchantOffer.MerchantOfferType.PriestProtection:

@@ -188,7 +188,7 @@ namespace LycansNewRoles
 
                                 var effect = EffectManager.GetEffect(playerCustom.SecondaryRoleUniqueInt);
                                 ApplyEffectToPlayer(targetController, effect, runner, 1f);
-                                Rpc_Effect_On_Player(runner, targetPlayer.Index, 1);
+                                Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
                                 GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetController.transform.position, 15, 0.5f);
                                 playerCustom.SecondaryRoleFirstRemainingUses -= 1;
                                 playerCustom.TriggerSecondaryRolePowerCooldown(runner, false);
@@ -298,8 +298,8 @@ namespace LycansNewRoles
                                         var invisibilityEffect = EffectManager.GetEffects().First(o => o is InvisibilityEffect);
 
                                         ApplyEffectToPlayer(targetController, invisibilityEffect, runner, 1f, invisibilityTime);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 1);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 3);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashPlayerBlue);
                                         GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetController.transform.position, 15, 0.5f);
                                         break;
 
@@ -312,8 +312,8 @@ namespace LycansNewRoles
                                         var fastWaterWalkEffect = EffectManager.GetEffects().First(o => o is SpeedEffect);
 
                                         ApplyEffectToPlayer(targetController, fastWaterWalkEffect, runner, 1f, fastWaterWalkTime);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 1);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 3);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashPlayerBlue);
                                         GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetController.transform.position, 15, 0.5f);
                                         break;
 
@@ -321,8 +321,8 @@ namespace LycansNewRoles
                                         float blindTime = targetController.IsWolf ? 3 : 6;
 
                                         ApplyEffectToPlayer(targetController, "LycansNewRoles.EffectBlind", runner, 1f, blindTime);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 1);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 3);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashPlayerBlue);
                                         GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetController.transform.position, 15, 0.5f);
                                         break;
 
@@ -331,8 +331,8 @@ namespace LycansNewRoles
                                         var seerEffect = EffectManager.GetEffects().First(o => o is NightVision);
                                     
                                         ApplyEffectToPlayer(targetController, seerEffect, runner, 1f, seerTime);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 1);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 3);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashPlayerBlue);
                                         GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetController.transform.position, 15, 0.5f);
                                         break;
 
@@ -348,8 +348,8 @@ namespace LycansNewRoles
                                             .First();
 
                                         ApplyEffectToPlayer(targetController, randomEffect, runner, 0.75f);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 1);
-                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, 3);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
+                                        Rpc_Effect_On_Player(runner, targetPlayer.Index, (int)EffectOnPlayer.FlashPlayerBlue);
                                         GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", targetController.transform.position, 15, 0.5f);
                                         break;
                                 }

@@ -92,7 +92,7 @@ namespace LycansNewRoles
                                     }
                                 }
 
-                                Rpc_Effect_On_Player(runner, customPlayer.Index, 1);
+                                Rpc_Effect_On_Player(runner, customPlayer.Index, (int)EffectOnPlayer.FlashScreenBlue);
                             }
                             customPlayer.SecondaryRoleFirstRemainingUses--;
                             customPlayer.TriggerSecondaryRolePowerCooldown(runner);
