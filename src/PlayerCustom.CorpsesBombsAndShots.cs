@@ -195,7 +195,7 @@ namespace LycansNewRoles
 
             if (playerCustom.Runner.IsServer && !playerController.IsDead)
             {
-                Rpc_Effect_On_Player(playerCustom.Runner, playerCustom.Index, 11);
+                Rpc_Effect_On_Player(playerCustom.Runner, playerCustom.Index, (int)EffectOnPlayer.BombExplosion);
                 if (playerCustom.Petrified)
                     return;
                 float thresholdHunger = playerController.IsWolf ? (BeastManager.Instance.BeastActive ? 0.15f : 0.25f) : 0.25f;
@@ -236,7 +236,7 @@ namespace LycansNewRoles
             if (player.PrimaryRolePower == PlayerPrimaryRolePower.Tracker && player.PrimaryRolePowerRemainingUses > 0){
                 if (runner.IsServer && correctGuess){
                     target.Stats.UpdateDeathType("SEER");
-                    Rpc_Effect_On_Player(runner, target.Index, 9);
+                    Rpc_Effect_On_Player(runner, target.Index, (int)EffectOnPlayer.KilledByCrystalBallGuess);
                     target.PlayerController.IdVoted = -1;
                     target.PlayerController.Rpc_Kill(player.Ref);
                     GameManager.Rpc_DisplayDeadPlayers(runner);
@@ -249,7 +249,7 @@ namespace LycansNewRoles
                 if (runner.IsServer){
                     if (correctGuess){
                         target.Stats.UpdateDeathType("SEER");
-                        Rpc_Effect_On_Player(runner, target.Index, 9);
+                        Rpc_Effect_On_Player(runner, target.Index, (int)EffectOnPlayer.KilledByCrystalBallGuess);
                         target.PlayerController.IdVoted = -1;
                         target.PlayerController.Rpc_Kill(player.Ref);
                         GameManager.Rpc_DisplayDeadPlayers(runner);

@@ -511,7 +511,7 @@ namespace LycansNewRoles
 
             if (goal.HasValue)
             {
-                SoloRoleHalfDayProgress += (float)((float)amount / goal.Value);
+                SoloRoleHalfDayProgress += (float)amount / goal.Value;
             }
         }
 

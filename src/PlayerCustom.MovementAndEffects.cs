@@ -429,7 +429,7 @@ public partial class PlayerCustom : NetworkBehaviour
     /// </summary>
     public Color GetHealthColor()
     {
-        var hungerPercentage = (float)(PlayerController.Hunger / GameManager.Instance.MaxHunger);
+        var hungerPercentage = PlayerController.Hunger / GameManager.Instance.MaxHunger;
 
         if (hungerPercentage >= 0.82f)
             return HealthVeryHigh;

@@ -136,7 +136,7 @@ namespace LycansNewRoles
                             playerAttacked.BombDormant = false;
                             GameManager.Rpc_BroadcastFollowSound(Runner, "Isolation", playerAttacked.PlayerController.transform.position, 7f, 0.5f);
 
-                            Rpc_Effect_On_Player(Runner, playerAttacked.Index, 15);
+                            Rpc_Effect_On_Player(Runner, playerAttacked.Index, (int)EffectOnPlayer.KidnapperKidnap);
 
                             PrimaryRolePowerRemainingUses--;
                             // The objective count is raised before this line, so the cooldown sees

@@ -89,7 +89,7 @@ namespace LycansNewRoles
                         if (runner.IsServer && player.PrimaryRolePowerRemainingUses > 0)
                         {
                             ApplyEffectToPlayer(otherPlayer.PlayerController, effect, runner, 1f, duration);
-                            Rpc_Effect_On_Player(runner, otherPlayer.Index, 2);
+                            Rpc_Effect_On_Player(runner, otherPlayer.Index, (int)EffectOnPlayer.FlashScreenRed);
                             GameManager.Rpc_BroadcastFollowSound(runner, "SUCCESS_SHOT", otherPlayer.PlayerController.transform.position, 15, 0.5f);
                         }
                         otherPlayer.FlashPlayer(Color.blue);

@@ -55,7 +55,7 @@ public partial class PlayerCustom : NetworkBehaviour
     {
         try
         {
-            PlayerCustom playerCustom = (PlayerCustom)changed.Behaviour;
+            PlayerCustom playerCustom = changed.Behaviour;
             if (playerCustom.Downed)
             {
                 playerCustom.PlayerController.CanMoveAnimation = false;
@@ -109,7 +109,7 @@ public partial class PlayerCustom : NetworkBehaviour
     {
         try
         {
-            PlayerCustom playerCustom = (PlayerCustom)changed.Behaviour;
+            PlayerCustom playerCustom = changed.Behaviour;
             playerCustom.UpdateCanMoveAnimation();
             
             // Update color adjustment if this is the POV player
@@ -130,7 +130,7 @@ public partial class PlayerCustom : NetworkBehaviour
     {
         try
         {
-            PlayerCustom resultPlayerCustom = (PlayerCustom)changed.Behaviour;
+            PlayerCustom resultPlayerCustom = changed.Behaviour;
             resultPlayerCustom.UpdateVisibility();
             
             // Update color adjustment if this is the POV player
@@ -162,8 +162,8 @@ public partial class PlayerCustom : NetworkBehaviour
                 resultPlayerCustom.PlayerController.EnablePlayerHitBox(false);
                 if (PlayerController.Local.LocalCameraHandler.PovPlayer.IsWolf == false &&
                     resultPlayerCustom.PlayerController != PlayerController.Local.LocalCameraHandler.PovPlayer &&
-                    (double)Vector3.Distance(PlayerController.Local.LocalCameraHandler.PovPlayer.transform.position,
-                        resultPlayerCustom.PlayerController.transform.position) <= 40.0)
+                    Vector3.Distance(PlayerController.Local.LocalCameraHandler.PovPlayer.transform.position,
+                        resultPlayerCustom.PlayerController.transform.position) <= 40f)
                 {
                     resultPlayerCustom.PlayerController.GetComponent<PlayerDyingComponent>().PlayDyingEffect();
                 }
@@ -284,7 +284,7 @@ public partial class PlayerCustom : NetworkBehaviour
     {
         try
         {
-            PlayerCustom playerCustom = (PlayerCustom)changed.Behaviour;
+            PlayerCustom playerCustom = changed.Behaviour;
             if (PlayerController.Local.Ref == playerCustom.Ref && playerCustom.PoliticianVictimAlltime)
             {
                 UIManager.ShowRedCenterMessage("NALES_UI_POLITICIAN_VICTIM");
@@ -462,7 +462,7 @@ public partial class PlayerCustom : NetworkBehaviour
                         targetController.Rpc_Kill(playerController.Ref);
                     }
 
-                    Rpc_Effect_On_Player(runner, player.Index, 10);
+                    Rpc_Effect_On_Player(runner, player.Index, (int)EffectOnPlayer.WolfAttack);
                 }
             }
         }
