@@ -508,8 +508,8 @@ namespace LycansNewRoles
                             if (Vector3.Distance(player.transform.position, p.transform.position) < 0.6f && p.IsMoving)
                             {
                                 // A tiny player standing on another tiny player is not crushed.
-                                var opPlayer = PlayerCustomRegistry.GetPlayer(p.Ref);
-                                if (!opPlayer.Tiny)
+                                var otherPlayerCustom = PlayerCustomRegistry.GetPlayer(p.Ref);
+                                if (!otherPlayerCustom.Tiny)
                                 {
                                     // The death type is recorded before the kill. Rpc_Kill is
                                     // called on the tiny player's controller with the crushing

@@ -212,8 +212,8 @@ namespace LycansNewRoles
                         this.PlayerAnimations = _playerController.gameObject.AddComponent<PlayerNewAnimationsComponent>();
 
                         // Component to manage the glowing change
-                        var PlayerGlowEffects = _playerController.gameObject.AddComponent<PlayerGlowingChangesComponent>();
-                        PlayerGlowEffects.Init(this, _playerController.PlayerEffectManager, Traverse.Create(_playerController.PlayerEffectManager).Field("glowingLight").GetValue<Light>());
+                        var glowingChanges = _playerController.gameObject.AddComponent<PlayerGlowingChangesComponent>();
+                        glowingChanges.Init(this, _playerController.PlayerEffectManager, Traverse.Create(_playerController.PlayerEffectManager).Field("glowingLight").GetValue<Light>());
 
                         // Component to manage the heart beat
                         _playerController.gameObject.AddComponent<PlayerHeartSeethroughComponent>();

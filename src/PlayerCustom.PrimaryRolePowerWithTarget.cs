@@ -279,9 +279,9 @@ namespace LycansNewRoles
                                         var poisonDuration = 20f * multiplier;
                                         if ( poisonDuration >= 1)
                                             ApplyEffectToPlayer(target.PlayerController, "LycansNewRoles.EffectPoisoned", runner, 1, poisonDuration);
-                                        var disoridentedDuration = 5f * multiplier;
-                                        if ( disoridentedDuration >= 0.5f)
-                                            ApplyEffectToPlayer(target.PlayerController, "LycansNewRoles.EffectDisoriented", runner, 1, disoridentedDuration);
+                                        var disorientedDuration = 5f * multiplier;
+                                        if ( disorientedDuration >= 0.5f)
+                                            ApplyEffectToPlayer(target.PlayerController, "LycansNewRoles.EffectDisoriented", runner, 1, disorientedDuration);
                                     }
 
                                     playerWithParasite.Parasite = false;

@@ -102,13 +102,13 @@ public partial class PlayerCustom : NetworkBehaviour
                         chances.Add(PlayerDetectiveIntel.PlayerDetectiveIntelType.NotWolf);
                     }
 
-                    var foundValidIntells = false;
-                    var intellsAttempt = 0;
+                    var foundValidIntels = false;
+                    var intelsAttempt = 0;
                     // Up to 100 draws are made to find one clue that fits. A draw that is too
                     // expensive or whose candidate search fails just uses up an attempt.
-                    while (!foundValidIntells && intellsAttempt < 100)
+                    while (!foundValidIntels && intelsAttempt < 100)
                     {
-                        intellsAttempt++;
+                        intelsAttempt++;
                         // An empty pool can yield nothing, so the search stops early and falls
                         // through to the failure handling below.
                         if (!chances.Any())
@@ -153,7 +153,7 @@ public partial class PlayerCustom : NetworkBehaviour
                                 // investigator, and not already named in one of this
                                 // investigator's OneIsEvil clues.
                                 var groupAttempt = 0;
-                                while (!foundValidIntells && groupAttempt < 20)
+                                while (!foundValidIntels && groupAttempt < 20)
                                 {
                                     groupAttempt++;
                                     var players = new List<PlayerCustom>();
@@ -182,7 +182,7 @@ public partial class PlayerCustom : NetworkBehaviour
                                     // Otherwise another group is drawn.
                                     if (players.Any(o => o.NewPrimaryRole != PlayerNewPrimaryRole.None || o.PlayerController.Role == PlayerController.PlayerRole.Wolf))
                                     {
-                                        foundValidIntells = true;
+                                        foundValidIntels = true;
                                         materials -= PlayerDetectiveIntelOneIsEvil.Cost;
                                         // The RPC carries at most three player indices, and unused
                                         // slots are sent as -1.
@@ -233,7 +233,7 @@ public partial class PlayerCustom : NetworkBehaviour
                                 // again.
                                 if (sideCandidates.Any())
                                 {
-                                    foundValidIntells = true;
+                                    foundValidIntels = true;
                                     materials -= PlayerDetectiveIntelDifferentSides.Cost;
                                     var playerB = sideCandidates.Grab(1).First();
                                     Rpc_Detective_Intel_Different_Sides(player.Runner, player.Index, playerA.Index, playerB.Index);
@@ -252,7 +252,7 @@ public partial class PlayerCustom : NetworkBehaviour
 
                                 if (notWolfCandidates.Any())
                                 {
-                                    foundValidIntells = true;
+                                    foundValidIntels = true;
                                     materials -= PlayerDetectiveIntelNotWolf.Cost;
                                     var target = notWolfCandidates.Grab(1).First();
                                     Rpc_Detective_Intel_Not_Wolf(player.Runner, player.Index, target.Index);
@@ -261,7 +261,7 @@ public partial class PlayerCustom : NetworkBehaviour
                             case PlayerDetectiveIntel.PlayerDetectiveIntelType.TransformationsAndDetransformations:
                                 // This type and WolvesAndSoloRolesRemaining need no candidate
                                 // search, so they succeed whenever they are affordable.
-                                foundValidIntells = true;
+                                foundValidIntels = true;
                                 materials -= PlayerDetectiveIntelTransformationsAndDetransformations.Cost;
                                 // Counts for the previous day are reported, e.g. day 2 when
                                 // CurrentDay is 3. A day missing from either dictionary is
@@ -270,7 +270,7 @@ public partial class PlayerCustom : NetworkBehaviour
                                 Rpc_Detective_Intel_Transformations_And_Detransformations(player.Runner, player.Index, GameManagerCustom.Instance.TransformationsAmountByDay.ContainsKey(day) ? GameManagerCustom.Instance.TransformationsAmountByDay[day] : 0, GameManagerCustom.Instance.DetransformationsAmountByDay.ContainsKey(day) ? GameManagerCustom.Instance.DetransformationsAmountByDay[day] : 0);
                                 break;
                             case PlayerDetectiveIntel.PlayerDetectiveIntelType.WolvesAndSoloRolesRemaining:
-                                foundValidIntells = true;
+                                foundValidIntels = true;
                                 materials -= PlayerDetectiveIntelWolvesAndSoloRolesRemaining.Cost;
                                 // The first count is living, non-resurrected wolves. The second is
                                 // living players whose new primary role is anything but None,
@@ -282,7 +282,7 @@ public partial class PlayerCustom : NetworkBehaviour
 
                     // After 100 fruitless attempts or an empty pool, the failure is logged, a
                     // 10-second power cooldown is set, and the budget drops by 1.
-                    if (!foundValidIntells)
+                    if (!foundValidIntels)
                     {
                         Plugin.Logger.LogError("Could not find valid intel for detective!");
                         player.PrimaryRolePowerCooldownTimer = TickTimer.CreateFromSeconds(player.Runner, 10);

@@ -198,9 +198,9 @@ namespace LycansNewRoles
                             case MerchantOffer.MerchantOfferType.Scroll:
                                 // The first scroll prefab is spawned, claimed for the player, and
                                 // given the offer's effect index.
-                                var scrollitem = (NewItems.MagicScrollItem)itemPrefabs.First(o => o is NewItems.MagicScrollItem).SpawnItem(Vector3.zero, Quaternion.identity, Runner);
-                                scrollitem.Rpc_ClaimItem(localPlayer.Ref);
-                                scrollitem.EffectIndex = offer.TypeIndex.Value;
+                                var scrollItem = (NewItems.MagicScrollItem)itemPrefabs.First(o => o is NewItems.MagicScrollItem).SpawnItem(Vector3.zero, Quaternion.identity, Runner);
+                                scrollItem.Rpc_ClaimItem(localPlayer.Ref);
+                                scrollItem.EffectIndex = offer.TypeIndex.Value;
                                 break;
                             case MerchantOffer.MerchantOfferType.OtherGadget:
                                 Item item;
@@ -240,8 +240,8 @@ namespace LycansNewRoles
                                         return;
                                 }
 
-                                var normalitem = item.SpawnItem(Vector3.zero, Quaternion.identity, Runner);
-                                normalitem.Rpc_ClaimItem(localPlayer.Ref);
+                                var normalItem = item.SpawnItem(Vector3.zero, Quaternion.identity, Runner);
+                                normalItem.Rpc_ClaimItem(localPlayer.Ref);
                                 break;
                             case MerchantOffer.MerchantOfferType.Potion:
                                 var potionToClone = Traverse.Create(GameManager.Instance).Field("potionPrefab").GetValue<Potion>();

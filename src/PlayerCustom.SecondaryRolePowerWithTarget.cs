@@ -139,16 +139,16 @@ namespace LycansNewRoles
 
                                 if (players.Count > 0)
                                 {
-                                    var personToTp = players.Grab(1).First();
+                                    var personToTeleport = players.Grab(1).First();
 
-                                    personToTp.PlayerController.CharacterMovementHandler.TeleportData = new NetworkTeleportData(targetController.transform.position, targetController.transform.rotation, true);
-                                    targetController.CharacterMovementHandler.TeleportData = new NetworkTeleportData(personToTp.transform.position, personToTp.transform.rotation, true);
+                                    personToTeleport.PlayerController.CharacterMovementHandler.TeleportData = new NetworkTeleportData(targetController.transform.position, targetController.transform.rotation, true);
+                                    targetController.CharacterMovementHandler.TeleportData = new NetworkTeleportData(personToTeleport.transform.position, personToTeleport.transform.rotation, true);
 
                                     var playerClimbing = targetController.IsClimbing;
-                                    targetController.IsClimbing = personToTp.PlayerController.IsClimbing;
-                                    personToTp.PlayerController.IsClimbing = playerClimbing;
+                                    targetController.IsClimbing = personToTeleport.PlayerController.IsClimbing;
+                                    personToTeleport.PlayerController.IsClimbing = playerClimbing;
 
-                                    GameManager.Rpc_BroadcastFollowSound(runner, "TELEPORT_END", personToTp.transform.position, 20f, 1f);
+                                    GameManager.Rpc_BroadcastFollowSound(runner, "TELEPORT_END", personToTeleport.transform.position, 20f, 1f);
                                     GameManager.Rpc_BroadcastFollowSound(runner, "TELEPORT_END", targetController.transform.position, 20f, 1f);
                                 }
 

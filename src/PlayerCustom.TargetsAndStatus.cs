@@ -14,9 +14,9 @@ namespace LycansNewRoles
         {
             try
             {
-                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
-                List<PlayerCustom> closestPlayers = AllPlayers.Where(o => !PrimaryRolePowerPlayersList.Contains(o.Ref) && o.PlayerController.Role != PlayerController.PlayerRole.Villager && Vector3.Distance(o.ActualPositionIncludingTeleport(), ActualPositionIncludingTeleport()) <= 80 * BalancingValues.DistanceMultiplierByMap(GameManager.Instance.MapID)).ToList();
-                PlayerCustom target = FindTarget(closestPlayers, AllPlayers);
+                List<PlayerCustom> allPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
+                List<PlayerCustom> closestPlayers = allPlayers.Where(o => !PrimaryRolePowerPlayersList.Contains(o.Ref) && o.PlayerController.Role != PlayerController.PlayerRole.Villager && Vector3.Distance(o.ActualPositionIncludingTeleport(), ActualPositionIncludingTeleport()) <= 80 * BalancingValues.DistanceMultiplierByMap(GameManager.Instance.MapID)).ToList();
+                PlayerCustom target = FindTarget(closestPlayers, allPlayers);
                 if (target != null)
                 {
                     PrimaryRoleTargetRef = target.Ref;
@@ -31,14 +31,14 @@ namespace LycansNewRoles
         {
             try
             {
-                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
-                if (!AllPlayers.Any())
+                List<PlayerCustom> allPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && o.Ref != Ref).ToList();
+                if (!allPlayers.Any())
                 {
                     Plugin.Logger.LogInfo("Investigator: no target found");
                     return;
                 }
-                List<PlayerCustom> closestPlayers = AllPlayers.Where(o => Vector3.Distance(o.ActualPositionIncludingTeleport(), ActualPositionIncludingTeleport()) <= 25 * BalancingValues.DistanceMultiplierByMap(GameManager.Instance.MapID)).ToList();
-                PlayerCustom target = FindTarget(closestPlayers, AllPlayers);
+                List<PlayerCustom> closestPlayers = allPlayers.Where(o => Vector3.Distance(o.ActualPositionIncludingTeleport(), ActualPositionIncludingTeleport()) <= 25 * BalancingValues.DistanceMultiplierByMap(GameManager.Instance.MapID)).ToList();
+                PlayerCustom target = FindTarget(closestPlayers, allPlayers);
                 if (target != null)
                 {
                     PrimaryRoleTargetRef = target.Ref;
@@ -95,9 +95,9 @@ namespace LycansNewRoles
         {
             try
             {
-                List<PlayerCustom> AllPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && !o.Isolation && o.Ref != Ref).ToList();
-                List<PlayerCustom> targets = AllPlayers.Where(o => !MercenaryTargetsAlreadyHit.Contains(o.Ref)).ToList();
-                PlayerCustom target = FindTarget(targets, AllPlayers);
+                List<PlayerCustom> allPlayers = PlayerCustomRegistry.Where(o => !o.PlayerController.IsDead && !o.IsOutOfTheWorld && !o.ResurrectedByNecromancer && o.NewPrimaryRole != PlayerNewPrimaryRole.Zombie && !o.Isolation && o.Ref != Ref).ToList();
+                List<PlayerCustom> targets = allPlayers.Where(o => !MercenaryTargetsAlreadyHit.Contains(o.Ref)).ToList();
+                PlayerCustom target = FindTarget(targets, allPlayers);
                 if (target != null)
                 {
                     PrimaryRoleTargetRef = target.Ref;
