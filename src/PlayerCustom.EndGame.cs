@@ -87,7 +87,7 @@ namespace LycansNewRoles
                         // and each recap line checks for that. Agents and Lovers can be several,
                         // so they are collected as lists. Avatar and Mole are powers, not primary
                         // roles.
-                        PlayerCustom vi = PlayerCustomRegistry.GetSpecificNewPrimaryRole(PlayerNewPrimaryRole.VillageIdiot);
+                        PlayerCustom villageIdiot = PlayerCustomRegistry.GetSpecificNewPrimaryRole(PlayerNewPrimaryRole.VillageIdiot);
 
                         List<PlayerCustom> agents = PlayerCustomRegistry.Where(o => o.NewPrimaryRole == PlayerNewPrimaryRole.Agent).ToList();
 
@@ -294,10 +294,10 @@ namespace LycansNewRoles
                                        + "</color>";
                             recapLinesNumber++;
                         }
-                        if (vi != null)
+                        if (villageIdiot != null)
                         {
                             wolvesRecap += Environment.NewLine + $"<color=#{ColorUtility.ToHtmlStringRGB(NewPrimaryRoleVillageIdiotColor)}>" + TranslationManager.Instance.GetTranslation("ZENLERA_UI_ROLES_RECAP_VILLAGE_IDIOT")
-                                       + vi.PlayerController.PlayerData.Username
+                                       + villageIdiot.PlayerController.PlayerData.Username
                                        + "</color>";
                             recapLinesNumber++;
                         }
@@ -434,15 +434,15 @@ namespace LycansNewRoles
                         // player is missing or whose data is invalid are left as they were.
                         foreach (var entry in playerDisplays)
                         {
-                            var txt = Traverse.Create(entry.Value).Field("username").GetValue<TextMeshProUGUI>();
+                            var usernameText = Traverse.Create(entry.Value).Field("username").GetValue<TextMeshProUGUI>();
 
                             var player = PlayerRegistry.GetPlayer(entry.Key);
                             if (player != null && player.PlayerData.IsValid)
                             {
-                                TextMeshProUGUI textMeshProUGUI = txt;
+                                TextMeshProUGUI textMeshProUGUI = usernameText;
                                 NetworkPlayerData playerData = player.PlayerData;
                                 textMeshProUGUI.text = playerData.Username.ToString();
-                                txt.color = new Color(255F, 255F, 255F, 0.6F);
+                                usernameText.color = new Color(255F, 255F, 255F, 0.6F);
                             }
                         }
 

@@ -229,9 +229,9 @@ public partial class PlayerCustom : NetworkBehaviour
     public static void ApplyEffectToPlayer(PlayerController player, string effectName, NetworkRunner runner, float durationMultiplier = 1f, float? specificBaseDuration = null)
     {
         var prefabId = NetworkObjectService.Instance.GetNetworkObject(effectName);
-        var pc = PlayerCustomRegistry.GetPlayer(player.Ref);
+        var playerCustom = PlayerCustomRegistry.GetPlayer(player.Ref);
 
-        if (pc.Immune)
+        if (playerCustom.Immune)
         {
             var networkObject = NetworkObjectService.Instance.GetPrefabByPrefabId(prefabId);
             if (networkObject.GetComponent<CustomEffect>().CanBeDispelled)
@@ -273,9 +273,9 @@ public partial class PlayerCustom : NetworkBehaviour
     public static void ApplyEffectToPlayer(PlayerController player, Effect effect, NetworkRunner runner, float durationMultiplier = 1f, float? specificBaseDuration = null)
     {
         if (player == null) return;
-        var pc = PlayerCustomRegistry.GetPlayer(player.Ref);
+        var playerCustom = PlayerCustomRegistry.GetPlayer(player.Ref);
         
-        if (pc.Immune && (effect.GetComponent<CustomEffect>() == null || effect.GetComponent<CustomEffect>().CanBeDispelled))
+        if (playerCustom.Immune && (effect.GetComponent<CustomEffect>() == null || effect.GetComponent<CustomEffect>().CanBeDispelled))
             return;
         
         var existingEffect = player.PlayerEffectManager.GetActiveEffects()
@@ -322,7 +322,7 @@ public partial class PlayerCustom : NetworkBehaviour
         float durationMultiplier,
         float? specificBaseDuration = null)
     {
-        var pc = PlayerCustomRegistry.GetPlayer(player.Ref);
+        var playerCustom = PlayerCustomRegistry.GetPlayer(player.Ref);
         
         var duration = specificBaseDuration ?? Traverse.Create(effect).Field<float>("duration").Value;
             
@@ -338,14 +338,14 @@ public partial class PlayerCustom : NetworkBehaviour
                 duration *= 0.5f;
         }
 
-        if (pc.NewPrimaryRole == PlayerNewPrimaryRole.Zombie)
+        if (playerCustom.NewPrimaryRole == PlayerNewPrimaryRole.Zombie)
         {
             var zombieTime = BalancingValues.GetModifiedEffectData(effect).DurationOnZombie;
             if (zombieTime.HasValue)
                 duration = zombieTime.Value;
         }
 
-        if (pc.Resilience && (effect is GiantEffect || effect is CustomEffect customEffect && customEffect.ReducedByResilience))
+        if (playerCustom.Resilience && (effect is GiantEffect || effect is CustomEffect customEffect && customEffect.ReducedByResilience))
             duration *= 0.5f;
         
         duration *= durationMultiplier;
@@ -354,7 +354,7 @@ public partial class PlayerCustom : NetworkBehaviour
         // Tenacity and a Spellbook lasts 10 × 0.66 × 0.7 = 4.62 s.
         if (effect is not CustomEffect effectCustom || effectCustom.DurationAffectedByModifiers)
         {
-            if (pc.SecondaryRole == PlayerSecondaryRole.BothMetabolic)
+            if (playerCustom.SecondaryRole == PlayerSecondaryRole.BothMetabolic)
             {
                 if (effect.GetEffectType() == Effect.EffectType.Positive)
                     duration *= 1.25f;
@@ -362,13 +362,13 @@ public partial class PlayerCustom : NetworkBehaviour
                     duration *= 0.8f;
             }
 
-            if (pc.Tenacity && effect.GetEffectType() == Effect.EffectType.Negative)
+            if (playerCustom.Tenacity && effect.GetEffectType() == Effect.EffectType.Negative)
                 duration *= 0.66f;
             
-            if (pc.Hubris && effect.GetEffectType() == Effect.EffectType.Positive)
+            if (playerCustom.Hubris && effect.GetEffectType() == Effect.EffectType.Positive)
                 duration *= 0.75f;
 
-            if (pc.Accessory is AccessorySpellbook && effect.GetEffectType() == Effect.EffectType.Negative)
+            if (playerCustom.Accessory is AccessorySpellbook && effect.GetEffectType() == Effect.EffectType.Negative)
                 duration *= 0.7f;
         }
         
@@ -389,7 +389,7 @@ public partial class PlayerCustom : NetworkBehaviour
         // The effect's own player-specific hook is invoked by reflection once owner and timer
         // are set; the player's speed is then worked out from the flags it set.
         Traverse.Create(effect).Method("ApplyEffectToPlayerSpecific", new[] { typeof(PlayerRef) }).GetValue(player.Ref);
-        pc.UpdateMoveSpeed();
+        playerCustom.UpdateMoveSpeed();
     }
     
     /// <summary>

@@ -214,15 +214,15 @@ namespace LycansNewRoles
 
         private static void CreateSpiritSpellEffect(NetworkRunner runner, Vector3 position, Vector3 rotatePosition, float angle)
         {
-            NetworkPrefabId obj = NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.GameObjectSpiritSpell");
-            NetworkObject desttructionObject = runner.Spawn(obj, position, Quaternion.identity,
+            NetworkPrefabId spellPrefab = NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.GameObjectSpiritSpell");
+            NetworkObject spellObject = runner.Spawn(spellPrefab, position, Quaternion.identity,
                 null, (_, no) =>
                 {
                     no.transform.position = position;
                 });
-            desttructionObject.transform.position = position;
-            desttructionObject.transform.RotateAround(rotatePosition, Vector3.up, angle);
-            desttructionObject.GetComponent<SelfDestroyingObjectComponent>().Init(5.5f);
+            spellObject.transform.position = position;
+            spellObject.transform.RotateAround(rotatePosition, Vector3.up, angle);
+            spellObject.GetComponent<SelfDestroyingObjectComponent>().Init(5.5f);
         }
 
         [Rpc]
