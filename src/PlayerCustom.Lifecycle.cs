@@ -28,8 +28,7 @@ namespace LycansNewRoles
                     {
                         _playerController = PlayerRegistry.GetPlayer(Ref);
                     } else {
-                        PlayerController[] PlayerControllers = FindObjectsOfType<PlayerController>();
-                        _playerController = PlayerControllers.FirstOrDefault(o => o.Ref == Ref);
+                        _playerController = FindObjectsOfType<PlayerController>().FirstOrDefault(o => o.Ref == Ref);
                     }
                     if (_playerController != null)
                     {
