@@ -34,8 +34,7 @@ namespace LycansNewRoles
 				// player.
 				PlayerCustom player = PlayerCustomRegistry.GetPlayer(playerIndex);
 				PlayerController playerController = player.PlayerController;
-				EffectOnPlayer effectOnPlayer = (EffectOnPlayer)effectIndex;
-				switch (effectOnPlayer)
+				switch ((EffectOnPlayer)effectIndex)
 				{
 					// Shield tints the player's meshes blue and restarts every particle system
 					// under the shield object; Clear before Play restarts a system that is still
@@ -236,8 +235,7 @@ namespace LycansNewRoles
 						{
 							// Every lantern within 30 units of the player starts flickering, with
 							// 20 passed to StartFlicker.
-							List<LanternCustom> lanternCustoms = UnityEngine.Object.FindObjectsOfType<LanternCustom>().ToList();
-							foreach (LanternCustom lantern in lanternCustoms)
+							foreach (LanternCustom lantern in UnityEngine.Object.FindObjectsOfType<LanternCustom>())
 							{
 								if (Vector3.Distance(player.PlayerController.transform.position, lantern.transform.position) <= 30f)
 								{

@@ -125,8 +125,7 @@ namespace LycansNewRoles
 
         #region Merchant Offer
         private void GenerateMerchantOffers() {
-            List<MerchantOffer> offers = MerchantOffer.GenerateOffers(this);
-            foreach (MerchantOffer offer in offers) {
+            foreach (MerchantOffer offer in MerchantOffer.GenerateOffers(this)) {
                 Rpc_Send_Merchant_Offer(Runner, this.Index, offer.Index, offer.Price, (int)offer.Type, offer.TypeIndex.HasValue ? offer.TypeIndex.Value : -1);
             }
         }

@@ -202,8 +202,7 @@ public partial class PlayerCustom : NetworkBehaviour
 
         if (teleporters.Any())
         {
-            var random = teleporters.Grab(1).First();
-            return random;
+            return teleporters.Grab(1).First();
         }
 
         return null;
