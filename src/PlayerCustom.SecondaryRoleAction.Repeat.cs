@@ -13,7 +13,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using Object = UnityEngine.Object;
-using Rewired_AHP = global::Rewired_AHP;
 
 namespace LycansNewRoles
 {
