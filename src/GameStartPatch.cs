@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
+using LycansNewRoles.PowerObjects;
 
 namespace LycansNewRoles
 {

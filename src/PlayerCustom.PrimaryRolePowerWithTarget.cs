@@ -5,6 +5,7 @@ using System.Linq;
 using Fusion;
 using HarmonyLib;
 using UnityEngine;
+using LycansNewRoles.PowerObjects;
 
 namespace LycansNewRoles
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>A place from which an acrobat wolf can jump.</summary>
     public class AcrobatSpot : MonoBehaviour

@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>A skull the cultist places.</summary>
     public class CultistSkull : NetworkBehaviour

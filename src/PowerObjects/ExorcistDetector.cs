@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>The exorcist's detector of spirits.</summary>
     public class ExorcistDetector : NetworkBehaviour

@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>A beacon of the magician, where illusions appear.</summary>
     public class MagicianBeacon : NetworkBehaviour

@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>A coin the merchant can pick up.</summary>
     public class MerchantCoin : NetworkBehaviour

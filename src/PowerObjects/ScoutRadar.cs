@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>The scout's radar, which shows the wolves around it.</summary>
     public class ScoutRadar : NetworkBehaviour

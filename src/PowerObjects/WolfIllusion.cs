@@ -3,7 +3,7 @@ using System.Linq;
 using Fusion;
 using UnityEngine;
 
-namespace LycansNewRoles
+namespace LycansNewRoles.PowerObjects
 {
     /// <summary>An illusion of a wolf that vanishes after a while.</summary>
     public class WolfIllusion : NetworkBehaviour
