@@ -56,13 +56,13 @@ public class PurifierFire : NetworkBehaviour
         // scale is InverseLerp(5000, 4000, 4500) = 0.5.
         if (_disappearWatch.ElapsedMilliseconds > DurationMilliseconds - ApplyBurnIntervalMilliseconds)
         {
-            scale = Mathf.InverseLerp(DurationMilliseconds, DurationMilliseconds - ApplyBurnIntervalMilliseconds, (float)_disappearWatch.ElapsedMilliseconds);
+            scale = Mathf.InverseLerp(DurationMilliseconds, DurationMilliseconds - ApplyBurnIntervalMilliseconds, _disappearWatch.ElapsedMilliseconds);
         }
         else
         {
             // The first second grows the fire from 0 to 1. InverseLerp clamps, so the scale stays
             // 1 until the final second.
-            scale = Mathf.InverseLerp(0, ApplyBurnIntervalMilliseconds, (float)_disappearWatch.ElapsedMilliseconds);
+            scale = Mathf.InverseLerp(0, ApplyBurnIntervalMilliseconds, _disappearWatch.ElapsedMilliseconds);
         }
         _particleSystem.transform.localScale = new(scale, scale, scale);
         // Every peer scales the visual, but only the state authority despawns the fire or applies
