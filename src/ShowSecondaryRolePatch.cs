@@ -37,7 +37,7 @@ class ShowSecondaryRolePatch
             if (PlayerCustom.Local.Kidnapped)
             {
                 PlayerCustom kidnapper =
-                    PlayerCustomRegistry.Where((o => o.NewPrimaryRole == PlayerCustom.PlayerNewPrimaryRole.Kidnapper))
+                    PlayerCustomRegistry.Where(o => o.NewPrimaryRole == PlayerCustom.PlayerNewPrimaryRole.Kidnapper)
                         .FirstOrDefault();
                 
                 ShowRoleClass.TraverseRoleText.text = kidnapper.PlayerController.PlayerData.Username.ToString();
@@ -65,7 +65,7 @@ class ShowSecondaryRolePatch
             {
                 TextMeshProUGUI textMeshProUGUI = ShowRoleClass.TraverseRole.GetComponent<TextMeshProUGUI>();
                 // Appended after RefreshString so the refresh does not overwrite the extra line.
-                textMeshProUGUI.text += $@"<br>" + fullRoleName;
+                textMeshProUGUI.text += "<br>" + fullRoleName;
             }
 
             ShowRoleClass.TraverseRoleText.color = roleDescription.Color;

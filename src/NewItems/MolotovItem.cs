@@ -13,7 +13,7 @@ namespace LycansNewRoles.NewItems
     [NetworkBehaviourWeaved(6)]
     public class MolotovItem : CustomItem
     {
-        public override string PrefabName { get =>  "LycansNewRoles.ItemMolotove"; }
+        public override string PrefabName { get => "LycansNewRoles.ItemMolotove"; }
 
 
         protected override void ItemCollected()
@@ -51,12 +51,12 @@ namespace LycansNewRoles.NewItems
                         {
                             molotov.DestroyItem();
                         }
-                        var obj = NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.ItemMolotovActive");
+                        var molotovActivePrefab = NetworkObjectService.Instance.GetNetworkObject("LycansNewRoles.ItemMolotovActive");
                         Vector3 pos = new Vector3(player.PlayerController.transform.position.x + (player.PlayerController.transform.forward.x / 2), player.PlayerController.transform.position.y + 1, player.PlayerController.transform.position.z + (player.PlayerController.transform.forward.z / 2));
-                        var networkObj = runner.Spawn(obj, pos, Quaternion.identity);
+                        var molotovActive = runner.Spawn(molotovActivePrefab, pos, Quaternion.identity);
                         Vector3 direction = player.PlayerController.LocalCameraHandler.LocalCamera.transform.forward;
                         direction.y = Mathf.Min(1f, angleY + 0.1f);
-                        networkObj.GetComponent<MolotovActive>().Init(player.Ref, direction * 25);
+                        molotovActive.GetComponent<MolotovActive>().Init(player.Ref, direction * 25);
                         GameManager.Rpc_BroadcastFollowSound(runner, "GrenadeThrow", player.PlayerController.transform.position, 15, 0.8f);
                         player.PlayerController.UpdateAnimation(Animator.StringToHash("Attacking"), true);
                         player.PlayerController.StartCoroutine("WaitAndResetAttackAnimation");
@@ -73,7 +73,7 @@ namespace LycansNewRoles.NewItems
                 }
             } catch (Exception e)
             {
-                Plugin.Logger.LogError("Rpc_Use_Molotov error: " + e.ToString());
+                Plugin.Logger.LogError("Rpc_Use_Molotov error: " + e);
             }
         }
 
