@@ -71,7 +71,7 @@ namespace LycansNewRoles.PowerObjects
                 var shouldBeDestroyed = false;
                 
                 var gameState = GameManager.LocalGameState;
-                // The anchor survives only in states above None other than Day2; any other state
+                // The anchor survives only in states above None other than End; any other state
                 // removes it.
                 if (!(gameState > GameState.EGameState.None && gameState != GameState.EGameState.End))
                 {
