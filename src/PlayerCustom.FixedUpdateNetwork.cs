@@ -319,7 +319,7 @@ namespace LycansNewRoles
                                     // 2000. The punch sound carries half the map's wolf kill
                                     // range.
                                     var forcedRotation = player.GetComponent<ForcedRotationComponent>();
-                                    forcedRotation.Init(new Vector3(0f, 1f, 0f), 3000f, 2000f);
+                                    forcedRotation.Init(Vector3.up, 3000f, 2000f);
                                     GameManager.Rpc_BroadcastFollowSound(Runner, "PUNCH", player.transform.position, BalancingValues.WolfKillSoundRangeByMap(GameManager.Instance.MapID) * 0.5f, 1f);
                                     break;
                             }
