@@ -315,7 +315,7 @@ namespace LycansNewRoles
                                 var effect = no.GetComponent<CustomEffect>();
                                 effect.InitWithSpecificDuration(targetPlayer, 3f);
                             });
-                            targetPlayer.GetComponent<ForcedRotationComponent>().Init(new Vector3(0f, 1f, 0f), 900f, 700f);
+                            targetPlayer.GetComponent<ForcedRotationComponent>().Init(Vector3.up, 900f, 700f);
                             target.GrantResilience(8f);
                         }
                         else{

@@ -580,7 +580,7 @@ namespace LycansNewRoles
             }
             else
             {
-                HumanTransform.localScale = new Vector3(1f, 1f, 1f);
+                HumanTransform.localScale = Vector3.one;
                 if (NewPrimaryRole == PlayerNewPrimaryRole.Beast)
                 {
                     WolfTransform.localScale = new Vector3(0.45f, 0.45f, 0.45f);
