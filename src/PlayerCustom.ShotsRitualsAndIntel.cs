@@ -34,9 +34,6 @@ namespace LycansNewRoles
                         AudioManager.PlayAndFollow("SHOT_LONG", playerController.transform, AudioManager.MixerTarget.Sfx, 500f, 0.25f);
                     }
                 }
-                else if (player.NewPrimaryRole == PlayerNewPrimaryRole.Mercenary)
-                {
-                }
 
                 //turn on player's light
                 Traverse.Create(playerController).Field<Light>("shotLight").Value.enabled = true;
