@@ -55,10 +55,7 @@ public class MolotovActive : NetworkBehaviour
         // Outside the Playing state the bottle is removed without spawning any fire.
         if (GameManager.LocalGameState != GameState.EGameState.InGame)
         {
-            if (HasStateAuthority)
-            {
-                Runner.Despawn(GetComponent<NetworkObject>());
-            }
+            Runner.Despawn(GetComponent<NetworkObject>());
             return;
         }
         
